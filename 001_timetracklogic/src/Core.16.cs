@@ -1,5 +1,3 @@
-using DevExpress.Data.Helpers;
-using DevExpress.XtraEditors.Controls;
 
 namespace time.track.logic
 {

@@ -1,8 +1,6 @@
-using DevExpress.XtraEditors;
 using System;
 using System.Data;
 using System.Security.Cryptography;
-using System.Windows.Forms;
 using time.track.utils;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -13,9 +11,6 @@ using System.Xml.Serialization;
 using System.Diagnostics;
 using DataLayer;
 using System.Data.SqlClient;
-using DevExpress.XtraReports.UI;
-using DevExpress.XtraSplashScreen;
-using CSJ2K;
 using System.Security.Policy;
 using System.Runtime.InteropServices.ComTypes;
 using log4net.Filter;

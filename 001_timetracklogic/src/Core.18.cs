@@ -1,6 +1,3 @@
-using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.Localization;
-using DevExpress.XtraReports.UI;
 using log4net;
 using Microsoft.ApplicationBlocks.Data;
 using Newtonsoft.Json;
@@ -12,11 +9,9 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Mail;
 using System.Security.Cryptography;
-using System.Windows.Forms;
 using time.track.logic.Util;
 using time.track.utils;
 using time.track.utils.Shared;
-using Control = System.Windows.Forms.Control;
 
 namespace time.track.logic
 {

@@ -2,7 +2,6 @@
 
 using DataLayer;
 
-using DevExpress.XtraEditors;
 
 using log4net;
 
@@ -10,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using System.Windows.Forms;
 
 using time.track.utils;
 #endregion

@@ -1,11 +1,10 @@
 namespace Data;
 
-using Cryptor;
 using Microsoft.ApplicationBlocks.Data;
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 public partial class Employees : MainObject
 {
@@ -569,21 +568,5 @@ public partial class Employees : MainObject
     private static String EscapeSql(String value)
     {
         return value?.Replace("'", "''");
-    }
-
-    private static String ToSqlInList(String list)
-    {
-        if (String.IsNullOrWhiteSpace(list))
-        {
-            return list;
-        }
-
-        String[] items = list.Split(',');
-        for (int i = 0; i < items.Length; i++)
-        {
-            items[i] = "'" + items[i].Trim().Trim('\'').Replace("'", "''") + "'";
-        }
-
-        return String.Join(",", items);
     }
 }

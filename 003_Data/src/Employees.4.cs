@@ -1,4 +1,3 @@
-using Calranex_BusinessModel;
 using Microsoft.ApplicationBlocks.Data;
 using System;
 using System.Collections.Generic;

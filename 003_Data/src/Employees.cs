@@ -2,7 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Data;
 using System.Data.Common;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 using Microsoft.ApplicationBlocks.Data;
 
 
