@@ -2,6 +2,8 @@
 -- Plain DDL that SQL Server and the SQLite stand-in both take. Ids are GUID text, dates are datetime, flags are bit;
 -- rows are deleted softly by setting deletedAt.
 
+-- ==================== Employees, departments, hours bank ====================
+
 CREATE TABLE Department (idDepartment nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), deletedAt datetime);
 
 CREATE TABLE Employees (idEmployees nvarchar(50) NOT NULL PRIMARY KEY, number int, name nvarchar(200), gender int, dateBirth nvarchar(200),
@@ -14,10 +16,66 @@ CREATE TABLE Employees (idEmployees nvarchar(50) NOT NULL PRIMARY KEY, number in
     password nvarchar(100), deviceName nvarchar(100), devicePrivilege int, hasAccess bit, professionalSituation nvarchar(100),
     numberProfessionalSituation nvarchar(50), updatedAt datetime, deletedAt datetime);
 
-CREATE TABLE EmployeeSuperior (idEmployees nvarchar(50), idEmployeesSuperior nvarchar(50), level int, typeOfLevel nvarchar(50), deletedAt datetime);
-
 CREATE TABLE EmployeesParameters (idEmployeesParameters nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), name nvarchar(100),
     value nvarchar(500), createdAt datetime, deletedAt datetime);
+
+-- (end of: Employees, departments, hours bank)
+
+
+-- ==================== Schedules and work resume ====================
+
+CREATE TABLE WorkResume (idWorkResume nvarchar(50) NOT NULL PRIMARY KEY, idEmployee nvarchar(50), idWorkInformation nvarchar(50), date datetime,
+    day int, month int, year int, expectedBreakHours datetime, breakHours datetime, absenceHours int, absenceMinutes int, removeBreakHour bit,
+    closed bit, closedToEmployees bit, deletedAt datetime);
+
+CREATE TABLE WorkResumeExtraHours (idWorkResumeExtraHours nvarchar(50) NOT NULL PRIMARY KEY, idWorkResume nvarchar(50), extraHours datetime,
+    extraStart datetime, extraEnd datetime, extraHoursApproved bit, compensation bit, fundament nvarchar(1000), validationObs nvarchar(1000), deletedAt datetime);
+
+-- (end of: Schedules and work resume)
+
+
+-- ==================== Movements, devices, constructions, zones, tasks, statistics ====================
+
+CREATE TABLE Moviments (idMoviments nvarchar(50) NOT NULL PRIMARY KEY, date datetime, justification nvarchar(1000));
+
+CREATE TABLE Zones (idZones nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), deletedAt datetime);
+
+CREATE TABLE EmployeesZones (idEmployeesZones nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idZones nvarchar(50), createdAt datetime, deletedAt datetime);
+
+CREATE TABLE TaskManagement (idTaskManagement nvarchar(50) NOT NULL PRIMARY KEY, code nvarchar(50), name nvarchar(200));
+
+CREATE TABLE EmployeesTaskManagement (idEmployeesTaskManagement nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idTaskManagement nvarchar(50),
+    createdAt datetime, deletedAt datetime);
+
+CREATE TABLE TeleworkPictures (idTeleworkPictures nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), date datetime, imageName nvarchar(300),
+    imageBytes image, type int, idMoviments nvarchar(50), createdAt datetime, deletedAt datetime);
+
+CREATE TABLE CommandsGRPS (idCommandsGRPS nvarchar(50) NOT NULL PRIMARY KEY, COMMAND nvarchar(4000), STATE int, serialNumber nvarchar(100), createdAt datetime);
+
+CREATE TABLE Commands (idCommands nvarchar(50) NOT NULL PRIMARY KEY, idDevice nvarchar(50), idTypeCommand nvarchar(50), parameters nvarchar(4000),
+    idUser nvarchar(50), description nvarchar(500), state int, createdAt datetime);
+
+CREATE TABLE Visitors (idVisitors nvarchar(50) NOT NULL PRIMARY KEY, number int, name nvarchar(200), email nvarchar(200), phone nvarchar(50), cellphone nvarchar(50));
+
+CREATE TABLE VisitorsNotification (idVisitorsNotification nvarchar(50) NOT NULL PRIMARY KEY, idVisitors nvarchar(50), idEmployees nvarchar(50),
+    notify bit, dateNotify datetime, updatedAt datetime);
+
+CREATE TABLE EmployeesRfidCards (idEmployeesRfidCards nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idRfidCards nvarchar(50), createdAt datetime, deletedAt datetime);
+
+CREATE TABLE EmployeesFingerPrint (idEmployeesFingerPrint nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idFingerPrint nvarchar(50), createdAt datetime, deletedAt datetime);
+
+CREATE TABLE EmployeesFace (idEmployeesFace nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idFace nvarchar(50), createdAt datetime, deletedAt datetime);
+
+CREATE TABLE EmployeesFaceVisibleLight (idEmployees nvarchar(50), deletedAt datetime);
+
+CREATE TABLE EmployeesBioPhoto (idEmployees nvarchar(50), deletedAt datetime);
+
+CREATE TABLE Palm (idEmployees nvarchar(50), deletedAt datetime);
+
+-- (end of: Movements, devices, constructions, zones, tasks, statistics)
+
+
+-- ==================== Absences, vacations, reasons, contingents, approvals, tracking, alerts, mailbox, audit ====================
 
 CREATE TABLE Reasons (idReasons nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), backColor nvarchar(50), textColor nvarchar(50),
     countAbsenteeism bit, discountFromExpectedHours bit, countToEffectiveHours bit, discountFromCompensatoryBreak bit, isExported bit,
@@ -45,40 +103,11 @@ CREATE TABLE TrackingRequests (idTrackingRequests nvarchar(50) NOT NULL PRIMARY 
     idEmployeesRequest nvarchar(50), idEmployeesWhoMadeTheRequest nvarchar(50), dateRequest datetime, approvedRejected nvarchar(50),
     idEmployeesApprovedRejected nvarchar(50), dateApprovedRejected datetime, deleted nvarchar(50), idEmployeesDeleted nvarchar(50), dateDeleted datetime);
 
-CREATE TABLE Moviments (idMoviments nvarchar(50) NOT NULL PRIMARY KEY, date datetime, justification nvarchar(1000));
+CREATE TABLE EmployeeSuperior (idEmployees nvarchar(50), idEmployeesSuperior nvarchar(50), level int, typeOfLevel nvarchar(50), deletedAt datetime);
 
-CREATE TABLE Visitors (idVisitors nvarchar(50) NOT NULL PRIMARY KEY, number int, name nvarchar(200), email nvarchar(200), phone nvarchar(50), cellphone nvarchar(50));
+-- (end of: Absences, vacations, reasons, contingents, approvals, tracking, alerts, mailbox, audit)
 
-CREATE TABLE VisitorsNotification (idVisitorsNotification nvarchar(50) NOT NULL PRIMARY KEY, idVisitors nvarchar(50), idEmployees nvarchar(50),
-    notify bit, dateNotify datetime, updatedAt datetime);
 
-CREATE TABLE TeleworkPictures (idTeleworkPictures nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), date datetime, imageName nvarchar(300),
-    imageBytes image, type int, idMoviments nvarchar(50), createdAt datetime, deletedAt datetime);
+-- ==================== Settings ====================
 
-CREATE TABLE Zones (idZones nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), deletedAt datetime);
-
-CREATE TABLE EmployeesZones (idEmployeesZones nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idZones nvarchar(50), createdAt datetime, deletedAt datetime);
-
-CREATE TABLE TaskManagement (idTaskManagement nvarchar(50) NOT NULL PRIMARY KEY, code nvarchar(50), name nvarchar(200));
-
-CREATE TABLE EmployeesTaskManagement (idEmployeesTaskManagement nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idTaskManagement nvarchar(50),
-    createdAt datetime, deletedAt datetime);
-
-CREATE TABLE EmployeesRfidCards (idEmployeesRfidCards nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idRfidCards nvarchar(50), createdAt datetime, deletedAt datetime);
-CREATE TABLE EmployeesFingerPrint (idEmployeesFingerPrint nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idFingerPrint nvarchar(50), createdAt datetime, deletedAt datetime);
-CREATE TABLE EmployeesFace (idEmployeesFace nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idFace nvarchar(50), createdAt datetime, deletedAt datetime);
-CREATE TABLE EmployeesFaceVisibleLight (idEmployees nvarchar(50), deletedAt datetime);
-CREATE TABLE EmployeesBioPhoto (idEmployees nvarchar(50), deletedAt datetime);
-CREATE TABLE Palm (idEmployees nvarchar(50), deletedAt datetime);
-
-CREATE TABLE WorkResume (idWorkResume nvarchar(50) NOT NULL PRIMARY KEY, idEmployee nvarchar(50), idWorkInformation nvarchar(50), date datetime,
-    day int, month int, year int, expectedBreakHours datetime, breakHours datetime, absenceHours int, absenceMinutes int, removeBreakHour bit,
-    closed bit, closedToEmployees bit, deletedAt datetime);
-
-CREATE TABLE WorkResumeExtraHours (idWorkResumeExtraHours nvarchar(50) NOT NULL PRIMARY KEY, idWorkResume nvarchar(50), extraHours datetime,
-    extraStart datetime, extraEnd datetime, extraHoursApproved bit, compensation bit, fundament nvarchar(1000), validationObs nvarchar(1000), deletedAt datetime);
-
-CREATE TABLE CommandsGRPS (idCommandsGRPS nvarchar(50) NOT NULL PRIMARY KEY, COMMAND nvarchar(4000), STATE int, serialNumber nvarchar(100), createdAt datetime);
-
-CREATE TABLE Commands (idCommands nvarchar(50) NOT NULL PRIMARY KEY, idDevice nvarchar(50), idTypeCommand nvarchar(50), parameters nvarchar(4000),
-    idUser nvarchar(50), description nvarchar(500), state int, createdAt datetime);
+-- (end of: Settings)

@@ -1,0 +1,6 @@
+namespace Data
+{
+    public partial class Schedules : MainObject
+    {
+    }
+}
