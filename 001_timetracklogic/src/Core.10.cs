@@ -10,7 +10,6 @@ namespace time.track.logic
 {
     public partial class Core
     {
-        private readonly Logic _logic;
 
         /// <summary>
         /// Stores or updates an absence one calendar day at a time from startDate to endDate. The

@@ -1,14 +1,13 @@
 using log4net;
 using System;
 using System.Data;
-using time.track.logic.Resources;
+using Localization = time.track.logic.Resources.Localization;
 using time.track.utils;
 
 namespace time.track.logic
 {
     public partial class Core
     {
-        private readonly Logic _logic;
 
         /// <summary>
         /// Returns "" when the request passes, when the reason is unknown, or after a logged error.

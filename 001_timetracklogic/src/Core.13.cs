@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 namespace time.track.logic {
     public partial class Core {
-        private readonly Logic _logic;
 
         public void needToSendAlert(string idEmployee, string idAlertsType, DateTime occurrenceDate, string movimentFailure, string alertLimit, string hoursTotal, string daysTotal, string documentType, string idGeneral, string strApprovedDeleted, string urlPath, string listOfDates, string timetrackPortalURL, string absencesVacationsMovements = "") {
             try {

@@ -9,7 +9,6 @@ namespace time.track.logic
 {
     public partial class Core
     {
-        private readonly Logic _logic;
 
         // Break times is called before "ProcessMovementAndEntrancesExits" because breaks has priority over exits and entries
         public void ProccessTimeAndMovsFromBreaks(string idEmployees, Schedules schedule, ref DataTable dtMoviments, ref TimeSpan tsTotalAbsences, ref DataTable dtAbsencessAdded)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using DataLayer;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace time.track.logic
 {
@@ -14,7 +14,6 @@ namespace time.track.logic
         /// <summary>
         /// Time Track instance
         /// </summary>
-        private readonly Logic _logic;
 
         /// <summary>
         /// Process data related to night work time and extra hours

@@ -11,7 +11,7 @@ using System.Net.Mail;
 using System.Security.Cryptography;
 using time.track.logic.Util;
 using time.track.utils;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace time.track.logic
 {
@@ -19,7 +19,6 @@ namespace time.track.logic
     {
 
 
-        private readonly Logic _logic;
 
         /// <summary>
         /// Check if employee number is a work code, if verifcation step is yes
@@ -225,7 +224,7 @@ namespace time.track.logic
         /// </summary>
         /// <param name="text"></param>
         /// <param name="type"></param>
-        public void AddLogInformation(string text, int type)
+        public void AddLogInformation(string text, int type = 0)
         {
             switch (type)
             {
@@ -277,7 +276,7 @@ namespace time.track.logic
         }
 
         //return true if it is duplicated
-        public bool IsDuplicatedMoviment(DateTime date, String idEmployee, bool checkAll)
+        public bool IsDuplicatedMoviment(DateTime date, String idEmployee, bool checkAll = true)
         {
             if (idEmployee == "0")
             {

@@ -5,10 +5,7 @@ using System.Data;
 using System.Linq;
 using DataLayer;
 using Microsoft.ApplicationBlocks.Data;
-using time.track.utils.Shared;
-using time.track.utils.Constants;
-using static time.track.utils.Constants.Enums;
-using static time.track.utils.Constants.Parameters;
+using static time.track.utils.Shared;
 using static time.track.utils.Shared.SharedUtils;
 using System.Linq.Expressions;
 
@@ -16,7 +13,6 @@ namespace time.track.logic
 {
     public partial class Core
     {
-        private readonly Logic                  _logic;
         private int idCoreSchedulesCount;
 
         #region Class Methods
@@ -446,7 +442,7 @@ namespace time.track.logic
         /// <summary>
         /// Check if there are parameters enabled for start / stop assiduity and automatically close task
         /// </summary>
-        public void CheckMovementsParameters(string idEmployees, string workCode, DateTime date, string idDevices, string latitude, string longitude, Schedules schedule, bool approved)
+        public void CheckMovementsParameters(string idEmployees, string workCode, DateTime date, string idDevices, string latitude, string longitude, Schedules schedule, bool approved = true)
         {
             try
             {

@@ -19,7 +19,6 @@ namespace time.track.logic
         /// <summary>
         /// Class to make operations to the DB.
         /// </summary>
-        private readonly Logic _logic;
 
 
         #endregion Variables

@@ -9,7 +9,6 @@ namespace time.track.logic
 {
     public partial class Core
     {
-        private readonly Logic _logic;
 
         private void RecalcEmployeeData(string idEmployees, DateTime startDate, DateTime endDate, bool closeDays, bool recalcMovements, EmployeesWorkResumeInformation
             employeesWorkResumeInformation,

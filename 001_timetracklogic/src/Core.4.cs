@@ -10,7 +10,6 @@ namespace time.track.logic
     /// </summary>
     public partial class Core
     {
-        private readonly Logic _logic;
 
         /// <summary>
         /// Verifica se é preciso adicionar as horas que passaram à meia-noite para o dia em questão caso o dia do
@@ -705,8 +704,8 @@ namespace time.track.logic
             DateTime dateTimeMov10 = dtList[9];
 
         (var dateTimePause1Break, var dateTimePause1Work, var dateTimePause2Break, var dateTimePause2Work, 
-        var dateTimePause3Break, var dateTimePause3Work, var dateTimePause4Break, var weekConsolidatedDateTime,
-        var dateTimeAux1, var dateTimeAux2, var dateTimeAux3, var dateTimeAux4) = 
+        var dateTimePause3Break, var dateTimePause3Work, var dateTimePause4Break, (var weekConsolidatedDateTime,
+        var dateTimeAux1, var dateTimeAux2, var dateTimeAux3, var dateTimeAux4)) = 
             CalculateDateTimes(tsFullEffectiveWorkHours, tsExpectedWorkHours, isHoliday, schedule, date, employeeParameters, dtAux);
 
 

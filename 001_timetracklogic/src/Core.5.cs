@@ -9,7 +9,6 @@ namespace time.track.logic
 {
     public partial class Core
     {
-        private readonly Logic _logic;
 
         public void SaveWorkResumeExtraHoursDetails(bool haveInfo, string idWorkResume, TimeSpan tsExtraHours, DataRow[] drWorkResumes, Schedules schedule,
                                                     bool isHoliday, DataTable todayMoviments, bool removeBreakHour)

@@ -7,7 +7,6 @@ namespace time.track.logic
 {
     public partial class Core
     {
-        private readonly Logic _logic;
         private void ProcessFixedSchedule(DataTable todayMoviments, DateTime date, DateTime startFixedDate, DateTime stopFixedDate, string idEmployees, Schedules schedule, ref DataTable dtAbsencessAdded, ref TimeSpan tsTotalAbsences)
         {
             if (todayMoviments.Rows.Count == 1)

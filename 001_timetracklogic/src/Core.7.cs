@@ -9,7 +9,6 @@ namespace time.track.logic
     public partial class Core
     {
 
-        readonly Logic _logic;
 
         #region Calculos de faltas e extras
         public void CheckAbsencesAndExtraHoursOnWeekSchedule(string idEmployees, DateTime date, Schedules schedule, DataTable dtEmployee)

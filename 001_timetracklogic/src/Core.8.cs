@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Resources;
 using log4net;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Net.Mail;

@@ -17,7 +17,6 @@ namespace time.track.logic
     public partial class Core
     {
         #region private fields
-        private readonly Logic _logic;
         #endregion
 
         public void AddExtraHoursWeekSchedule(string idEmployee, DateTime date, TimeSpan extraHours, DataTable dtEmployee, string idCountry)

@@ -159,8 +159,8 @@ namespace time.track.logic
             LoadScheduleBreaks(StartOfDay, EndOfDay, false);
         }
 
-        public Schedules(Logic logic, string idEmployee, DateTime date, bool loadDetails, bool loadBreaks,
-            bool ignoreDayBeforeAndAfter, bool isMovement)
+        public Schedules(Logic logic, string idEmployee, DateTime date, bool loadDetails, bool loadBreaks = false,
+            bool ignoreDayBeforeAndAfter = false, bool isMovement = false)
         {
             _logic = logic;
 

@@ -397,7 +397,7 @@ namespace DataLayer
         }
         public string addMoviment(DateTime date, string idEmp, string movimentType, string device, string photo, string idUser,
            string just, string workCode, string latitude, string longitude, bool approved, bool isTimeMoviment, bool isAccessMoviment,
-           bool approvedBySuperior, int insertType, bool manualyClassified, string idZones = "")
+           bool approvedBySuperior = true, int insertType = 0, bool manualyClassified = false, string idZones = "")
         {
             return dbMoviments.addMoviment(date, idEmp, movimentType, device, photo, idUser, just, workCode,
                 latitude, longitude, approved, isTimeMoviment, isAccessMoviment, approvedBySuperior, insertType, manualyClassified, idZones, false);
