@@ -14,10 +14,39 @@ CREATE TABLE Employees (idEmployees nvarchar(50) NOT NULL PRIMARY KEY, number in
     rhEmployeeNumber nvarchar(50), maritalStatus int, removeLunchHour int, removeLunchHourWithoutMoviments int, ignoreHolidays bit,
     ignoreExtraHours bit, differentParameters bit, hoursPackage bit, differentPackageHoursConfigurations bit, typeOfApproval int,
     password nvarchar(100), deviceName nvarchar(100), devicePrivilege int, hasAccess bit, professionalSituation nvarchar(100),
-    numberProfessionalSituation nvarchar(50), updatedAt datetime, deletedAt datetime);
+    numberProfessionalSituation nvarchar(50), joinDate nvarchar(200), publicFunctionJoinDate nvarchar(200), humanResourcesArea nvarchar(100),
+    companyMobilePhone nvarchar(50), differentTypeExtraHours bit, allowAllZones bit, idCountry nvarchar(50), workCity nvarchar(50), deviceNumber int,
+    updatedAt datetime, deletedAt datetime);
 
 CREATE TABLE EmployeesParameters (idEmployeesParameters nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), name nvarchar(100),
     value nvarchar(500), createdAt datetime, deletedAt datetime);
+
+CREATE TABLE EmployeesPackageHours (idEmployeesPackageHours nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), name nvarchar(100),
+    value nvarchar(500), createdAt datetime, deletedAt datetime);
+
+CREATE TABLE EmployeesAutomaticInsOuts (idEmployeesAutomaticInsOuts nvarchar(50) NOT NULL PRIMARY KEY, idEmployee nvarchar(50), beginDate datetime,
+    endDate datetime, lastRun datetime, daysToRepeat nvarchar(20), onlyAddIfHaveMovements bit, accordingToSchedule bit, time nvarchar(20),
+    movimentType nvarchar(50), updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE RfidCards (idRfidCards nvarchar(50) NOT NULL PRIMARY KEY, number int, active bit, deletedAt datetime);
+
+CREATE TABLE HoursPackageResume (idHoursPackageResume nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), date datetime, minutes int,
+    minutesManual int, approved bit, idType nvarchar(50), justified bit, locked bit, createdAt datetime, updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE HoursPackage (idHoursPackage nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), month int, year int, balance int,
+    createdAt datetime, updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE HoursPackageManualAdjustments (idHoursPackageManualAdjustments nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), date datetime,
+    balance int, deletedAt datetime);
+
+CREATE TABLE HoursPackageReasonsConfigurations (idHoursPackageReasonsConfigurations nvarchar(50) NOT NULL PRIMARY KEY, idReasons nvarchar(50),
+    numberMinutes int, deletedAt datetime);
+
+CREATE TABLE HoursPackageRealTime (idHoursPackageRealTime nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idType nvarchar(50), date datetime,
+    minutes int, createdAt datetime, updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE HoursPackageRealTimeResume (idHoursPackageRealTimeResume nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idType nvarchar(50),
+    minutes int, date datetime, createdAt datetime, updatedAt datetime, deletedAt datetime);
 
 -- (end of: Employees, departments, hours bank)
 
