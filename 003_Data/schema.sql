@@ -36,7 +36,20 @@ CREATE TABLE WorkResumeExtraHours (idWorkResumeExtraHours nvarchar(50) NOT NULL 
 
 -- ==================== Movements, devices, constructions, zones, tasks, statistics ====================
 
-CREATE TABLE Moviments (idMoviments nvarchar(50) NOT NULL PRIMARY KEY, date datetime, justification nvarchar(1000));
+CREATE TABLE Moviments (idMoviments nvarchar(50) NOT NULL PRIMARY KEY, date datetime, justification nvarchar(1000), idEmployees nvarchar(50),
+    movimentType nvarchar(50), device nvarchar(50), idUser nvarchar(50), workCode nvarchar(50), latitude nvarchar(50), longitude nvarchar(50),
+    approved bit, approvedBySuperior bit, isTimeMoviment bit, isAccessMoviment bit, insertType int, manualyClassified bit, ignored bit,
+    ignoreToBreakTime bit, idZones nvarchar(50), aprovmentLevel int, createdAt datetime, deletedAt datetime);
+
+CREATE TABLE MovimentsType (idMovimentsType nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200));
+
+CREATE TABLE MovimentsLogs (idMovimentsLogs nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), date datetime, day int, month int, year int,
+    accessMethod int, idDevice nvarchar(50), createdAt datetime);
+
+CREATE TABLE Exceptions (idExceptions nvarchar(50) NOT NULL PRIMARY KEY, date datetime, idEmployees nvarchar(50), idMoviments nvarchar(50),
+    exceptionType nvarchar(50), priority int, description nvarchar(500), trated bit, ignored bit, createdAt datetime, deletedAt datetime);
+
+CREATE TABLE Devices (idDevices nvarchar(50) NOT NULL PRIMARY KEY, exclusiveTaskDevice bit);
 
 CREATE TABLE Zones (idZones nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), deletedAt datetime);
 
