@@ -152,4 +152,11 @@ CREATE TABLE EmployeeSuperior (idEmployees nvarchar(50), idEmployeesSuperior nva
 
 -- ==================== Settings ====================
 
+CREATE TABLE Parameters (idParameters nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), value nvarchar(1000));
+
+CREATE TABLE Holidays (idHolidays nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), day int, month int, year int, fixed bit, halfDay bit,
+    holidayCity nvarchar(50), deletedAt datetime);
+
+CREATE TABLE SystemAuditType (idSystemAuditType nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), resources nvarchar(200));
+
 -- (end of: Settings)

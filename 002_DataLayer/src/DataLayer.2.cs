@@ -10,6 +10,7 @@ namespace DataLayer
         private readonly HoursPackage dbHoursPackage;
         private readonly Devices dbDevices;
         private readonly Constructions dbConstructions;
+        private readonly Settings dbSettings;
 
         public DataLayer(string connectionString)
         {
@@ -19,6 +20,7 @@ namespace DataLayer
             dbHoursPackage = new HoursPackage { ConnectionString = connectionString };
             dbDevices = new Devices { ConnectionString = connectionString };
             dbConstructions = new Constructions { ConnectionString = connectionString };
+            dbSettings = new Settings { ConnectionString = connectionString };
         }
 
         // Whether the database serves several accounts (the cloud); AccountID names the account in the log lines.
