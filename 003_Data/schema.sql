@@ -26,10 +26,69 @@ CREATE TABLE EmployeesParameters (idEmployeesParameters nvarchar(50) NOT NULL PR
 
 CREATE TABLE WorkResume (idWorkResume nvarchar(50) NOT NULL PRIMARY KEY, idEmployee nvarchar(50), idWorkInformation nvarchar(50), date datetime,
     day int, month int, year int, expectedBreakHours datetime, breakHours datetime, absenceHours int, absenceMinutes int, removeBreakHour bit,
-    closed bit, closedToEmployees bit, deletedAt datetime);
+    closed bit, closedToEmployees bit, deletedAt datetime, idSchedule nvarchar(50), onAbsences bit, onVacancies bit, changedSchedule bit, isento bit,
+    expectedWorkHours datetime, efectiveWorkHours datetime, extraHours datetime, comments nvarchar(1000), resumeInfo nvarchar(4000), late bit, fault bit,
+    lateTime datetime, existExceptions bit, extraHoursAproved bit, fundament nvarchar(1000), validationObs nvarchar(1000), fullEfectiveWorkHours datetime,
+    hoursPackageTime datetime, m1 datetime, m2 datetime, m3 datetime, m4 datetime, m5 datetime, m6 datetime, m7 datetime, m8 datetime, m9 datetime,
+    m10 datetime, extraDiurnal datetime, extraStart datetime, extraEnd datetime, extraNight datetime, extraNightStart datetime, extraNightEnd datetime,
+    weeklyComplementaryBreakUntil8h datetime, weeklyComplementaryBreakAfter8h datetime, holidayUntil8h datetime, holidayAfter8h datetime,
+    compensatoryBreak datetime, weeklyRequiredBreakUntil8h datetime, weeklyRequiredBreakAfter8h datetime, meal int, compensatoryBreakSeconds int,
+    isPackageHoursDay bit, hasExceptions bit, extraHoursToDisplay nvarchar(50), textColor nvarchar(50), backColor nvarchar(50),
+    absenceDescription nvarchar(4000), absenceDescriptionDetails nvarchar(4000), absenceDescriptionCode nvarchar(4000), absenceDescriptionOnlyName nvarchar(4000),
+    startOfDay datetime, endOfDay datetime, nightWork datetime, extraHoursManual bit, extraHoursManualValue datetime, hasMovementsToApprove bit,
+    hasAbsencesToApprove bit, hasVacationsToApprove bit, hasHoursPackageToApprove bit, isHoliday bit, driveHour bit);
 
 CREATE TABLE WorkResumeExtraHours (idWorkResumeExtraHours nvarchar(50) NOT NULL PRIMARY KEY, idWorkResume nvarchar(50), extraHours datetime,
     extraStart datetime, extraEnd datetime, extraHoursApproved bit, compensation bit, fundament nvarchar(1000), validationObs nvarchar(1000), deletedAt datetime);
+
+CREATE TABLE ExtraHours (idExtraHours nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), date datetime, quantity float, idTypeExtraHours nvarchar(50),
+    idTypeExtraHoursByCountry nvarchar(50), dateOfProccess datetime, deletedAt datetime);
+
+CREATE TABLE TypeExtraHours (idTypeExtraHours nvarchar(50) NOT NULL PRIMARY KEY, factor float, numberHours int, deletedAt datetime);
+
+CREATE TABLE TypeExtraHoursByCountry (idTypeExtraHoursByCountry nvarchar(50) NOT NULL PRIMARY KEY, idTypeExtraHours nvarchar(50), idCountry nvarchar(50),
+    factor float, numberHours int, deletedAt datetime);
+
+CREATE TABLE EmployeesTypeExtraHours (idEmployeesTypeExtraHours nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idTypeExtraHours nvarchar(50),
+    factor float, numberHours int, deletedAt datetime);
+
+CREATE TABLE Schedules (idSchedules nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), code nvarchar(50), abbreviation nvarchar(20), color nvarchar(50),
+    textColor nvarchar(50), minWorkHours datetime, entryHour datetime, exitHour datetime, startEntryHour datetime, stopEntryHour datetime,
+    startExitHour datetime, stopExitHour datetime, isento bit, weekSchedule bit, ignoreBreakHours bit, minWeekWorkHours datetime, hourToChangeDay datetime,
+    startPreviousDay bit, isentoBreakTime datetime, fixed1 bit, fixedStart1 datetime, fixedStop1 datetime, fixed2 bit, fixedStart2 datetime,
+    fixedStop2 datetime, notDiscountBreakIfWorkLessThan datetime, availableToAllDepartments bit, enabled bit, weeklyComplementaryBreak bit,
+    weeklyRequiredBreak bit, toleranceWeekIsento datetime, monthIsento bit, minMonthWorkHours datetime, toleranceMonthIsento datetime,
+    countAsNightHours bit, deletedAt datetime);
+
+CREATE TABLE Breaks (idBreaks nvarchar(50) NOT NULL PRIMARY KEY, idSchedules nvarchar(50), duration datetime, exitHour datetime, entryHour datetime,
+    startEntryHour datetime, stopEntryHour datetime, startExitHour datetime, stopExitHour datetime, countToRemoveLunchHour bit, proccessTimeAndMovs bit,
+    deletedAt datetime);
+
+CREATE TABLE MonthSchedule (idMonthSchedule nvarchar(50) NOT NULL PRIMARY KEY, idProfile nvarchar(50), year int, month int, deletedAt datetime);
+
+CREATE TABLE MonthScheduleDays (idMonthSchedule nvarchar(50) NOT NULL, day int NOT NULL, idSchedule nvarchar(50), PRIMARY KEY (idMonthSchedule, day));
+
+CREATE TABLE SchedulesChanges (idSchedulesChanges nvarchar(50) NOT NULL PRIMARY KEY, idEmployee nvarchar(50), day int, month int, year int,
+    idScheduleBefore nvarchar(50), idScheduleAfter nvarchar(50), deletedAt datetime);
+
+CREATE TABLE ScheduleSequence (idScheduleSequence nvarchar(50) NOT NULL PRIMARY KEY, code nvarchar(50), name nvarchar(200), numberDays float, enable bit,
+    deletedAt datetime);
+
+CREATE TABLE SSElement (idSSElement nvarchar(50) NOT NULL PRIMARY KEY, idScheduleSequence nvarchar(50), number int, idSchedule nvarchar(50), deletedAt datetime);
+
+CREATE TABLE ScaleServiceSchedules (idScaleServiceSchedules nvarchar(50) NOT NULL PRIMARY KEY, idScaleServices nvarchar(50), idEmployees nvarchar(50),
+    date datetime, idSchedules nvarchar(50), deletedAt datetime);
+
+CREATE TABLE ScaleServiceSkills (idScaleServiceSkills nvarchar(50) NOT NULL PRIMARY KEY, idScaleServices nvarchar(50), skill nvarchar(200), deletedAt datetime);
+
+CREATE TABLE SchoolSchedules (idSchoolSchedules nvarchar(50) NOT NULL PRIMARY KEY, startTime nvarchar(8), endTime nvarchar(8), deletedAt datetime);
+
+CREATE TABLE SchoolSchedulesScales (idSchoolSchedulesScales nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), mondaySchoolSchedules nvarchar(1000),
+    tuesdaySchoolSchedules nvarchar(1000), wednesdaySchoolSchedules nvarchar(1000), thursdaySchoolSchedules nvarchar(1000),
+    fridaySchoolSchedules nvarchar(1000), saturdaySchoolSchedules nvarchar(1000), sundaySchoolSchedules nvarchar(1000), deletedAt datetime);
+
+CREATE TABLE EmployeesSchoolSchedulesScales (idEmployeesSchoolSchedulesScales nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50),
+    idSchoolSchedulesScales nvarchar(50), startDate datetime, endDate datetime, deletedAt datetime);
 
 -- (end of: Schedules and work resume)
 

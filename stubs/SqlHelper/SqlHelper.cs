@@ -393,7 +393,7 @@ namespace Microsoft.ApplicationBlocks.Data
         private static string TranslateUpdateFrom(string sql)
         {
             string mask = Mask(sql);
-            var m = Regex.Match(mask, @"\bUPDATE\s+(\w+)\s+SET\b(.*?)\bFROM\b(.*?)(;|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            var m = Regex.Match(mask, @"\bUPDATE\s+(\w+)\s+SET\b([^;]*?)\bFROM\b(.*?)(;|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (!m.Success || m.Groups[2].Value.Count(c => c == '(') != m.Groups[2].Value.Count(c => c == ')'))
             {
                 return sql;
