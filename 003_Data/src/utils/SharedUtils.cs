@@ -91,9 +91,10 @@ namespace time.track.utils
                 return double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out double number) ? (int)number : defaultValue;
             }
 
+            // An empty value is the minimum date (a duration of 0).
             public static DateTime GetDateTime(object value, bool ignoreSeconds = false)
             {
-                DateTime date = Convert.ToDateTime(value, CultureInfo.InvariantCulture);
+                DateTime date = value == null || value == DBNull.Value ? GetMinimunDate() : Convert.ToDateTime(value, CultureInfo.InvariantCulture);
                 return ignoreSeconds ? IgnoreSeconds(date) : date;
             }
 
