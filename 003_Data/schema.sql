@@ -36,13 +36,14 @@ CREATE TABLE WorkResumeExtraHours (idWorkResumeExtraHours nvarchar(50) NOT NULL 
 
 -- ==================== Movements, devices, constructions, zones, tasks, statistics ====================
 
-CREATE TABLE Moviments (idMoviments nvarchar(50) NOT NULL PRIMARY KEY, date datetime, justification nvarchar(1000));
+CREATE TABLE Moviments (idMoviments nvarchar(50) NOT NULL PRIMARY KEY, date datetime, justification nvarchar(1000), idEmployee nvarchar(50), device nvarchar(50), deletedAt datetime);
 
-CREATE TABLE Zones (idZones nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), deletedAt datetime);
+CREATE TABLE Zones (idZones nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), deletedAt datetime, startHour datetime, endHour datetime, active bit);
 
 CREATE TABLE EmployeesZones (idEmployeesZones nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idZones nvarchar(50), createdAt datetime, deletedAt datetime);
 
-CREATE TABLE TaskManagement (idTaskManagement nvarchar(50) NOT NULL PRIMARY KEY, code nvarchar(50), name nvarchar(200));
+CREATE TABLE TaskManagement (idTaskManagement nvarchar(50) NOT NULL PRIMARY KEY, code nvarchar(50), name nvarchar(200), barcodeNumber nvarchar(50),
+    idCostCenter nvarchar(50), taskManagementIndexType int, taskManagementIndexValue float, createdAt datetime, updatedAt datetime);
 
 CREATE TABLE EmployeesTaskManagement (idEmployeesTaskManagement nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idTaskManagement nvarchar(50),
     createdAt datetime, deletedAt datetime);
@@ -71,6 +72,42 @@ CREATE TABLE EmployeesFaceVisibleLight (idEmployees nvarchar(50), deletedAt date
 CREATE TABLE EmployeesBioPhoto (idEmployees nvarchar(50), deletedAt datetime);
 
 CREATE TABLE Palm (idEmployees nvarchar(50), deletedAt datetime);
+
+CREATE TABLE Devices (idDevices nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), location nvarchar(200), ethernet bit, password nvarchar(100),
+    ipAddress nvarchar(50), port int, portNumber int, baundRate int, type nvarchar(50), enable bit, number int, isGPRS bit, gprsPort int,
+    importFingerPrints bit, timerInterval int, serialNumber nvarchar(100), code nvarchar(50), enrollNumber int, versionFingerPrint int,
+    deviceTimeZone int, communicationLogin nvarchar(100), communicationPassword nvarchar(100), importFaces bit, anvizMode int, supremaMode int,
+    isTimeDevice bit, isAccessDevice bit, isAdms bit, importPalm bit, deleteMovimentsAfterImport bit, idCostCenter nvarchar(50),
+    idDevicesTypeBrand nvarchar(50), idDevicesTypeModel nvarchar(50), allMovsTimeAndAccess bit, valueAddInSummerTime int,
+    timeAndAccessMovementDefinedInDevice bit, exclusiveTaskDevice bit, timezonePushDevices int, fleetActive bit, fleetURL nvarchar(500),
+    fleetUsername nvarchar(100), fleetPassword nvarchar(100), fleetImei nvarchar(50), supremaTimezone int, supremaSyncTime bit,
+    createdAt datetime, updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE UsersDevices (idUsers nvarchar(50), idDevices nvarchar(50), deletedAt datetime);
+
+CREATE TABLE PcMovementsTemp (idPcMovementsTemp nvarchar(50) NOT NULL PRIMARY KEY, hora datetime, movementType int, idDevice nvarchar(50), enrollNumber int,
+    obs nvarchar(1000), activeDirName nvarchar(200), imported bit, createdAt datetime);
+
+CREATE TABLE Constructions (idConstructions nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), active bit, updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE Polygons (idPolygons nvarchar(50) NOT NULL PRIMARY KEY, idZones nvarchar(50), type nvarchar(50), radius nvarchar(50), deletedAt datetime);
+
+CREATE TABLE PolygonsCoordinates (idPolygonsCoordinates nvarchar(50) NOT NULL PRIMARY KEY, idPolygons nvarchar(50), coordinates nvarchar(100), orderNumber int);
+
+CREATE TABLE TaskManagementMoviments (idTaskManagementMoviments nvarchar(50) NOT NULL PRIMARY KEY, cardNumber nvarchar(50), taskNumber nvarchar(50),
+    date datetime, ip nvarchar(50), state int, updatedAt datetime);
+
+CREATE TABLE EmployeesTaskManagementIndex (idEmployeesTaskManagementIndex nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50),
+    idTaskManagement nvarchar(50), taskManagementIndexType int, taskManagementIndexValue float, deletedAt datetime);
+
+CREATE TABLE TaskManagementProduction (idTaskManagementProduction nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), date datetime, average float);
+
+CREATE TABLE TaskManagementEmployeesOrMachinesMovements (idTaskManagementEmployeesOrMachinesMovements nvarchar(50) NOT NULL PRIMARY KEY,
+    idEmployees nvarchar(50), startDate datetime, endDate datetime, running bit, updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE Statistics (idStatistics nvarchar(50) NOT NULL PRIMARY KEY, date datetime, employeesIn nvarchar(4000), employeesLate nvarchar(4000),
+    employeesLateOut nvarchar(4000), employeesOnBreak nvarchar(4000), employeesFaults nvarchar(4000), employeesVacancies nvarchar(4000),
+    employeesAbsences nvarchar(4000), employeesExtraHours nvarchar(4000), connectedDevices nvarchar(4000), employeesOthers nvarchar(4000));
 
 -- (end of: Movements, devices, constructions, zones, tasks, statistics)
 

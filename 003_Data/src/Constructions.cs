@@ -1,6 +1,31 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+
 namespace Data
 {
     public partial class Constructions : MainObject
     {
+        public DataSet GetAllConstructions(bool active)
+        {
+            return GetFromDB("SELECT * FROM Constructions WHERE deletedAt IS NULL AND active = @active ORDER BY name", new SqlParameter("@active", active));
+        }
+
+        public DataSet GetConstructionsName(string name, bool active)
+        {
+            return GetFromDB("SELECT * FROM Constructions WHERE deletedAt IS NULL AND active = @active AND name = @name ORDER BY name",
+                new SqlParameter("@active", active), SqlParams.Value("@name", name));
+        }
+
+        public DataSet GetConstructionsByID(string id)
+        {
+            return GetFromDB("SELECT * FROM Constructions WHERE deletedAt IS NULL AND idConstructions = @id", SqlParams.Value("@id", id));
+        }
+
+        public int closeConstruction(string idConstruction)
+        {
+            return ExecuteNonQuery("UPDATE Constructions SET active = @active, updatedAt = @now WHERE idConstructions = @id AND deletedAt IS NULL",
+                new SqlParameter("@active", false), new SqlParameter("@now", DateTime.Now), SqlParams.Value("@id", idConstruction));
+        }
     }
 }
