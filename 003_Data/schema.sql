@@ -105,7 +105,7 @@ CREATE TABLE TaskManagementProduction (idTaskManagementProduction nvarchar(50) N
 CREATE TABLE TaskManagementEmployeesOrMachinesMovements (idTaskManagementEmployeesOrMachinesMovements nvarchar(50) NOT NULL PRIMARY KEY,
     idEmployees nvarchar(50), startDate datetime, endDate datetime, running bit, updatedAt datetime, deletedAt datetime);
 
-CREATE TABLE Statistics (idStatistics nvarchar(50) NOT NULL PRIMARY KEY, date datetime, employeesIn nvarchar(4000), employeesLate nvarchar(4000),
+CREATE TABLE [Statistics] (idStatistics nvarchar(50) NOT NULL PRIMARY KEY, date datetime, employeesIn nvarchar(4000), employeesLate nvarchar(4000),
     employeesLateOut nvarchar(4000), employeesOnBreak nvarchar(4000), employeesFaults nvarchar(4000), employeesVacancies nvarchar(4000),
     employeesAbsences nvarchar(4000), employeesExtraHours nvarchar(4000), connectedDevices nvarchar(4000), employeesOthers nvarchar(4000));
 

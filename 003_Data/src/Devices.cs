@@ -39,16 +39,16 @@ namespace Data
                 fleetURL, fleetUsername, fleetPassword, fleetImei, supremaTimezone, supremaSyncTime));
         }
 
-        // The id and now, then the values in the order of DeviceColumns.
+        // @name ... in the order of DeviceColumns, then @idDevices and @now.
         private static SqlParameter[] DeviceParameters(string idDevices, params object[] values)
         {
             return DeviceColumns.Select((c, i) => SqlParams.Value("@" + c, values[i]))
-                .Append(new SqlParameter("@idDevices", idDevices)).Append(new SqlParameter("@now", DateTime.Now)).ToArray();
+                .Append(SqlParams.Value("@idDevices", idDevices)).Append(new SqlParameter("@now", DateTime.Now)).ToArray();
         }
 
         public int delDevices(string idDevice)
         {
-            return ExecuteNonQuery("UPDATE Devices SET deletedAt = @now WHERE idDevices = @id AND deletedAt IS NULL", new SqlParameter("@now", DateTime.Now), new SqlParameter("@id", idDevice));
+            return ExecuteNonQuery("UPDATE Devices SET deletedAt = @now WHERE idDevices = @id AND deletedAt IS NULL", new SqlParameter("@now", DateTime.Now), SqlParams.Value("@id", idDevice));
         }
 
         public DataSet GetAllDevices()
@@ -59,17 +59,17 @@ namespace Data
         public DataSet GetDevicesByUser(string idUser)
         {
             return GetFromDB("SELECT d.* FROM Devices d INNER JOIN UsersDevices ud ON ud.idDevices = d.idDevices WHERE d.deletedAt IS NULL AND ud.deletedAt IS NULL AND ud.idUsers = @idUser ORDER BY d.name",
-                new SqlParameter("@idUser", idUser));
+                SqlParams.Value("@idUser", idUser));
         }
 
         public DataSet getDevicesById(string idDevices)
         {
-            return GetFromDB("SELECT * FROM Devices WHERE idDevices = @id AND deletedAt IS NULL", new SqlParameter("@id", idDevices));
+            return GetFromDB("SELECT * FROM Devices WHERE idDevices = @id AND deletedAt IS NULL", SqlParams.Value("@id", idDevices));
         }
 
         public DataSet GetDeviceByIp(string ip)
         {
-            return GetFromDB("SELECT idDevices, idCostCenter FROM Devices WHERE ipAddress = @ip AND deletedAt IS NULL", new SqlParameter("@ip", ip));
+            return GetFromDB("SELECT idDevices, idCostCenter FROM Devices WHERE ipAddress = @ip AND deletedAt IS NULL", SqlParams.Value("@ip", ip));
         }
 
         public string GetIdDeviceByCode(string pcId)
@@ -98,7 +98,7 @@ namespace Data
         public DataSet GetDeviceMovementsLocation(string idEmployee, DateTime start, DateTime end)
         {
             return GetFromDB("SELECT m.date, d.location FROM Moviments m INNER JOIN Devices d ON d.idDevices = m.device WHERE m.deletedAt IS NULL AND m.idEmployee = @id AND m.date BETWEEN @start AND @end ORDER BY m.date",
-                new SqlParameter("@id", idEmployee), new SqlParameter("@start", start), new SqlParameter("@end", end));
+                SqlParams.Value("@id", idEmployee), new SqlParameter("@start", start), new SqlParameter("@end", end));
         }
 
         public int AddPcMovimentLog(DateTime hora, int movementType, string idDevice, int enrollNumber, string obs, string activeDirName)
@@ -111,12 +111,12 @@ namespace Data
         // The device's PC movements not imported yet, in the order they were made.
         public DataSet GetPcMovementsLogs(string idDevice)
         {
-            return GetFromDB("SELECT * FROM PcMovementsTemp WHERE idDevice = @idDevice AND imported = @imported ORDER BY hora", new SqlParameter("@idDevice", idDevice), new SqlParameter("@imported", false));
+            return GetFromDB("SELECT * FROM PcMovementsTemp WHERE idDevice = @idDevice AND imported = @imported ORDER BY hora", SqlParams.Value("@idDevice", idDevice), new SqlParameter("@imported", false));
         }
 
         public int SetImportedPcMov(string idPcMovementsTemp)
         {
-            return ExecuteNonQuery("UPDATE PcMovementsTemp SET imported = @imported WHERE idPcMovementsTemp = @id", new SqlParameter("@imported", true), new SqlParameter("@id", idPcMovementsTemp));
+            return ExecuteNonQuery("UPDATE PcMovementsTemp SET imported = @imported WHERE idPcMovementsTemp = @id", new SqlParameter("@imported", true), SqlParams.Value("@id", idPcMovementsTemp));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Data
 
         public DataSet GetStatisticsFromDate(DateTime date)
         {
-            return GetFromDB("SELECT idStatistics, date, " + Columns + " FROM Statistics WHERE date >= @start AND date < @end",
+            return GetFromDB("SELECT idStatistics, date, " + Columns + " FROM [Statistics] WHERE date >= @start AND date < @end",
                 new SqlParameter("@start", date.Date), new SqlParameter("@end", date.Date.AddDays(1)));
         }
 
@@ -19,7 +19,7 @@ namespace Data
             string employeesVacancies, string employeesAbsences, string employeesExtraHours, string connectedDevices, string employeesOthers)
         {
             string idStatistics = Guid.NewGuid().ToString();
-            int result = ExecuteNonQuery("INSERT INTO Statistics (idStatistics, date, " + Columns + ") VALUES (@id, @date, @employeesIn, @employeesLate, @employeesLateOut, @employeesOnBreak, @employeesFaults, @employeesVacancies, @employeesAbsences, @employeesExtraHours, @connectedDevices, @employeesOthers)",
+            int result = ExecuteNonQuery("INSERT INTO [Statistics] (idStatistics, date, " + Columns + ") VALUES (@id, @date, @employeesIn, @employeesLate, @employeesLateOut, @employeesOnBreak, @employeesFaults, @employeesVacancies, @employeesAbsences, @employeesExtraHours, @connectedDevices, @employeesOthers)",
                 Parameters(idStatistics, date, employeesIn, employeesLate, employeesLateOut, employeesOnBreak, employeesFaults, employeesVacancies, employeesAbsences, employeesExtraHours, connectedDevices, employeesOthers));
             return result < 0 ? "-1" : idStatistics;
         }
@@ -27,7 +27,7 @@ namespace Data
         public int changeStatistics(string idStatistics, DateTime date, string employeesIn, string employeesLate, string employeesLateOut, string employeesOnBreak, string employeesFaults,
             string employeesVacancies, string employeesAbsences, string employeesExtraHours, string connectedDevices, string employeesOthers)
         {
-            return ExecuteNonQuery("UPDATE Statistics SET date = @date, employeesIn = @employeesIn, employeesLate = @employeesLate, employeesLateOut = @employeesLateOut, employeesOnBreak = @employeesOnBreak, employeesFaults = @employeesFaults, employeesVacancies = @employeesVacancies, employeesAbsences = @employeesAbsences, employeesExtraHours = @employeesExtraHours, connectedDevices = @connectedDevices, employeesOthers = @employeesOthers WHERE idStatistics = @id",
+            return ExecuteNonQuery("UPDATE [Statistics] SET date = @date, employeesIn = @employeesIn, employeesLate = @employeesLate, employeesLateOut = @employeesLateOut, employeesOnBreak = @employeesOnBreak, employeesFaults = @employeesFaults, employeesVacancies = @employeesVacancies, employeesAbsences = @employeesAbsences, employeesExtraHours = @employeesExtraHours, connectedDevices = @connectedDevices, employeesOthers = @employeesOthers WHERE idStatistics = @id",
                 Parameters(idStatistics, date, employeesIn, employeesLate, employeesLateOut, employeesOnBreak, employeesFaults, employeesVacancies, employeesAbsences, employeesExtraHours, connectedDevices, employeesOthers));
         }
 
