@@ -14,7 +14,7 @@ CREATE TABLE Employees (idEmployees nvarchar(50) NOT NULL PRIMARY KEY, number in
     rhEmployeeNumber nvarchar(50), maritalStatus int, removeLunchHour int, removeLunchHourWithoutMoviments int, ignoreHolidays bit,
     ignoreExtraHours bit, differentParameters bit, hoursPackage bit, differentPackageHoursConfigurations bit, typeOfApproval int,
     password nvarchar(100), deviceName nvarchar(100), devicePrivilege int, hasAccess bit, professionalSituation nvarchar(100),
-    numberProfessionalSituation nvarchar(50), updatedAt datetime, deletedAt datetime);
+    numberProfessionalSituation nvarchar(50), updatedAt datetime, deletedAt datetime, companyMobilePhone nvarchar(50));
 
 CREATE TABLE EmployeesParameters (idEmployeesParameters nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), name nvarchar(100),
     value nvarchar(500), createdAt datetime, deletedAt datetime);
@@ -81,10 +81,14 @@ CREATE TABLE Reasons (idReasons nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar
     countAbsenteeism bit, discountFromExpectedHours bit, countToEffectiveHours bit, discountFromCompensatoryBreak bit, isExported bit,
     backColorYellowExportGerhup bit, differentColorsWhenMovements bit, backColorWhenMovements nvarchar(50), textColorWhenMovements nvarchar(50),
     alertsWhenMovements bit, abbreviation nvarchar(20), mandatoryAddJustificationDocument bit, absenceTimeIsAddedToTheEffectiveHoursColumn bit,
-    addAbsencesOnHolidaysIfHaveSchedule bit, countAsDayOff bit, deletedAt datetime);
+    addAbsencesOnHolidaysIfHaveSchedule bit, countAsDayOff bit, code nvarchar(50), adjustFixedPeriod bit, separateFixedPeriod bit,
+    discountFromVacations bit, discountFromVacationsNextYear bit, minDuration int, maxDuration int, minDurationMinutes int, maxDurationMinutes int,
+    deleteVacationDay bit, needContingent bit, addToEffectiveHours bit, discountFromPackageHours bit, allSuperiorLevels bit,
+    customApprovalLevels nvarchar(100), numberOfApprovalsRequired int, deletedAt datetime);
 
 CREATE TABLE Absences (idAbsences nvarchar(50) NOT NULL PRIMARY KEY, startDate datetime, endDate datetime, numberDays float, reason nvarchar(50),
-    comments nvarchar(1000), justify nvarchar(1000), hours int, minutes int, approved bit, approvedBySuperior bit, updatedAt datetime, deletedAt datetime);
+    comments nvarchar(1000), justify nvarchar(1000), hours int, minutes int, approved bit, approvedBySuperior bit, justificationPath nvarchar(500),
+    updatedAt datetime, deletedAt datetime);
 
 CREATE TABLE EmployeeAbsences (idEmployee nvarchar(50), idAbsences nvarchar(50), deletedAt datetime);
 
@@ -94,16 +98,49 @@ CREATE TABLE Vacations (idVacations nvarchar(50) NOT NULL PRIMARY KEY, startDate
 CREATE TABLE EmployeeVacations (idEmployees nvarchar(50), idVacations nvarchar(50), deletedAt datetime);
 
 CREATE TABLE VacationsResume (idVacationsResume nvarchar(50) NOT NULL PRIMARY KEY, idEmployee nvarchar(50), year int, total float, used float,
-    older float, manualyClassified bit, olderApproved bit, updatedAt datetime, deletedAt datetime);
+    older float, manualyClassified bit, olderApproved bit, code nvarchar(50), notes nvarchar(1000), updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE VacationsConfiguration (idVacationsConfiguration nvarchar(50) NOT NULL PRIMARY KEY, firstYear int, lastYear int, numberDaysToAdd int,
+    twoDayForEachMonthOfWork bit, oneDayForEachMonthOfWork bit, deletedAt datetime);
 
 CREATE TABLE EmployeesNotAllowVacations (idEmployeesNotAllowVacations nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), startDate datetime,
     endDate datetime, createdAt datetime, deletedAt datetime);
 
 CREATE TABLE TrackingRequests (idTrackingRequests nvarchar(50) NOT NULL PRIMARY KEY, typeOfTracking nvarchar(50), idGeneral nvarchar(50),
     idEmployeesRequest nvarchar(50), idEmployeesWhoMadeTheRequest nvarchar(50), dateRequest datetime, approvedRejected nvarchar(50),
-    idEmployeesApprovedRejected nvarchar(50), dateApprovedRejected datetime, deleted nvarchar(50), idEmployeesDeleted nvarchar(50), dateDeleted datetime);
+    idEmployeesApprovedRejected nvarchar(1000), dateApprovedRejected datetime, deleted nvarchar(50), idEmployeesDeleted nvarchar(1000), dateDeleted datetime);
 
 CREATE TABLE EmployeeSuperior (idEmployees nvarchar(50), idEmployeesSuperior nvarchar(50), level int, typeOfLevel nvarchar(50), deletedAt datetime);
+
+CREATE TABLE Contingent (idContingent nvarchar(50) NOT NULL PRIMARY KEY, calcValues int, fixedValue float, period int, daysOrHours int, deletedAt datetime);
+
+CREATE TABLE ReasonsContingent (idReasonsContingent nvarchar(50) NOT NULL PRIMARY KEY, idReasons nvarchar(50), idContingent nvarchar(50), deletedAt datetime);
+
+CREATE TABLE EmployeesContingent (idEmployeesContingent nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idContingent nvarchar(50),
+    startDate datetime, endDate datetime, deletedAt datetime);
+
+CREATE TABLE EmployeesContingentValues (idEmployeesContingentValues nvarchar(50) NOT NULL PRIMARY KEY, idEmployeesContingent nvarchar(50),
+    idEmployees nvarchar(50), idContingent nvarchar(50), startDate datetime, endDate datetime, balanceDays int, balanceHours float, usedDays float,
+    usedHours float, updatedAt datetime, deletedAt datetime);
+
+CREATE TABLE Approvals (idApprovals nvarchar(50) NOT NULL PRIMARY KEY, typeOfApproval nvarchar(50), idGeneral nvarchar(50),
+    idEmployeesWhoApproved nvarchar(1000), numberOfApprovals int, levelOfApproval int, approved bit, updatedAt datetime);
+
+CREATE TABLE EmployeesAlerts (idEmployeesAlerts nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idAlertsType nvarchar(50),
+    sendToEmployees bit, sendToEmployeesSMS bit, sendToSuperior bit, sendToSuperiorSMS bit, sendToSpecificEmail nvarchar(1000),
+    sendToSpecificSMS nvarchar(1000), employeesSubjectTemplate nvarchar(500), employeesBodyTemplate nvarchar(4000), superiorSubjectTemplate nvarchar(500),
+    superiorBodyTemplate nvarchar(4000), mergeEmailsIntoOne bit, deletedAt datetime);
+
+CREATE TABLE AlertsEmail (idAlertsEmail nvarchar(50) NOT NULL PRIMARY KEY, idEmployeesAlerts nvarchar(50), emailTo nvarchar(1000), subject nvarchar(500),
+    body nvarchar(4000), mergeEmailsIntoOne bit, createdAt datetime);
+
+CREATE TABLE AlertsSMS (idAlertsSMS nvarchar(50) NOT NULL PRIMARY KEY, idEmployeesAlerts nvarchar(50), phone nvarchar(50), message nvarchar(4000), createdAt datetime);
+
+CREATE TABLE MailBox (idMailBox nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idAlertsType nvarchar(50), occurrenceDate datetime,
+    message nvarchar(4000), toSuperiors bit, createdAt datetime);
+
+CREATE TABLE SystemAudit (idSystemAudit nvarchar(50) NOT NULL PRIMARY KEY, idUser nvarchar(50), idSystemAuditType nvarchar(50), date datetime,
+    descriptionPT nvarchar(1000), descriptionEN nvarchar(1000), descriptionFR nvarchar(1000), descriptionES nvarchar(1000), app nvarchar(100));
 
 -- (end of: Absences, vacations, reasons, contingents, approvals, tracking, alerts, mailbox, audit)
 
