@@ -28,7 +28,7 @@ Insert("Employees", "idEmployees", employee, "number", 12, "name", "Ana", "idDep
     "typeOfApproval", 0, "removeLunchHour", 0, "removeLunchHourWithoutMoviments", 0, "ignoreHolidays", false, "ignoreExtraHours", false,
     "differentParameters", false, "hoursPackage", false, "differentPackageHoursConfigurations", false, "differentTypeExtraHours", false, "allowAllZones", true);
 Insert("Schedules", "idSchedules", schedule, "name", "09:00-18:00", "minWorkHours", Time(8), "entryHour", Time(9), "exitHour", Time(18),
-    "startEntryHour", Time(0, 30), "stopEntryHour", Time(0, 15), "startExitHour", Time(0, 30), "stopExitHour", Time(0, 30), "isento", false, "enabled", true);
+    "startEntryHour", Time(0, 30), "stopEntryHour", Time(0, 15), "startExitHour", Time(0, 30), "stopExitHour", Time(0, 30), "hourToChangeDay", Time(0), "startPreviousDay", false, "isento", false, "enabled", true);
 Insert("Breaks", "idBreaks", "break-1", "idSchedules", schedule, "duration", Time(1), "entryHour", Time(13), "exitHour", Time(14),
     "startEntryHour", Time(0, 30), "stopEntryHour", Time(0, 30), "startExitHour", Time(0, 30), "stopExitHour", Time(0, 30));
 Insert("MonthSchedule", "idMonthSchedule", "month-1", "idProfile", profile, "year", day.Year, "month", day.Month);
