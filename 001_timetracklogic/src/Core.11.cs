@@ -56,7 +56,7 @@ namespace time.track.logic
                         finalDate = finalDate.AddSeconds(59);
 
                         // identifica a ultima data a processar
-                        while (processarDia < auxStartDate.AddDays(-1))
+                        while (processarDia < auxStartDate)
                         {
                             // When lastRun is older than the configuration, the first day to
                             // process moves up towards beginDate. Each step keeps the 23:59:59

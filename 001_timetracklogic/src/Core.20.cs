@@ -469,8 +469,8 @@ namespace time.track.logic
                 {
                     // Both times sit on 0001-01-01 without seconds, so only the time of day
                     // counts. Entry 09:00, exit 18:00 and breaks of 01:00 and 00:15 give 07:45. An
-                    // exit earlier than the entry gives a negative duration.
-                    duration = eh - enh;
+                    // exit earlier than the entry is on the next day (a night shift).
+                    duration = (eh < enh ? eh.AddDays(1) : eh) - enh;
                     for (int j = 0; j < breaks.Rows.Count; j++)
                     {
                         // [CLOUD VERSION] If overlaps with next day the duration exceeds a day (DateTime conversion overlaps)
