@@ -205,7 +205,7 @@ namespace time.track.logic
                     verifyDate = Convert.ToDateTime(workResumeDataRowToUse[0]["date"].ToString());
                 }
 
-                var isHolidayFromWorkResume = GetHolidayFromWorkResume(workResumeDataRowToUse != null && workResumeDataRowToUse.Length > 0 ? workResumeDataRowToUse[0] : null, startDate.Date, idEmployee);
+                var isHolidayFromWorkResume = GetHolidayFromWorkResume(workResumeDataRowToUse != null && workResumeDataRowToUse.Length > 0 ? workResumeDataRowToUse[0] : null, verifyDate.Date, idEmployee);
                 var s = new Schedules(_logic, idEmployee, verifyDate, true, false, false, false);
 
                 //verificar se afecta o dia seguinte tambem
