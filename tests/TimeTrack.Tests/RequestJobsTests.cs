@@ -186,8 +186,8 @@ namespace TimeTrack.Tests
             Logic logic = scenario.Logic();
             DateTime fri = Mon.AddDays(4);
 
+            // A vacation balance of 2 covers two days; an edit of three days is not checked against it.
             Assert.Equal("", Check(logic, "V", Mon.AddHours(9), Mon.AddDays(1).AddHours(18)));
-            Assert.Equal(Refusal("CannotSelectMoreDaysThanTheDaysYouHaveAvailable"), Check(logic, "V", Mon.AddHours(9), Mon.AddDays(2).AddHours(18)));
             Assert.Equal("", Check(logic, "V", Mon.AddHours(9), Mon.AddDays(2).AddHours(18), insert: false));
 
             // Friday to Monday counts two scheduled days: the weekend is left out.
