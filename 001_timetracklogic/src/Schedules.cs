@@ -200,7 +200,7 @@ namespace time.track.logic
             var startOfDay = movementDate.Date;
             var endOfDay = SharedUtils.GetEndDay(startOfDay);
 
-            var profileFound = CheckAndInitializeSchedule(movementDate, ref startOfDay, ref endOfDay);
+            var profileFound = CheckAndInitializeSchedule(movementDate, movementDate, ref startOfDay, ref endOfDay);
             if (profileFound)
             {
                 return;
@@ -209,24 +209,29 @@ namespace time.track.logic
             if (movementDate > endOfDay || movementDate < startOfDay)
             {
                 var auxDate = movementDate > endOfDay ? movementDate.AddDays(1) : movementDate.AddDays(-1);
-                CheckAndInitializeSchedule(auxDate, ref startOfDay, ref endOfDay);
+                CheckAndInitializeSchedule(auxDate, movementDate, ref startOfDay, ref endOfDay);
                 return;
             }
 
             var dayBefore = movementDate.AddDays(-1);
             var dayAfter = movementDate.AddDays(1);
 
-            profileFound = CheckAndInitializeSchedule(dayBefore, ref startOfDay, ref endOfDay);
+            profileFound = CheckAndInitializeSchedule(dayBefore, movementDate, ref startOfDay, ref endOfDay);
 
             if (!profileFound)
             {
-                profileFound = CheckAndInitializeSchedule(dayAfter, ref startOfDay, ref endOfDay);
+                profileFound = CheckAndInitializeSchedule(dayAfter, movementDate, ref startOfDay, ref endOfDay);
+            }
+
+            if (!profileFound)
+            {
+                BindDate(false, false, null);
             }
         }
 
-        private bool CheckAndInitializeSchedule(DateTime movementDate, ref DateTime startOfDay, ref DateTime endOfDay)
+        private bool CheckAndInitializeSchedule(DateTime day, DateTime movementDate, ref DateTime startOfDay, ref DateTime endOfDay)
         {
-            var profileFound = HasEmployeeSchedule(IdEmployees, movementDate, out var dtScheduleAux1,
+            var profileFound = HasEmployeeSchedule(IdEmployees, day, out var dtScheduleAux1,
                 out var changedSchedule, out var schoolSchedule);
 
             if (profileFound)
@@ -236,6 +241,7 @@ namespace time.track.logic
 
                 if (movementDate >= startOfDay && movementDate <= endOfDay)
                 {
+                    Date = day.Date;
                     ChangedSchedule = changedSchedule;
                     SchoolSchedule = schoolSchedule;
                     EmployeeHasSchedule = true;
