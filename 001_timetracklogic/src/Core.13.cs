@@ -102,7 +102,7 @@ namespace time.track.logic {
                                                     }
                                                     if (needToContainLevel != "") {
                                                         if (typeOfLevel.Contains(needToContainLevel)) {
-                                                            sendAlert = false;
+                                                            sendAlert = true;
                                                         } else {
                                                             sendAlert = false;
                                                         }
