@@ -94,7 +94,7 @@ namespace TimeTrack.Tests
             // S1 approved at level 1; S2 (absences) and S4 (all types) are at level 2; S3 is at level 2 for vacations only.
             foreach (var (id, level, typeOfLevel) in new[] { ("S1", 1, "0"), ("S2", 2, "0"), ("S3", 2, "1"), ("S4", 2, "012") })
             {
-                scenario.AddEmployee(id, 20 + level, id, LogicScenario.Profile);
+                scenario.AddEmployee(id, 20 + id[1] - '0', id, LogicScenario.Profile);
                 scenario.Db.Exec("UPDATE Employees SET companyEmail = @p0, companyMobilePhone = @p1 WHERE idEmployees = @p2", id.ToLower() + "@x.pt", "91000000" + id[1], id);
                 scenario.Db.Insert("EmployeeSuperior", "idEmployees", LogicScenario.Employee, "idEmployeesSuperior", id, "level", level, "typeOfLevel", typeOfLevel);
             }
