@@ -699,7 +699,7 @@ namespace time.track.logic
 
                 _logic.DbMethods.DeleteExtraHoursFromEmployeeOnPeriod(listIdEmployees, startDate, endDate);
                 _logic.DbMethods.DeleteExceptions(listIdEmployees, startDate, endDate);
-                _logic.DbMethods.DeleteAllEmployeesSystemFaults(listIdEmployees, startDate, endDate);
+                _logic.DbMethods.DeleteAllEmployeesSystemFaults(listIdEmployees, startDate, SharedUtils.GetEndDay(endDate));
 
                 List<EmployeesWorkResumeInformation> list = BuildEmployeesDataToWorkResume(listIdEmployees, startDate, endDate, searchStartDate, searchEndDate);
 

@@ -684,9 +684,6 @@ namespace time.track.logic
                 }
             }
 
-            // Check every schedule day to see if a movement was added out of the employee schedule/shift
-            CheckAbsencesAndExtraHoursOnWeekSchedule(idEmployees, date, schedule, dtEmployee);
-
             // Handle night work. Calculates the hours between the night start and the night ends and adds an extra (time extra)
             var haveNightWork = HandleNightWork(date, employeeParameters, schedule, idEmployees, extraHoursIsCredit, extraHoursCredDeb, todayMoviments, tsFullEffectiveWorkHours, isHoliday);
 
@@ -854,6 +851,9 @@ namespace time.track.logic
                 else
                     hasRecordSaved = _logic.DbMethods.delWorkResume(idWorkResume);
             }
+
+            // Check every schedule day to see if a movement was added out of the employee schedule/shift
+            CheckAbsencesAndExtraHoursOnWeekSchedule(idEmployees, date, schedule, dtEmployee);
 
             // Saves the worktime extra details if it is configurated to show in work resume and if the work resume is save/change/create too
             SaveWorkResumeExtraHoursDetails(saveRecord, idWorkResume, tsExtraHours, drWorkResumes, schedule, isHoliday, todayMoviments, removeBreakHour);

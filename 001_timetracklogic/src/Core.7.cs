@@ -275,7 +275,7 @@ namespace time.track.logic
                             if (movDate <= schedule.StopEntryHourDate)
                                 return TimeSpan.Zero;
                             else if (movDate > schedule.StopEntryHourDate && dtMovements.Rows.IndexOf(row) == 0)
-                                return GetAbsenceTime(movDate, _logic.Parameters.ToleranceCountToLateEntry ? schedule.EntryHour : schedule.StopEntryHourDate, absencesList, brk);
+                                return GetAbsenceTime(movDate, _logic.Parameters.ToleranceCountToLateEntry ? schedule.EntryHourDate : schedule.StopEntryHourDate, absencesList, brk);
                         }
                     }
                     catch (Exception ex)
