@@ -82,11 +82,11 @@ namespace time.track.logic {
                                 if (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday) {
                                     Schedules scheduleWeekend = new Schedules(_logic, idEmployee, date.DayOfWeek == DayOfWeek.Saturday ? date.AddDays(-1) : date.AddDays(-2), true, true);
                                     if (scheduleWeekend.EmployeeHasSchedule && (scheduleWeekend.MonthIsento || scheduleWeekend.WeekSchedule)) {
-                                        if (schedule.MonthIsento) {
-                                            return ResumePackageHoursMonth(idEmployee, date, schedule, employeeParameters.HoursPackageAutomaticallyApproved, employeeParameters.HourPackageNeedEmployeeJustification, employeeParameters, dtEmployee);
+                                        if (scheduleWeekend.MonthIsento) {
+                                            return ResumePackageHoursMonth(idEmployee, date, scheduleWeekend, employeeParameters.HoursPackageAutomaticallyApproved, employeeParameters.HourPackageNeedEmployeeJustification, employeeParameters, dtEmployee);
                                         }
-                                        else if (schedule.WeekSchedule) {
-                                            return ResumePackageHoursWeek(idEmployee, date, schedule, employeeParameters.HoursPackageAutomaticallyApproved, employeeParameters.HourPackageNeedEmployeeJustification, employeeParameters.HourPackageDayToUse, employeeParameters, dtEmployee);
+                                        else if (scheduleWeekend.WeekSchedule) {
+                                            return ResumePackageHoursWeek(idEmployee, date, scheduleWeekend, employeeParameters.HoursPackageAutomaticallyApproved, employeeParameters.HourPackageNeedEmployeeJustification, employeeParameters.HourPackageDayToUse, employeeParameters, dtEmployee);
                                         }
                                     }
                                 }

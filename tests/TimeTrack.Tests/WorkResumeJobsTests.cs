@@ -242,9 +242,9 @@ namespace TimeTrack.Tests
         private const string WeekSchedule = "8b1c6a10-0000-4000-8000-0000000000a1";
 
         // An exempt week schedule (4 h a day, at least 20 h a week) on the weekdays of the week from monday.
-        private static LogicScenario WeekScenario(DateTime monday)
+        private static LogicScenario WeekScenario(DateTime monday, params (string name, object value)[] settings)
         {
-            var s = Scenario(("AddAbsencesAndExtraHoursInExemptSchedules", 1));
+            var s = Scenario(settings.Append(("AddAbsencesAndExtraHoursInExemptSchedules", 1)).ToArray());
             s.AddSchedule(WeekSchedule, "Week", LogicScenario.Time(9), LogicScenario.Time(18), LogicScenario.Time(4));
             s.Db.Exec("UPDATE Schedules SET weekSchedule = 1, isento = 1, minWeekWorkHours = @p0 WHERE idSchedules = @p1", new DateTime(2001, 1, 1, 20, 0, 0), WeekSchedule);
             s.AssignSchedule(monday, monday.AddDays(6), WeekSchedule);
@@ -295,6 +295,21 @@ namespace TimeTrack.Tests
             Assert.Equal(Compensated, s.Db.Scalar("SELECT reason FROM Absences"));
             Assert.Equal(30, Convert.ToInt32(s.Db.Scalar("SELECT balance FROM HoursPackage WHERE year = 2024 AND month = 3")));
             Assert.Equal(new object[] { "01:30", "00:00" }, Values(Resume(s, Mon), "extraHours", "extraHoursToDisplay"));
+        }
+
+        [Fact]
+        public void J14_AWeekScheduleSettlesItsWeekInTheBankOnSunday()
+        {
+            var s = WeekScenario(Mon, ("UseHourPackage", 1), ("HourPackageDayToUse", "23456"));
+            s.Db.Exec("UPDATE Employees SET hoursPackage = 1");
+            for (int i = 0; i < 5; i++)
+                Punch(s, Mon.AddDays(i), (9, 0, In), (13, 12, Out));
+
+            Recalc(s, Mon, Mon.AddDays(6));
+
+            DataRow week = s.Db.Query("SELECT date, minutes FROM HoursPackageResume WHERE deletedAt IS NULL").Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { Mon.AddDays(7).AddSeconds(-1), 60 }, new[] { week[0], Convert.ToInt32(week[1]) });
+            Assert.Equal(60, Convert.ToInt32(s.Db.Scalar("SELECT balance FROM HoursPackage WHERE year = 2024 AND month = 3")));
         }
 
         [Fact]
