@@ -239,6 +239,28 @@ namespace TimeTrack.Tests
             Assert.Equal(new object[] { "00:25", "02:45" }, new[] { Values(Resume(s, Mon), "extraHours")[0], Values(Resume(s, Mon.AddDays(5)), "extraHours")[0] });
         }
 
+        [Fact]
+        public void J12_HolidayDayOffAndTieredTypesOfTheEmployeesCountry()
+        {
+            var s = Scenario();
+            s.Db.Exec("UPDATE Employees SET idCountry = 'PT'");
+            foreach (string type in new[] { "ba0153ee-e7a4-462d-85c2-6fc198109114", "20bc091b-dfce-43d9-b09d-d45a989ff214", "20bc091b-dfce-43d9-b09d-d45a989ff213",
+                "61ca2efd-80c3-4d0c-b8ad-7a56159e3e0d", "79435897-22bf-496a-a950-08b513743935", "195c9bcd-dd1d-4396-b276-58519eb3b540" })
+                s.Db.Insert("TypeExtraHoursByCountry", "idTypeExtraHoursByCountry", "PT-" + type.Substring(32), "idTypeExtraHours", type, "idCountry", "PT", "factor", 1.5, "numberHours", 0);
+            s.Db.Insert("Holidays", "idHolidays", "H1", "name", "Holiday", "day", 4, "month", 3, "year", 2024, "fixed", false, "halfDay", false, "holidayCity", National);
+            Punch(s, Mon, (9, 0, In), (13, 0, Out));
+            FullDay(s, Mon.AddDays(1), 21, 30);
+            Punch(s, Mon.AddDays(5), (9, 0, In), (12, 30, Out));
+
+            Recalc(s, Mon, Mon.AddDays(5));
+
+            // A holiday's 4 h go to the holiday type and, whole, to the holiday-work type; 3 h 30 on a weekday split over the tiers; a day without a schedule is a day off.
+            Assert.Equal(new[] { "03-04 4 PT-f214", "03-04 4 PT-9114", "03-05 1 PT-b540", "03-05 1.5 PT-3e0d", "03-05 1 PT-3935", "03-09 3.5 PT-f213" },
+                s.Db.Query("SELECT date, quantity, idTypeExtraHoursByCountry FROM ExtraHours WHERE deletedAt IS NULL ORDER BY date, idTypeExtraHours").Rows.Cast<DataRow>()
+                    .Select(r => $"{r[0]:MM-dd} {r[1]} {r[2]}"));
+            Assert.Equal(new object[] { "00:00", "04:00", true }, Values(Resume(s, Mon), "expectedWorkHours", "extraHours", "isHoliday"));
+        }
+
         private const string WeekSchedule = "8b1c6a10-0000-4000-8000-0000000000a1";
 
         // An exempt week schedule (4 h a day, at least 20 h a week) on the weekdays of the week from monday.
