@@ -627,7 +627,7 @@ namespace time.track.logic
                     // Get schedule of first search(a day before the start date, to get the original schedule)
                     Schedules schedules = new Schedules(_logic, employee, row1[0][$"{searchStartDate:yyyy-MM-dd}"].ToString(), searchStartDate, null, dtFlexSchedule.Select($"day = '{searchStartDate.Day}' AND month = '{searchStartDate.Month}' AND year = '{searchStartDate.Year}'").Length > 0);
 
-                    for (DateTime day = startDate; day < endDate; day = day.AddDays(1))
+                    for (DateTime day = startDate; day <= endDate; day = day.AddDays(1))
                     {
                         Schedules schedules2 = new Schedules(_logic, employee, row1[0][$"{day:yyyy-MM-dd}"].ToString(), day, schedules, dtFlexSchedule.Select($"day = '{day.Day}' AND month = '{day.Month}' AND year = '{day.Year}'").Length > 0);
                         listSchedule.Add(schedules2);

@@ -121,6 +121,26 @@ namespace TimeTrack.Tests
         }
 
         [Fact]
+        public void J9_FlexibleChangesAndTheServiceScaleSetTheDaysSchedule()
+        {
+            var s = Scenario();
+            const string Late = "8b1c6a10-0000-4000-8000-0000000000b2";
+            s.AddSchedule(Late, "Late", LogicScenario.Time(14), LogicScenario.Time(22), LogicScenario.Time(8));
+            s.Db.Insert("SchedulesChanges", "idSchedulesChanges", "SC1", "idEmployee", E, "day", 5, "month", 3, "year", 2024, "idScheduleBefore", LogicScenario.Schedule, "idScheduleAfter", Late);
+            s.Db.Insert("ScaleServiceSchedules", "idScaleServiceSchedules", "SS1", "idScaleServices", "S1", "idEmployees", E, "date", Mon.AddDays(5), "idSchedules", Late);
+            Punch(s, Mon.AddDays(1), (14, 0, In), (22, 0, Out));
+            Punch(s, Mon.AddDays(5), (14, 0, In), (22, 0, Out));
+
+            Logic logic = Recalc(s, Mon.AddDays(1), Mon.AddDays(5));
+
+            EmployeesWorkResumeInformation days = logic.Core.BuildEmployeesDataToWorkResume("'" + E + "'", Mon, Mon.AddDays(6), Mon.AddDays(-1), Mon.AddDays(7)).Single();
+            Assert.Equal(new[] { LogicScenario.Schedule, Late, LogicScenario.Schedule, LogicScenario.Schedule, LogicScenario.Schedule, Late, "0c4ee874-5dfc-4f9d-8b8f-be71e65fb8af" }, days.ListSchedules.Select(x => x.IdSchedules));
+            Assert.Equal(new[] { false, true, false }, days.ListSchedules.Take(3).Select(x => x.ChangedSchedule));
+            foreach (DateTime day in new[] { Mon.AddDays(1), Mon.AddDays(5) })
+                Assert.Equal(new object[] { Late, "08:00", "08:00", "00:00", false }, Values(Resume(s, day), "idSchedule", "expectedWorkHours", "efectiveWorkHours", "extraHours", "fault"));
+        }
+
+        [Fact]
         public void J10_ResumeWorkHoursOfANormalDay()
         {
             var s = Scenario();
