@@ -216,6 +216,8 @@ namespace TimeTrack.Tests
             FullDay(s, Mon.AddDays(1), 17);
             FullDay(s, Mon.AddDays(2), 17, 45);
 
+            // The second run changes the work resumes the first one added (the colours go through both).
+            Recalc(s, Mon, Mon.AddDays(3));
             Recalc(s, Mon, Mon.AddDays(3));
 
             Assert.Equal(new[] { "03-04 09:00:00-09:45:00 64696ecc 0h45", "03-05 17:00:00-18:00:00 64696ecc 1h0", "03-07 09:00:00-18:00:00 64696ecc 8h0" }, Absences(s));
