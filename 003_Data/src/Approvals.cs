@@ -11,7 +11,7 @@ namespace Data
         public DataTable GetApprovalsById(string idGeneral)
         {
             return GetFromDBDataTable("SELECT idApprovals, typeOfApproval, idGeneral, idEmployeesWhoApproved, numberOfApprovals, levelOfApproval, approved FROM Approvals "
-                + "WHERE idGeneral IN (" + EmployeeAbsences.ToSqlInList("'" + idGeneral + "'") + ")");
+                + "WHERE idGeneral IN (" + Employees.ToSqlInList("'" + idGeneral + "'") + ")");
         }
 
         public string AddApprovals(string typeOfApproval, string idGeneral, string idEmployeesWhoApproved, int numberOfApprovals, int levelOfApproval, bool approved)

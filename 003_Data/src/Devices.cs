@@ -42,13 +42,13 @@ namespace Data
         // @name ... in the order of DeviceColumns, then @idDevices and @now.
         private static SqlParameter[] DeviceParameters(string idDevices, params object[] values)
         {
-            return DeviceColumns.Select((c, i) => SqlParams.Value("@" + c, values[i]))
-                .Append(SqlParams.Value("@idDevices", idDevices)).Append(new SqlParameter("@now", DateTime.Now)).ToArray();
+            return DeviceColumns.Select((c, i) => Parameter("@" + c, values[i]))
+                .Append(Parameter("@idDevices", idDevices)).Append(new SqlParameter("@now", DateTime.Now)).ToArray();
         }
 
         public int delDevices(string idDevice)
         {
-            return ExecuteNonQuery("UPDATE Devices SET deletedAt = @now WHERE idDevices = @id AND deletedAt IS NULL", new SqlParameter("@now", DateTime.Now), SqlParams.Value("@id", idDevice));
+            return ExecuteNonQuery("UPDATE Devices SET deletedAt = @now WHERE idDevices = @id AND deletedAt IS NULL", new SqlParameter("@now", DateTime.Now), Parameter("@id", idDevice));
         }
 
         public DataSet GetAllDevices()
@@ -59,17 +59,17 @@ namespace Data
         public DataSet GetDevicesByUser(string idUser)
         {
             return GetFromDB("SELECT d.* FROM Devices d INNER JOIN UsersDevices ud ON ud.idDevices = d.idDevices WHERE d.deletedAt IS NULL AND ud.deletedAt IS NULL AND ud.idUsers = @idUser ORDER BY d.name",
-                SqlParams.Value("@idUser", idUser));
+                Parameter("@idUser", idUser));
         }
 
         public DataSet getDevicesById(string idDevices)
         {
-            return GetFromDB("SELECT * FROM Devices WHERE idDevices = @id AND deletedAt IS NULL", SqlParams.Value("@id", idDevices));
+            return GetFromDB("SELECT * FROM Devices WHERE idDevices = @id AND deletedAt IS NULL", Parameter("@id", idDevices));
         }
 
         public DataSet GetDeviceByIp(string ip)
         {
-            return GetFromDB("SELECT idDevices, idCostCenter FROM Devices WHERE ipAddress = @ip AND deletedAt IS NULL", SqlParams.Value("@ip", ip));
+            return GetFromDB("SELECT idDevices, idCostCenter FROM Devices WHERE ipAddress = @ip AND deletedAt IS NULL", Parameter("@ip", ip));
         }
 
         public string GetIdDeviceByCode(string pcId)
@@ -90,7 +90,7 @@ namespace Data
         // The first value of the first row as text: "" when there is no row, null on error.
         private string FirstValue(string sql, object value)
         {
-            DataTable dt = GetFromDBDataTable(sql, SqlParams.Value("@value", value));
+            DataTable dt = GetFromDBDataTable(sql, Parameter("@value", value));
             return dt == null ? null : dt.Rows.Count == 0 ? "" : dt.Rows[0][0].ToString();
         }
 
@@ -98,25 +98,25 @@ namespace Data
         public DataSet GetDeviceMovementsLocation(string idEmployee, DateTime start, DateTime end)
         {
             return GetFromDB("SELECT m.date, d.location FROM Moviments m INNER JOIN Devices d ON d.idDevices = m.device WHERE m.deletedAt IS NULL AND m.idEmployees = @id AND m.date BETWEEN @start AND @end ORDER BY m.date",
-                SqlParams.Value("@id", idEmployee), new SqlParameter("@start", start), new SqlParameter("@end", end));
+                Parameter("@id", idEmployee), new SqlParameter("@start", start), new SqlParameter("@end", end));
         }
 
         public int AddPcMovimentLog(DateTime hora, int movementType, string idDevice, int enrollNumber, string obs, string activeDirName)
         {
             return ExecuteNonQuery("INSERT INTO PcMovementsTemp (idPcMovementsTemp, hora, movementType, idDevice, enrollNumber, obs, activeDirName, imported, createdAt) VALUES (@id, @hora, @movementType, @idDevice, @enrollNumber, @obs, @activeDirName, @imported, @now)",
-                new SqlParameter("@id", Guid.NewGuid().ToString()), new SqlParameter("@hora", hora), new SqlParameter("@movementType", movementType), SqlParams.Value("@idDevice", idDevice),
-                new SqlParameter("@enrollNumber", enrollNumber), SqlParams.Value("@obs", obs), SqlParams.Value("@activeDirName", activeDirName), new SqlParameter("@imported", false), new SqlParameter("@now", DateTime.Now));
+                new SqlParameter("@id", Guid.NewGuid().ToString()), new SqlParameter("@hora", hora), new SqlParameter("@movementType", movementType), Parameter("@idDevice", idDevice),
+                new SqlParameter("@enrollNumber", enrollNumber), Parameter("@obs", obs), Parameter("@activeDirName", activeDirName), new SqlParameter("@imported", false), new SqlParameter("@now", DateTime.Now));
         }
 
         // The device's PC movements not imported yet, in the order they were made.
         public DataSet GetPcMovementsLogs(string idDevice)
         {
-            return GetFromDB("SELECT * FROM PcMovementsTemp WHERE idDevice = @idDevice AND imported = @imported ORDER BY hora", SqlParams.Value("@idDevice", idDevice), new SqlParameter("@imported", false));
+            return GetFromDB("SELECT * FROM PcMovementsTemp WHERE idDevice = @idDevice AND imported = @imported ORDER BY hora", Parameter("@idDevice", idDevice), new SqlParameter("@imported", false));
         }
 
         public int SetImportedPcMov(string idPcMovementsTemp)
         {
-            return ExecuteNonQuery("UPDATE PcMovementsTemp SET imported = @imported WHERE idPcMovementsTemp = @id", new SqlParameter("@imported", true), SqlParams.Value("@id", idPcMovementsTemp));
+            return ExecuteNonQuery("UPDATE PcMovementsTemp SET imported = @imported WHERE idPcMovementsTemp = @id", new SqlParameter("@imported", true), Parameter("@id", idPcMovementsTemp));
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Data
 
         public DataTable GetAllEmployeesAbsences(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
-            return GetFromDBDataTable(SelectAbsences + "AND ea.idEmployee IN (" + ToSqlInList(listIdEmployees) + ")" + Overlapping + "ORDER BY ea.idEmployee, a.startDate",
+            return GetFromDBDataTable(SelectAbsences + "AND ea.idEmployee IN (" + Employees.ToSqlInList(listIdEmployees) + ")" + Overlapping + "ORDER BY ea.idEmployee, a.startDate",
                 new SqlParameter("@start", startDate), new SqlParameter("@end", endDate));
         }
 
@@ -133,19 +133,5 @@ namespace Data
         }
 
         // A quoted IN-list such as "'a', 'b'", each id between quotes with its own quotes doubled.
-        internal static string ToSqlInList(string listIds)
-        {
-            List<string> items = new List<string>();
-            foreach (string item in (listIds ?? string.Empty).Split(','))
-            {
-                string id = item.Trim();
-                if (id.Length >= 2 && id[0] == '\'' && id[id.Length - 1] == '\'')
-                    id = id.Substring(1, id.Length - 2);
-                if (id.Length == 0)
-                    continue;
-                items.Add("'" + id.Replace("'", "''") + "'");
-            }
-            return string.Join(",", items);
-        }
     }
 }

@@ -17,6 +17,12 @@ namespace Data
 
         protected Commands aux => _aux ??= new Commands { ConnectionString = ConnectionString };
 
+        // A parameter of new SQL; a null value goes as DBNull, since SqlClient sends no value for null.
+        protected static SqlParameter Parameter(string name, object value)
+        {
+            return new SqlParameter(name, value ?? DBNull.Value);
+        }
+
         protected DataSet GetFromDB(string query, params SqlParameter[] parameters)
         {
             try

@@ -19,12 +19,12 @@ namespace Data
 
         public DataSet GetEmployeeExceptionFromDate(string idEmployee, DateTime date)
         {
-            return SelectExceptions("x.idEmployees = @id AND x.date >= @day AND x.date < @nextDay", P("@id", idEmployee), P("@day", date.Date), P("@nextDay", date.Date.AddDays(1)));
+            return SelectExceptions("x.idEmployees = @id AND x.date >= @day AND x.date < @nextDay", Parameter("@id", idEmployee), Parameter("@day", date.Date), Parameter("@nextDay", date.Date.AddDays(1)));
         }
 
         public DataSet GetEmployeeExceptionFromDateInterval(string idEmployee, DateTime start, DateTime stop)
         {
-            return SelectExceptions("x.idEmployees = @id AND x.date BETWEEN @start AND @stop", P("@id", idEmployee), P("@start", start), P("@stop", stop));
+            return SelectExceptions("x.idEmployees = @id AND x.date BETWEEN @start AND @stop", Parameter("@id", idEmployee), Parameter("@start", start), Parameter("@stop", stop));
         }
 
         private const string UserExceptions = "x.trated = 0 AND x.idEmployees IN (SELECT s.idEmployees FROM EmployeeSuperior s WHERE s.deletedAt IS NULL AND s.idEmployeesSuperior = @idUser)";
@@ -32,14 +32,14 @@ namespace Data
         // The exceptions not yet treated of the employees whose superior the user is.
         public DataSet GetNotTratedExceptions(string idUser)
         {
-            return SelectExceptions(UserExceptions, P("@idUser", idUser));
+            return SelectExceptions(UserExceptions, Parameter("@idUser", idUser));
         }
 
         // The same, for the employees whose name contains emplName, of the department when one is given, in the interval.
         public DataSet GetNotTratedShowExceptions(string idUser, string emplName, string department, DateTime start, DateTime stop)
         {
             return SelectExceptions(UserExceptions + " AND e.name LIKE @name AND (@department = '' OR e.idDepartment = @department) AND x.date BETWEEN @start AND @stop",
-                P("@idUser", idUser), P("@name", "%" + emplName + "%"), P("@department", department ?? ""), P("@start", start), P("@stop", stop));
+                Parameter("@idUser", idUser), Parameter("@name", "%" + emplName + "%"), Parameter("@department", department ?? ""), Parameter("@start", start), Parameter("@stop", stop));
         }
 
         public string addException(DateTime date, string idEmployee, string idMoviment, string exceptionType, int priority, string description)
@@ -47,45 +47,45 @@ namespace Data
             string idExceptions = Guid.NewGuid().ToString();
             int result = ExecuteNonQuery("INSERT INTO Exceptions (idExceptions, date, idEmployees, idMoviments, exceptionType, priority, description, trated, ignored, createdAt) " +
                 "VALUES (@id, @date, @idEmployees, @idMoviments, @exceptionType, @priority, @description, 0, 0, @createdAt)",
-                P("@id", idExceptions), P("@date", date), P("@idEmployees", idEmployee), P("@idMoviments", idMoviment), P("@exceptionType", exceptionType), P("@priority", priority),
-                P("@description", description), P("@createdAt", DateTime.Now));
+                Parameter("@id", idExceptions), Parameter("@date", date), Parameter("@idEmployees", idEmployee), Parameter("@idMoviments", idMoviment), Parameter("@exceptionType", exceptionType), Parameter("@priority", priority),
+                Parameter("@description", description), Parameter("@createdAt", DateTime.Now));
             return result < 0 ? "-1" : idExceptions;
         }
 
         public int changeException(string idException, DateTime date, string idEmployee, string idMoviment, int exceptionType, int priority, string description, bool trated, bool ignored)
         {
             return UpdateException(idException, "date = @date, idEmployees = @idEmployees, idMoviments = @idMoviments, exceptionType = @exceptionType, priority = @priority, " +
-                "description = @description, trated = @trated, ignored = @ignored", P("@date", date), P("@idEmployees", idEmployee), P("@idMoviments", idMoviment),
-                P("@exceptionType", exceptionType.ToString()), P("@priority", priority), P("@description", description), P("@trated", trated), P("@ignored", ignored));
+                "description = @description, trated = @trated, ignored = @ignored", Parameter("@date", date), Parameter("@idEmployees", idEmployee), Parameter("@idMoviments", idMoviment),
+                Parameter("@exceptionType", exceptionType.ToString()), Parameter("@priority", priority), Parameter("@description", description), Parameter("@trated", trated), Parameter("@ignored", ignored));
         }
 
         public int setExceptionTrated(string idException, bool trated)
         {
-            return UpdateException(idException, "trated = @trated", P("@trated", trated));
+            return UpdateException(idException, "trated = @trated", Parameter("@trated", trated));
         }
 
         public int setExceptionIgnored(string idException, bool ignored)
         {
-            return UpdateException(idException, "ignored = @ignored", P("@ignored", ignored));
+            return UpdateException(idException, "ignored = @ignored", Parameter("@ignored", ignored));
         }
 
         private int UpdateException(string idException, string set, params SqlParameter[] parameters)
         {
-            return ExecuteNonQuery("UPDATE Exceptions SET " + set + " WHERE idExceptions = @id AND deletedAt IS NULL", parameters.Append(P("@id", idException)).ToArray());
+            return ExecuteNonQuery("UPDATE Exceptions SET " + set + " WHERE idExceptions = @id AND deletedAt IS NULL", parameters.Append(Parameter("@id", idException)).ToArray());
         }
 
         // Soft-deletes the exceptions of the listed employees on the days from start to end, before these days are recalculated.
         public int DeleteExceptions(string listIdEmployees, DateTime start, DateTime end)
         {
-            return ExecuteNonQuery("UPDATE Exceptions SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees IN (" + ToSqlInList(listIdEmployees) + ") AND date >= @start AND date < @end",
-                P("@now", DateTime.Now), P("@start", start.Date), P("@end", end.Date.AddDays(1)));
+            return ExecuteNonQuery("UPDATE Exceptions SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND date >= @start AND date < @end",
+                Parameter("@now", DateTime.Now), Parameter("@start", start.Date), Parameter("@end", end.Date.AddDays(1)));
         }
 
         public int AddMovimentsLogs(string idEmployee, DateTime date, int day, int month, int year, int accessMethod, string idDevice)
         {
             return ExecuteNonQuery("INSERT INTO MovimentsLogs (idMovimentsLogs, idEmployees, date, day, month, year, accessMethod, idDevice, createdAt) " +
-                "VALUES (@id, @idEmployees, @date, @day, @month, @year, @accessMethod, @idDevice, @createdAt)", P("@id", Guid.NewGuid().ToString()), P("@idEmployees", idEmployee),
-                P("@date", date), P("@day", day), P("@month", month), P("@year", year), P("@accessMethod", accessMethod), P("@idDevice", idDevice), P("@createdAt", DateTime.Now));
+                "VALUES (@id, @idEmployees, @date, @day, @month, @year, @accessMethod, @idDevice, @createdAt)", Parameter("@id", Guid.NewGuid().ToString()), Parameter("@idEmployees", idEmployee),
+                Parameter("@date", date), Parameter("@day", day), Parameter("@month", month), Parameter("@year", year), Parameter("@accessMethod", accessMethod), Parameter("@idDevice", idDevice), Parameter("@createdAt", DateTime.Now));
         }
 
         private DataSet SelectLogs(string where, bool descending, params SqlParameter[] parameters)
@@ -96,17 +96,17 @@ namespace Data
 
         public DataSet GetMovimentLog(string idEmployee, DateTime date)
         {
-            return SelectLogs("idEmployees = @id AND date = @date", false, P("@id", idEmployee), P("@date", date));
+            return SelectLogs("idEmployees = @id AND date = @date", false, Parameter("@id", idEmployee), Parameter("@date", date));
         }
 
         public DataSet GetLastMovimentLogFromDateTime(int numbMovs, string idEmployee, DateTime date)
         {
-            return First(SelectLogs("idEmployees = @id AND date < @date", true, P("@id", idEmployee), P("@date", date)), numbMovs);
+            return First(SelectLogs("idEmployees = @id AND date < @date", true, Parameter("@id", idEmployee), Parameter("@date", date)), numbMovs);
         }
 
         public DataSet GetEmployeeALLMovimentsLogsFrominterval(string idEmployee, DateTime start, DateTime end)
         {
-            return SelectLogs("idEmployees = @id AND date BETWEEN @start AND @end", false, P("@id", idEmployee), P("@start", start), P("@end", end));
+            return SelectLogs("idEmployees = @id AND date BETWEEN @start AND @end", false, Parameter("@id", idEmployee), Parameter("@start", start), Parameter("@end", end));
         }
 
         public DataSet GetLastEmployeeMovimentsLogsFrominterval(string idEmployee, DateTime start, DateTime end)
@@ -116,7 +116,7 @@ namespace Data
 
         public DataSet GetDeviceLastMovimentLog(string idDevice)
         {
-            return First(SelectLogs("idDevice = @idDevice", true, P("@idDevice", idDevice)), 1);
+            return First(SelectLogs("idDevice = @idDevice", true, Parameter("@idDevice", idDevice)), 1);
         }
 
         public DataSet GetMovimentsTypeToMobile()
@@ -128,8 +128,8 @@ namespace Data
         public DataSet GetAllEmployeesMovements(string listIdEmployees, DateTime start, DateTime end)
         {
             return GetFromDB("SELECT " + MovimentColumns + ", m.idEmployees AS idEmployee, e.number, e.name FROM Moviments m INNER JOIN Employees e ON e.idEmployees = m.idEmployees " +
-                "WHERE m.deletedAt IS NULL AND m.ignored = 0 AND m.idEmployees IN (" + ToSqlInList(listIdEmployees) + ") AND m.date BETWEEN @start AND @end ORDER BY m.date",
-                P("@start", start), P("@end", end));
+                "WHERE m.deletedAt IS NULL AND m.ignored = 0 AND m.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND m.date BETWEEN @start AND @end ORDER BY m.date",
+                Parameter("@start", start), Parameter("@end", end));
         }
 
         // Like GetLastEmployeeMovimentsWithoutWorkCodeFrominterval, unapproved movements included.
@@ -142,7 +142,7 @@ namespace Data
         public DataSet GetLastEmployeeMovimentsFromintervalAll(string idEmployee, DateTime start, DateTime end, bool onlyApproved, DateTime date)
         {
             return Select("m.ignored = 0 AND m.idEmployees = @id AND m.date BETWEEN @start AND @end AND m.date <> @date" + (onlyApproved ? " AND m.approved = 1" : ""), false, false,
-                P("@id", idEmployee), P("@start", start), P("@end", end), P("@date", date));
+                Parameter("@id", idEmployee), Parameter("@start", start), Parameter("@end", end), Parameter("@date", date));
         }
 
         // The movements still to be approved by the employee's superior or by the administration.
@@ -155,7 +155,7 @@ namespace Data
         public DataSet GetLastMovimentsExclusiveOfTaskdevices(int numberOfMovs, DateTime start, DateTime end)
         {
             return First(Select("m.ignored = 0 AND m.device IN (SELECT d.idDevices FROM Devices d WHERE d.exclusiveTaskDevice = 1) AND m.date BETWEEN @start AND @end", true, true,
-                P("@start", start), P("@end", end)), numberOfMovs);
+                Parameter("@start", start), Parameter("@end", end)), numberOfMovs);
         }
     }
 }

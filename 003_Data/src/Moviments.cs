@@ -18,10 +18,6 @@ namespace Data
         // Time movements: attendance movements (no task type) flagged as time.
         private const string TimeMoviment = "m.isTimeMoviment = 1 AND m.movimentType NOT IN " + TaskTypes;
 
-        private static SqlParameter P(string name, object value)
-        {
-            return new SqlParameter(name, value ?? DBNull.Value);
-        }
 
         // The movements that are not deleted and match the condition, with the employee's number and name when asked, ordered by date.
         private DataSet Select(string where, bool withEmployee, bool descending, params SqlParameter[] parameters)
@@ -44,25 +40,11 @@ namespace Data
             return ds;
         }
 
-        private static string ToSqlInList(string listIds)
-        {
-            List<string> items = new List<string>();
-            foreach (string item in (listIds ?? string.Empty).Split(','))
-            {
-                string id = item.Trim();
-                if (id.Length >= 2 && id[0] == '\'' && id[id.Length - 1] == '\'')
-                    id = id.Substring(1, id.Length - 2);
-                if (id.Length == 0)
-                    continue;
-                items.Add("'" + id.Replace("'", "''") + "'");
-            }
-            return string.Join(",", items);
-        }
 
         // "@name0, @name1, ..." for a list of values, added to the parameters; NULL (no match) for an empty list.
         private static string InParameters(string name, List<string> values, List<SqlParameter> parameters)
         {
-            List<string> names = (values ?? new List<string>()).Select((value, i) => { parameters.Add(P("@" + name + i, value)); return "@" + name + i; }).ToList();
+            List<string> names = (values ?? new List<string>()).Select((value, i) => { parameters.Add(Parameter("@" + name + i, value)); return "@" + name + i; }).ToList();
             return names.Count == 0 ? "NULL" : string.Join(", ", names);
         }
 
@@ -74,10 +56,10 @@ namespace Data
                 "isTimeMoviment, isAccessMoviment, approvedBySuperior, insertType, manualyClassified, idZones, ignoreToBreakTime, ignored, aprovmentLevel, createdAt) VALUES (@id, @idEmployees, " +
                 "@date, @movimentType, @device, @idUser, @justification, @workCode, @latitude, @longitude, @approved, @isTimeMoviment, @isAccessMoviment, @approvedBySuperior, @insertType, " +
                 "@manualyClassified, @idZones, @ignoreToBreakTime, 0, 0, @createdAt)",
-                P("@id", idMoviments), P("@idEmployees", idEmp), P("@date", date), P("@movimentType", movimentType), P("@device", device), P("@idUser", idUser), P("@justification", just),
-                P("@workCode", workCode), P("@latitude", latitude), P("@longitude", longitude), P("@approved", approved), P("@isTimeMoviment", isTimeMoviment),
-                P("@isAccessMoviment", isAccessMoviment), P("@approvedBySuperior", approvedBySuperior), P("@insertType", insertType), P("@manualyClassified", manualyClassified),
-                P("@idZones", idZones), P("@ignoreToBreakTime", ignoreToBreakTime), P("@createdAt", DateTime.Now));
+                Parameter("@id", idMoviments), Parameter("@idEmployees", idEmp), Parameter("@date", date), Parameter("@movimentType", movimentType), Parameter("@device", device), Parameter("@idUser", idUser), Parameter("@justification", just),
+                Parameter("@workCode", workCode), Parameter("@latitude", latitude), Parameter("@longitude", longitude), Parameter("@approved", approved), Parameter("@isTimeMoviment", isTimeMoviment),
+                Parameter("@isAccessMoviment", isAccessMoviment), Parameter("@approvedBySuperior", approvedBySuperior), Parameter("@insertType", insertType), Parameter("@manualyClassified", manualyClassified),
+                Parameter("@idZones", idZones), Parameter("@ignoreToBreakTime", ignoreToBreakTime), Parameter("@createdAt", DateTime.Now));
             return result < 0 ? "-1" : idMoviments;
         }
 
@@ -110,49 +92,49 @@ namespace Data
         // Sets columns of one movement that is not deleted: the rows written (0 for an unknown id), or -1 on error.
         private int Update(string idMoviment, string set, params SqlParameter[] parameters)
         {
-            return ExecuteNonQuery("UPDATE Moviments SET " + set + " WHERE idMoviments = @id AND deletedAt IS NULL", parameters.Append(P("@id", idMoviment)).ToArray());
+            return ExecuteNonQuery("UPDATE Moviments SET " + set + " WHERE idMoviments = @id AND deletedAt IS NULL", parameters.Append(Parameter("@id", idMoviment)).ToArray());
         }
 
         public int setMovimentIgnored(string idMoviment, bool ignored)
         {
-            return Update(idMoviment, "ignored = @ignored", P("@ignored", ignored));
+            return Update(idMoviment, "ignored = @ignored", Parameter("@ignored", ignored));
         }
 
         public int updateMovimentType(string idMoviment, string idMovimentType)
         {
-            return Update(idMoviment, "movimentType = @movimentType", P("@movimentType", idMovimentType));
+            return Update(idMoviment, "movimentType = @movimentType", Parameter("@movimentType", idMovimentType));
         }
 
         public int updateMovimentTypeAndManualyClassified(string idMoviment, string idMovimentType, bool manualyClassified)
         {
-            return Update(idMoviment, "movimentType = @movimentType, manualyClassified = @manualyClassified", P("@movimentType", idMovimentType), P("@manualyClassified", manualyClassified));
+            return Update(idMoviment, "movimentType = @movimentType, manualyClassified = @manualyClassified", Parameter("@movimentType", idMovimentType), Parameter("@manualyClassified", manualyClassified));
         }
 
         public int updateMovimentTypeAndWorkCode(string idMoviment, string idMovimentType, string workCode)
         {
-            return Update(idMoviment, "movimentType = @movimentType, workCode = @workCode", P("@movimentType", idMovimentType), P("@workCode", workCode));
+            return Update(idMoviment, "movimentType = @movimentType, workCode = @workCode", Parameter("@movimentType", idMovimentType), Parameter("@workCode", workCode));
         }
 
         public int updateMovimentType(string idMoviment, string idMovimentType, bool isTimeMoviment, bool isAccessMoviment, bool ignoreToBreakTime, string idZones)
         {
             return Update(idMoviment, "movimentType = @movimentType, isTimeMoviment = @isTimeMoviment, isAccessMoviment = @isAccessMoviment, ignoreToBreakTime = @ignoreToBreakTime, idZones = @idZones",
-                P("@movimentType", idMovimentType), P("@isTimeMoviment", isTimeMoviment), P("@isAccessMoviment", isAccessMoviment), P("@ignoreToBreakTime", ignoreToBreakTime), P("@idZones", idZones));
+                Parameter("@movimentType", idMovimentType), Parameter("@isTimeMoviment", isTimeMoviment), Parameter("@isAccessMoviment", isAccessMoviment), Parameter("@ignoreToBreakTime", ignoreToBreakTime), Parameter("@idZones", idZones));
         }
 
         public int updateTimeAccessMoviment(string idMoviment, bool isTimeMoviment, bool isAccessMoviment, bool ignoreToBreakTime, string idZones)
         {
             return Update(idMoviment, "isTimeMoviment = @isTimeMoviment, isAccessMoviment = @isAccessMoviment, ignoreToBreakTime = @ignoreToBreakTime, idZones = @idZones",
-                P("@isTimeMoviment", isTimeMoviment), P("@isAccessMoviment", isAccessMoviment), P("@ignoreToBreakTime", ignoreToBreakTime), P("@idZones", idZones));
+                Parameter("@isTimeMoviment", isTimeMoviment), Parameter("@isAccessMoviment", isAccessMoviment), Parameter("@ignoreToBreakTime", ignoreToBreakTime), Parameter("@idZones", idZones));
         }
 
         public int updateMovimentApproved(string idMoviment, bool approved)
         {
-            return Update(idMoviment, "approved = @approved", P("@approved", approved));
+            return Update(idMoviment, "approved = @approved", Parameter("@approved", approved));
         }
 
         public int updateMovimentTypeAndDate(string idMoviment, string idMovimentType, DateTime date)
         {
-            return Update(idMoviment, "movimentType = @movimentType, date = @date", P("@movimentType", idMovimentType), P("@date", date));
+            return Update(idMoviment, "movimentType = @movimentType, date = @date", Parameter("@movimentType", idMovimentType), Parameter("@date", date));
         }
 
         public int updateManualyClassified(string idMoviment)
@@ -163,17 +145,17 @@ namespace Data
         public int updateMovimentInsertType(string idMoviment, int insertType, bool isTimeMoviment, bool isAccessMoviment, string movimentType)
         {
             return Update(idMoviment, "insertType = @insertType, isTimeMoviment = @isTimeMoviment, isAccessMoviment = @isAccessMoviment, movimentType = @movimentType",
-                P("@insertType", insertType), P("@isTimeMoviment", isTimeMoviment), P("@isAccessMoviment", isAccessMoviment), P("@movimentType", movimentType));
+                Parameter("@insertType", insertType), Parameter("@isTimeMoviment", isTimeMoviment), Parameter("@isAccessMoviment", isAccessMoviment), Parameter("@movimentType", movimentType));
         }
 
         public int updateManualyClassifiedValue(string idMoviment, bool value)
         {
-            return Update(idMoviment, "manualyClassified = @manualyClassified", P("@manualyClassified", value));
+            return Update(idMoviment, "manualyClassified = @manualyClassified", Parameter("@manualyClassified", value));
         }
 
         public int updateMovimentWorkCode(string idMoviment, string workCode)
         {
-            return Update(idMoviment, "workCode = @workCode", P("@workCode", workCode));
+            return Update(idMoviment, "workCode = @workCode", Parameter("@workCode", workCode));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Data
     {
         public DataTable GetSchedule(string idSchedules)
         {
-            return GetFromDBDataTable("SELECT * FROM Schedules WHERE deletedAt IS NULL AND idSchedules = @idSchedules", P("@idSchedules", idSchedules));
+            return GetFromDBDataTable("SELECT * FROM Schedules WHERE deletedAt IS NULL AND idSchedules = @idSchedules", Parameter("@idSchedules", idSchedules));
         }
 
         // filter and the flag: the only caller passes "" and false, and no caller gives them a meaning.
@@ -20,7 +20,7 @@ namespace Data
 
         public DataTable getSchedulesBreaks(string idSchedules)
         {
-            return GetFromDBDataTable("SELECT * FROM Breaks WHERE deletedAt IS NULL AND idSchedules = @idSchedules ORDER BY exitHour", P("@idSchedules", idSchedules));
+            return GetFromDBDataTable("SELECT * FROM Breaks WHERE deletedAt IS NULL AND idSchedules = @idSchedules ORDER BY exitHour", Parameter("@idSchedules", idSchedules));
         }
 
         public DataTable getAllSchedulesBreaks()
@@ -34,19 +34,19 @@ namespace Data
             return GetFromDBDataTable("SELECT s.* FROM Employees e INNER JOIN MonthSchedule ms ON ms.idProfile = e.idProfile " +
                 "INNER JOIN MonthScheduleDays msd ON msd.idMonthSchedule = ms.idMonthSchedule INNER JOIN Schedules s ON s.idSchedules = msd.idSchedule " +
                 "WHERE e.deletedAt IS NULL AND ms.deletedAt IS NULL AND s.deletedAt IS NULL AND e.idEmployees = @idEmployee AND ms.year = @year AND ms.month = @month AND msd.day = @day",
-                P("@idEmployee", idEmployee), P("@year", date.Year), P("@month", date.Month), P("@day", date.Day));
+                Parameter("@idEmployee", idEmployee), Parameter("@year", date.Year), Parameter("@month", date.Month), Parameter("@day", date.Day));
         }
 
         public DataTable GetEmployeeScheduleChangeFromDate(string idEmployee, DateTime date)
         {
             return GetFromDBDataTable(SchedulesChangesSelect + "idEmployee = @idEmployee AND year = @year AND month = @month AND day = @day",
-                P("@idEmployee", idEmployee), P("@year", date.Year), P("@month", date.Month), P("@day", date.Day));
+                Parameter("@idEmployee", idEmployee), Parameter("@year", date.Year), Parameter("@month", date.Month), Parameter("@day", date.Day));
         }
 
         public DataTable GetSchedulesChanges(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
-            return GetFromDBDataTable(SchedulesChangesSelect + "idEmployee IN (" + ToSqlInList(listIdEmployees) + ") AND year * 10000 + month * 100 + day BETWEEN @start AND @end ORDER BY idEmployee, year, month, day",
-                P("@start", DayNumber(startDate)), P("@end", DayNumber(endDate)));
+            return GetFromDBDataTable(SchedulesChangesSelect + "idEmployee IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND year * 10000 + month * 100 + day BETWEEN @start AND @end ORDER BY idEmployee, year, month, day",
+                Parameter("@start", DayNumber(startDate)), Parameter("@end", DayNumber(endDate)));
         }
 
         private const string SchedulesChangesSelect = "SELECT idSchedulesChanges, idEmployee, day, month, year, idScheduleBefore, idScheduleAfter FROM SchedulesChanges WHERE deletedAt IS NULL AND ";
@@ -63,8 +63,8 @@ namespace Data
             DataTable days = GetFromDBDataTable("SELECT e.idEmployees, ms.year, ms.month, msd.day, msd.idSchedule FROM Employees e " +
                 "LEFT JOIN MonthSchedule ms ON ms.idProfile = e.idProfile AND ms.deletedAt IS NULL AND ms.year * 100 + ms.month BETWEEN @startMonth AND @endMonth " +
                 "LEFT JOIN MonthScheduleDays msd ON msd.idMonthSchedule = ms.idMonthSchedule " +
-                "WHERE e.deletedAt IS NULL AND e.idEmployees IN (" + ToSqlInList(listIdEmployees) + ") ORDER BY e.idEmployees",
-                P("@startMonth", startDate.Year * 100 + startDate.Month), P("@endMonth", endDate.Year * 100 + endDate.Month));
+                "WHERE e.deletedAt IS NULL AND e.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") ORDER BY e.idEmployees",
+                Parameter("@startMonth", startDate.Year * 100 + startDate.Month), Parameter("@endMonth", endDate.Year * 100 + endDate.Month));
             if (days == null)
             {
                 return null;
@@ -95,8 +95,8 @@ namespace Data
         public DataTable GetEmployeesServiceScale(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
             return GetFromDBDataTable("SELECT idScaleServiceSchedules, idScaleServices, idEmployees, date, idSchedules FROM ScaleServiceSchedules " +
-                "WHERE deletedAt IS NULL AND idEmployees IN (" + ToSqlInList(listIdEmployees) + ") AND date BETWEEN @start AND @end ORDER BY idEmployees, date",
-                P("@start", startDate), P("@end", endDate));
+                "WHERE deletedAt IS NULL AND idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND date BETWEEN @start AND @end ORDER BY idEmployees, date",
+                Parameter("@start", startDate), Parameter("@end", endDate));
         }
 
         // The schedule of each profile's month schedule on that day.
@@ -104,13 +104,13 @@ namespace Data
         {
             return GetFromDBDataTable("SELECT ms.idProfile, msd.idSchedule, s.isento FROM MonthSchedule ms INNER JOIN MonthScheduleDays msd ON msd.idMonthSchedule = ms.idMonthSchedule " +
                 "LEFT JOIN Schedules s ON s.idSchedules = msd.idSchedule AND s.deletedAt IS NULL WHERE ms.deletedAt IS NULL AND ms.year = @year AND ms.month = @month AND msd.day = @day ORDER BY ms.idProfile",
-                P("@year", date.Year), P("@month", date.Month), P("@day", date.Day));
+                Parameter("@year", date.Year), Parameter("@month", date.Month), Parameter("@day", date.Day));
         }
 
         // idUser and date: no table of this code limits a user's employees or dates a profile, so the enabled employees of the profile are all.
         public DataTable GetAllProfileEmployees(string idProfile, string idUser, DateTime date)
         {
-            return GetFromDBDataTable("SELECT idEmployees, number, name FROM Employees WHERE deletedAt IS NULL AND enable = 1 AND idProfile = @idProfile ORDER BY number", P("@idProfile", idProfile));
+            return GetFromDBDataTable("SELECT idEmployees, number, name FROM Employees WHERE deletedAt IS NULL AND enable = 1 AND idProfile = @idProfile ORDER BY number", Parameter("@idProfile", idProfile));
         }
 
         public DataTable GetAllSchoolSchedules()
@@ -125,7 +125,7 @@ namespace Data
                 "sss.thursdaySchoolSchedules, sss.fridaySchoolSchedules, sss.saturdaySchoolSchedules, sss.sundaySchoolSchedules " +
                 "FROM EmployeesSchoolSchedulesScales esss INNER JOIN SchoolSchedulesScales sss ON sss.idSchoolSchedulesScales = esss.idSchoolSchedulesScales " +
                 "WHERE esss.deletedAt IS NULL AND sss.deletedAt IS NULL AND esss.idEmployees = @idEmployee AND esss.startDate <= @end AND esss.endDate >= @start ORDER BY esss.startDate DESC",
-                P("@idEmployee", idEmployee), P("@start", date.Date), P("@end", date.Date.AddDays(1).AddSeconds(-1)));
+                Parameter("@idEmployee", idEmployee), Parameter("@start", date.Date), Parameter("@end", date.Date.AddDays(1).AddSeconds(-1)));
         }
     }
 }

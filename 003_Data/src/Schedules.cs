@@ -24,7 +24,7 @@ namespace Data
             object[] values = { idEmployee, date, idSchedule, onAbsences, onVacancies, changedSchedule, isento, expectedWorkHours, efectiveWorkHours, extraHours, comments, resumeInfo, late, fault, lateTime, existExceptions, expectedBreakHours, breakHours, absenceHours, absenceMinutes, removeBreakHour, fullEfectiveWorkHours, hoursPackage, m1, m2, m3, m4, m5, m6, m7, m8, m9, m10, extraDiurnal, extraStart, extraEnd, extraNight, extraNightStart, extraNightEnd, weeklyComplementaryBreakUntil8h, weeklyComplementaryBreakAfter8h, holidayUntil8h, holidayAfter8h, compensatoryBreak, weeklyRequiredBreakUntil8h, weeklyRequiredBreakAfter8h, meal, compensatoryBreakSeconds, isPackageHoursDay, hasExceptions, extraHoursToDisplay, textColor, backColor, absenceDescription, absenceDescriptionDetails, absenceDescriptionCode, absenceDescriptionOnlyName, startOfDay, endOfDay, nightWork, extraHoursManual, extraHoursManualValue, hasMovementsToApprove, hasAbsencesToApprove, hasVacationsToApprove, hasHoursPackageToApprove, isHoliday };
             List<SqlParameter> parameters = WorkResumeParameters(WorkResumeColumns, values, date);
             string sql = "UPDATE WorkResume SET " + string.Join(", ", parameters.Select(p => p.ParameterName.Substring(1) + " = " + p.ParameterName)) + " WHERE idWorkResume = @idWorkResume AND deletedAt IS NULL";
-            parameters.Add(P("@idWorkResume", idWorkResume));
+            parameters.Add(Parameter("@idWorkResume", idWorkResume));
             return Write(sql, parameters.ToArray());
         }
 
@@ -40,62 +40,62 @@ namespace Data
         // One parameter per column (named after it), plus the day, month and year of the date.
         private static List<SqlParameter> WorkResumeParameters(string[] columns, object[] values, DateTime date)
         {
-            List<SqlParameter> parameters = columns.Select((column, i) => P("@" + column, values[i])).ToList();
-            parameters.Add(P("@day", date.Day));
-            parameters.Add(P("@month", date.Month));
-            parameters.Add(P("@year", date.Year));
+            List<SqlParameter> parameters = columns.Select((column, i) => Parameter("@" + column, values[i])).ToList();
+            parameters.Add(Parameter("@day", date.Day));
+            parameters.Add(Parameter("@month", date.Month));
+            parameters.Add(Parameter("@year", date.Year));
             return parameters;
         }
 
         public int changeWorkResumeIsPackageHoursDay(string idWorkResume, bool isPackageHoursDay)
         {
-            return UpdateWorkResume(idWorkResume, "isPackageHoursDay = @value", P("@value", isPackageHoursDay));
+            return UpdateWorkResume(idWorkResume, "isPackageHoursDay = @value", Parameter("@value", isPackageHoursDay));
         }
 
         public int changeWorkResumeClosedState(string idWorkResume, bool closedState)
         {
-            return UpdateWorkResume(idWorkResume, "closed = @value", P("@value", closedState));
+            return UpdateWorkResume(idWorkResume, "closed = @value", Parameter("@value", closedState));
         }
 
         public int changeWorkResumeExtraHoursManual(string idWorkResume, bool extraHoursManual, DateTime extraHoursManualValue)
         {
-            return UpdateWorkResume(idWorkResume, "extraHoursManual = @manual, extraHoursManualValue = @value", P("@manual", extraHoursManual), P("@value", extraHoursManualValue));
+            return UpdateWorkResume(idWorkResume, "extraHoursManual = @manual, extraHoursManualValue = @value", Parameter("@manual", extraHoursManual), Parameter("@value", extraHoursManualValue));
         }
 
         public int changeWorkResumeExtraHoursToDisplay(string idWorkResume, DateTime extraHours, string extraHoursToDisplay)
         {
-            return UpdateWorkResume(idWorkResume, "extraHours = @extraHours, extraHoursToDisplay = @display", P("@extraHours", extraHours), P("@display", extraHoursToDisplay));
+            return UpdateWorkResume(idWorkResume, "extraHours = @extraHours, extraHoursToDisplay = @display", Parameter("@extraHours", extraHours), Parameter("@display", extraHoursToDisplay));
         }
 
         public int changeWorkResumeAbsenceInfo(string idWorkResume, string absenceDescription, string absenceDescriptionDetails, string absenceDescriptionCode, string absenceDescriptionOnlyName, string textColor, string backColor)
         {
             return UpdateWorkResume(idWorkResume, "absenceDescription = @description, absenceDescriptionDetails = @details, absenceDescriptionCode = @code, absenceDescriptionOnlyName = @onlyName, textColor = @textColor, backColor = @backColor",
-                P("@description", absenceDescription), P("@details", absenceDescriptionDetails), P("@code", absenceDescriptionCode), P("@onlyName", absenceDescriptionOnlyName), P("@textColor", textColor), P("@backColor", backColor));
+                Parameter("@description", absenceDescription), Parameter("@details", absenceDescriptionDetails), Parameter("@code", absenceDescriptionCode), Parameter("@onlyName", absenceDescriptionOnlyName), Parameter("@textColor", textColor), Parameter("@backColor", backColor));
         }
 
         public int UpdateWorkResumeIsHoliday(string idWorkResume, bool isHoliday)
         {
-            return UpdateWorkResume(idWorkResume, "isHoliday = @value", P("@value", isHoliday));
+            return UpdateWorkResume(idWorkResume, "isHoliday = @value", Parameter("@value", isHoliday));
         }
 
         public int delWorkResume(string idWorkResume)
         {
-            return UpdateWorkResume(idWorkResume, "deletedAt = @now", P("@now", DateTime.Now));
+            return UpdateWorkResume(idWorkResume, "deletedAt = @now", Parameter("@now", DateTime.Now));
         }
 
         private int UpdateWorkResume(string idWorkResume, string assignments, params SqlParameter[] parameters)
         {
-            return Write("UPDATE WorkResume SET " + assignments + " WHERE idWorkResume = @idWorkResume AND deletedAt IS NULL", parameters.Append(P("@idWorkResume", idWorkResume)).ToArray());
+            return Write("UPDATE WorkResume SET " + assignments + " WHERE idWorkResume = @idWorkResume AND deletedAt IS NULL", parameters.Append(Parameter("@idWorkResume", idWorkResume)).ToArray());
         }
 
         // The work resumes of one employee, or of a quoted list of employees when idEmployee is empty, with the employee's name and
         // the expected, effective and extra hours in minutes.
         public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string listIdEmployees)
         {
-            string employees = string.IsNullOrEmpty(idEmployee) ? "wr.idEmployee IN (" + ToSqlInList(listIdEmployees) + ")" : "wr.idEmployee = @idEmployee";
+            string employees = string.IsNullOrEmpty(idEmployee) ? "wr.idEmployee IN (" + Employees.ToSqlInList(listIdEmployees) + ")" : "wr.idEmployee = @idEmployee";
             DataTable dt = GetFromDBDataTable("SELECT wr.*, wr.idEmployee AS idEmployees, wr.expectedWorkHours AS minWorkHours, e.name AS emplName FROM WorkResume wr LEFT JOIN Employees e ON e.idEmployees = wr.idEmployee " +
                 "WHERE wr.deletedAt IS NULL AND " + employees + " AND wr.date BETWEEN @start AND @end ORDER BY wr.idEmployee, wr.date",
-                P("@idEmployee", idEmployee), P("@start", startDate), P("@end", endDate));
+                Parameter("@idEmployee", idEmployee), Parameter("@start", startDate), Parameter("@end", endDate));
             if (dt == null)
             {
                 return null;
@@ -125,30 +125,30 @@ namespace Data
         private bool IsDayLocked(string lockColumn, string idEmployee, DateTime date)
         {
             return ExecuteScalar("SELECT COUNT(*) FROM WorkResume WHERE deletedAt IS NULL AND idEmployee = @idEmployee AND date BETWEEN @start AND @end AND " + lockColumn + " = 1",
-                P("@idEmployee", idEmployee), P("@start", date.Date), P("@end", date.Date.AddDays(1).AddSeconds(-1))) > 0;
+                Parameter("@idEmployee", idEmployee), Parameter("@start", date.Date), Parameter("@end", date.Date.AddDays(1).AddSeconds(-1))) > 0;
         }
 
         // The extra-hour intervals of one work resume; toDelete starts at 1 for the caller to mark the intervals it keeps.
         public DataTable GetWorkResumeExtraHoursDetails(string idWorkResume)
         {
             return GetFromDBDataTable("SELECT idWorkResumeExtraHours, idWorkResume, extraHours, extraStart, extraEnd, extraHoursApproved, CAST(1 AS int) AS toDelete FROM WorkResumeExtraHours " +
-                "WHERE deletedAt IS NULL AND idWorkResume = @idWorkResume ORDER BY extraStart", P("@idWorkResume", idWorkResume));
+                "WHERE deletedAt IS NULL AND idWorkResume = @idWorkResume ORDER BY extraStart", Parameter("@idWorkResume", idWorkResume));
         }
 
         public int AddWorkResumeExtraHours(string idWorkResume, DateTime extraStart, DateTime extraEnd, DateTime extraHours, bool extraHoursApproved)
         {
             return Write("INSERT INTO WorkResumeExtraHours (idWorkResumeExtraHours, idWorkResume, extraHours, extraStart, extraEnd, extraHoursApproved) VALUES (@id, @idWorkResume, @extraHours, @extraStart, @extraEnd, @approved)",
-                P("@id", Guid.NewGuid().ToString()), P("@idWorkResume", idWorkResume), P("@extraHours", extraHours), P("@extraStart", extraStart), P("@extraEnd", extraEnd), P("@approved", extraHoursApproved));
+                Parameter("@id", Guid.NewGuid().ToString()), Parameter("@idWorkResume", idWorkResume), Parameter("@extraHours", extraHours), Parameter("@extraStart", extraStart), Parameter("@extraEnd", extraEnd), Parameter("@approved", extraHoursApproved));
         }
 
         public int DeleteWorkResumeExtraHours(string idWorkResume)
         {
-            return Write("UPDATE WorkResumeExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idWorkResume = @id", P("@now", DateTime.Now), P("@id", idWorkResume));
+            return Write("UPDATE WorkResumeExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idWorkResume = @id", Parameter("@now", DateTime.Now), Parameter("@id", idWorkResume));
         }
 
         public int DeleteWorkResumeExtraHoursById(string idWorkResumeExtraHours)
         {
-            return Write("UPDATE WorkResumeExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idWorkResumeExtraHours = @id", P("@now", DateTime.Now), P("@id", idWorkResumeExtraHours));
+            return Write("UPDATE WorkResumeExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idWorkResumeExtraHours = @id", Parameter("@now", DateTime.Now), Parameter("@id", idWorkResumeExtraHours));
         }
 
         // quantity is a number of hours as the caller's culture writes it; "NULL" as idTypeExtraHoursByCountry means none.
@@ -160,38 +160,38 @@ namespace Data
                 return -1;
             }
             return Write("INSERT INTO ExtraHours (idExtraHours, idEmployees, date, quantity, idTypeExtraHours, idTypeExtraHoursByCountry, dateOfProccess) VALUES (@id, @idEmployees, @date, @quantity, @idType, @idTypeByCountry, @dateOfProccess)",
-                P("@id", Guid.NewGuid().ToString()), P("@idEmployees", idEmployees), P("@date", date), P("@quantity", hours), P("@idType", idTypeExtrahours),
-                P("@idTypeByCountry", idTypeExtraHoursByCountry == "NULL" ? null : idTypeExtraHoursByCountry), P("@dateOfProccess", dateOfProccess));
+                Parameter("@id", Guid.NewGuid().ToString()), Parameter("@idEmployees", idEmployees), Parameter("@date", date), Parameter("@quantity", hours), Parameter("@idType", idTypeExtrahours),
+                Parameter("@idTypeByCountry", idTypeExtraHoursByCountry == "NULL" ? null : idTypeExtraHoursByCountry), Parameter("@dateOfProccess", dateOfProccess));
         }
 
         public int DelExtraHours(string idExtraHours)
         {
-            return Write("UPDATE ExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idExtraHours = @id", P("@now", DateTime.Now), P("@id", idExtraHours));
+            return Write("UPDATE ExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idExtraHours = @id", Parameter("@now", DateTime.Now), Parameter("@id", idExtraHours));
         }
 
         // The extra hours that the processing of that day wrote.
         public int DelExtraHoursFromEmployeeOnDate(string idEmployees, DateTime date)
         {
             return Write("UPDATE ExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees = @idEmployees AND dateOfProccess BETWEEN @start AND @end",
-                P("@now", DateTime.Now), P("@idEmployees", idEmployees), P("@start", date.Date), P("@end", date.Date.AddDays(1).AddSeconds(-1)));
+                Parameter("@now", DateTime.Now), Parameter("@idEmployees", idEmployees), Parameter("@start", date.Date), Parameter("@end", date.Date.AddDays(1).AddSeconds(-1)));
         }
 
         // listIdEmployees: a quoted list of ids; the extra hours that the processing of the period wrote.
         public int DeleteExtraHoursFromEmployeeOnPeriod(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
-            return Write("UPDATE ExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees IN (" + ToSqlInList(listIdEmployees) + ") AND dateOfProccess BETWEEN @start AND @end",
-                P("@now", DateTime.Now), P("@start", startDate), P("@end", endDate));
+            return Write("UPDATE ExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND dateOfProccess BETWEEN @start AND @end",
+                Parameter("@now", DateTime.Now), Parameter("@start", startDate), Parameter("@end", endDate));
         }
 
         public DataSet GetEmployeeExtraHours(string idEmployees, DateTime date)
         {
-            return GetFromDB(ExtraHoursSelect + "ORDER BY date", P("@idEmployees", idEmployees), P("@start", date.Date), P("@end", date.Date.AddDays(1).AddSeconds(-1)));
+            return GetFromDB(ExtraHoursSelect + "ORDER BY date", Parameter("@idEmployees", idEmployees), Parameter("@start", date.Date), Parameter("@end", date.Date.AddDays(1).AddSeconds(-1)));
         }
 
         // idTypeExtraHours: the facade's only caller passes "" and no caller gives it a meaning.
         public DataTable GetEmployeeDatePeriodExtraHours(string idEmployees, DateTime startDate, DateTime endDate, string idTypeExtraHours)
         {
-            return GetFromDBDataTable(ExtraHoursSelect + "ORDER BY date", P("@idEmployees", idEmployees), P("@start", startDate), P("@end", endDate));
+            return GetFromDBDataTable(ExtraHoursSelect + "ORDER BY date", Parameter("@idEmployees", idEmployees), Parameter("@start", startDate), Parameter("@end", endDate));
         }
 
         private const string ExtraHoursSelect = "SELECT idExtraHours, idEmployees, date, quantity, idTypeExtraHours, idTypeExtraHoursByCountry, dateOfProccess FROM ExtraHours " +
@@ -206,13 +206,13 @@ namespace Data
         public DataTable GetTypeExtraHoursByCountry(string idCountry)
         {
             return GetFromDBDataTable("SELECT idTypeExtraHoursByCountry, idTypeExtraHours, factor, numberHours FROM TypeExtraHoursByCountry WHERE deletedAt IS NULL AND idCountry = @idCountry ORDER BY idTypeExtraHours",
-                P("@idCountry", idCountry));
+                Parameter("@idCountry", idCountry));
         }
 
         public DataTable GetEmployeesTypeExtraHours(string idEmployees)
         {
             return GetFromDBDataTable("SELECT idTypeExtraHours, factor, numberHours FROM EmployeesTypeExtraHours WHERE deletedAt IS NULL AND idEmployees = @idEmployees ORDER BY idTypeExtraHours",
-                P("@idEmployees", idEmployees));
+                Parameter("@idEmployees", idEmployees));
         }
 
         private int Write(string sql, params SqlParameter[] parameters)
@@ -220,25 +220,6 @@ namespace Data
             return ExecuteNonQuery(sql, parameters) < 0 ? -1 : 0;
         }
 
-        private static SqlParameter P(string name, object value)
-        {
-            return new SqlParameter(name, value ?? DBNull.Value);
-        }
 
-        // A quoted list of ids ("'a', 'b'") as an IN-list with its quotes escaped.
-        private static string ToSqlInList(string listIds)
-        {
-            List<string> items = new List<string>();
-            foreach (string item in (listIds ?? string.Empty).Split(','))
-            {
-                string id = item.Trim();
-                if (id.Length >= 2 && id[0] == '\'' && id[id.Length - 1] == '\'')
-                    id = id.Substring(1, id.Length - 2);
-                if (id.Length == 0)
-                    continue;
-                items.Add("'" + id.Replace("'", "''") + "'");
-            }
-            return string.Join(",", items);
-        }
     }
 }

@@ -35,11 +35,11 @@ namespace Data
         {
             string[] names = Columns.Split(", ");
             var parameters = new SqlParameter[lists.Length + 2];
-            parameters[0] = SqlParams.Value("@id", idStatistics);
+            parameters[0] = Parameter("@id", idStatistics);
             parameters[1] = new SqlParameter("@date", date);
             for (int i = 0; i < lists.Length; i++)
             {
-                parameters[i + 2] = SqlParams.Value("@" + names[i], lists[i]);
+                parameters[i + 2] = Parameter("@" + names[i], lists[i]);
             }
             return parameters;
         }

@@ -12,7 +12,7 @@ namespace Data
 
         public DataTable GetAllEmployeesVacations(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
-            return GetFromDBDataTable(SelectVacations + "AND ev.idEmployees IN (" + EmployeeAbsences.ToSqlInList(listIdEmployees) + ") AND v.startDate BETWEEN @start AND @end "
+            return GetFromDBDataTable(SelectVacations + "AND ev.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND v.startDate BETWEEN @start AND @end "
                 + "ORDER BY ev.idEmployees, v.startDate", new SqlParameter("@start", startDate), new SqlParameter("@end", endDate));
         }
 
