@@ -11,6 +11,15 @@ namespace DataLayer
         private readonly Devices dbDevices;
         private readonly Constructions dbConstructions;
         private readonly Settings dbSettings;
+        private readonly Zones dbZones;
+        private readonly TaskManagement dbTaskManagement;
+        private readonly Statistics dbStatistics;
+        private readonly EmployeeAbsences dbEmployeeAbsences;
+        private readonly Vacations dbVacations;
+        private readonly Reasons dbReasons;
+        private readonly Contingents dbContingents;
+        private readonly Approvals dbApprovals;
+        private readonly Alerts dbAlerts;
 
         public DataLayer(string connectionString)
         {
@@ -21,6 +30,15 @@ namespace DataLayer
             dbDevices = new Devices { ConnectionString = connectionString };
             dbConstructions = new Constructions { ConnectionString = connectionString };
             dbSettings = new Settings { ConnectionString = connectionString };
+            dbZones = new Zones { ConnectionString = connectionString };
+            dbTaskManagement = new TaskManagement { ConnectionString = connectionString };
+            dbStatistics = new Statistics { ConnectionString = connectionString };
+            dbEmployeeAbsences = new EmployeeAbsences { ConnectionString = connectionString };
+            dbVacations = new Vacations { ConnectionString = connectionString };
+            dbReasons = new Reasons { ConnectionString = connectionString };
+            dbContingents = new Contingents { ConnectionString = connectionString };
+            dbApprovals = new Approvals { ConnectionString = connectionString };
+            dbAlerts = new Alerts { ConnectionString = connectionString };
         }
 
         // Whether the database serves several accounts (the cloud); AccountID names the account in the log lines.

@@ -1,21 +1,10 @@
 using System;
 using System.Data;
-using Data;
 
 namespace DataLayer
 {
     public partial class DataLayer
     {
-        private Zones _dbZones;
-        private TaskManagement _dbTaskManagement;
-        private Statistics _dbStatistics;
-
-        private Zones dbZones => _dbZones ??= new Zones { ConnectionString = dbDevices.ConnectionString };
-
-        private TaskManagement dbTaskManagement => _dbTaskManagement ??= new TaskManagement { ConnectionString = dbDevices.ConnectionString };
-
-        private Statistics dbStatistics => _dbStatistics ??= new Statistics { ConnectionString = dbDevices.ConnectionString };
-
         //******************** DISPOSITIVOS E ZONAS
         public DataTable GetDeviceByIp(string ip)
         {

@@ -1,26 +1,11 @@
 using System;
 using System.Data;
-using Data;
 
 namespace DataLayer
 {
     // Absences, vacations, reasons, contingents, approvals, tracking requests, alerts, mailbox and audit.
     public partial class DataLayer
     {
-        private EmployeeAbsences _dbEmployeeAbsences;
-        private Vacations _dbVacations;
-        private Reasons _dbReasons;
-        private Contingents _dbContingents;
-        private Approvals _dbApprovals;
-        private Alerts _dbAlerts;
-
-        private EmployeeAbsences dbEmployeeAbsences => _dbEmployeeAbsences ??= new EmployeeAbsences { ConnectionString = dbEmployees.ConnectionString };
-        private Vacations dbVacations => _dbVacations ??= new Vacations { ConnectionString = dbEmployees.ConnectionString };
-        private Reasons dbReasons => _dbReasons ??= new Reasons { ConnectionString = dbEmployees.ConnectionString };
-        private Contingents dbContingents => _dbContingents ??= new Contingents { ConnectionString = dbEmployees.ConnectionString };
-        private Approvals dbApprovals => _dbApprovals ??= new Approvals { ConnectionString = dbEmployees.ConnectionString };
-        private Alerts dbAlerts => _dbAlerts ??= new Alerts { ConnectionString = dbEmployees.ConnectionString };
-
         #region absences
         public int addEmployeeAbsences(string idEmployee, DateTime startDate, DateTime endDate, int numberDays, string idReason, string justification, bool approved, int hours,
             int minutes, string justificationPath, out string idAbsences, bool approvedBySuperior)
