@@ -291,3 +291,47 @@ CREATE TABLE Holidays (idHolidays nvarchar(50) NOT NULL PRIMARY KEY, name nvarch
 CREATE TABLE SystemAuditType (idSystemAuditType nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), resources nvarchar(200));
 
 -- (end of: Settings)
+
+
+-- ==================== Rows the code names by fixed id ====================
+
+-- The audit types of addSystemAudit: `resources` is the key of the description's text in the shared resources.
+INSERT INTO SystemAuditType (idSystemAuditType, name, resources) VALUES
+    ('4a6e396f-1d89-4f5d-b315-097aa408b855', 'Add absence', 'AddAbsence'),
+    ('4a6e396f-1d89-4f5d-b315-097aa408b857', 'Edit absence', 'EditAbsence');
+
+-- The reasons of the absences the system adds by itself, and the one a fault takes once the hours bank compensates it.
+INSERT INTO Reasons (idReasons, name, abbreviation, backColor, textColor, differentColorsWhenMovements, discountFromExpectedHours, countToEffectiveHours,
+    discountFromCompensatoryBreak, absenceTimeIsAddedToTheEffectiveHoursColumn, addToEffectiveHours, discountFromPackageHours) VALUES
+    ('64696ecc-4ffd-4e76-b646-67b947444cbb', 'System fault', 'SF', 'Red', 'White', 0, 0, 0, 0, 0, 0, 0),
+    ('64696ecc-4ffd-4e76-b646-67b947444cbc', 'Fixed period fault', 'FP', 'Red', 'White', 0, 0, 0, 0, 0, 0, 0),
+    ('64696ecc-4ffd-4e76-b646-67b947444cbd', 'Monthly absence', 'MA', 'Red', 'White', 0, 0, 0, 0, 0, 0, 0),
+    ('64696ecc-4ffd-4e76-b646-67b947444cbe', 'Early exit', 'EE', 'Red', 'White', 0, 0, 0, 0, 0, 0, 0),
+    ('de0032ab-357b-42e9-9188-d61592dbe2c5', 'Late entry', 'LE', 'Red', 'White', 0, 0, 0, 0, 0, 0, 0),
+    ('ecc9338f-64ed-4ce0-84df-4be195cd4757', 'Compensated by the hours bank', 'HB', 'Green', 'White', 0, 0, 0, 0, 0, 0, 1);
+
+-- The system device: automatic movements and task records from an unknown terminal are registered on it.
+INSERT INTO Devices (idDevices, name, type, isTimeDevice, isAccessDevice, allMovsTimeAndAccess, exclusiveTaskDevice) VALUES
+    ('1b427d1e-48e0-43b4-b960-30020af78eaa', 'System', 'ef7d0dac-8a14-409a-9ea6-55cbafc80aa2', 1, 0, 0, 0);
+
+-- The extra-hour types; a type counts while its factor is above 0. The monthly allowance (ff211) and the type of the hours
+-- beyond it (ff212) share the same number of hours a month.
+INSERT INTO TypeExtraHours (idTypeExtraHours, factor, numberHours) VALUES
+    ('053cca18-f573-4429-aef3-dec5258c3a5b', 1, NULL), -- extra hours
+    ('195c9bcd-dd1d-4396-b276-58519eb3b540', 1, NULL), -- normal hours
+    ('61ca2efd-80c3-4d0c-b8ad-7a56159e3e0d', 1, NULL), -- beyond 2 hours a day
+    ('79435897-22bf-496a-a950-08b513743935', 1, NULL), -- beyond 1 hour a day
+    ('a0e732e9-5ee6-47bf-92a3-b7db1920acea', 1, NULL), -- daytime
+    ('ba0153ee-e7a4-462d-85c2-6fc198109114', 1, NULL), -- holiday
+    ('b529c03c-e0a1-4eac-923b-180d5942bc6b', 1, NULL), -- saturday
+    ('7e730a39-1a9b-45c7-bc05-a38dab4ccaad', 1, NULL), -- sunday
+    ('20bc091b-dfce-43d9-b09d-d45a989ff29f', 1, NULL), -- night shift
+    ('20bc091b-dfce-43d9-b09d-d45a989ff210', 1, NULL), -- night work
+    ('20bc091b-dfce-43d9-b09d-d45a989ff211', 1, 8), -- within the monthly allowance
+    ('20bc091b-dfce-43d9-b09d-d45a989ff212', 1, 8), -- beyond the monthly allowance
+    ('20bc091b-dfce-43d9-b09d-d45a989ff213', 1, NULL), -- day off
+    ('20bc091b-dfce-43d9-b09d-d45a989ff214', 1, NULL), -- work on a holiday
+    ('20bc091b-dfce-43d9-b09d-d45a989ff215', 1, NULL), -- work on a sunday
+    ('20bc091b-dfce-43d9-b09d-d45a989ff216', 1, NULL); -- work on a saturday
+
+-- (end of: Rows the code names by fixed id)

@@ -682,22 +682,22 @@ namespace time.track.logic
                     {
                         if (schedule.Fixed1)
                         {
-                            ProcessFixedSchedule(todayMoviments, date, schedule.FixedStart1, schedule.FixedStop1, idEmployees, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
+                            ProcessFixedSchedule(todayMoviments, date, schedule.FixedStart1Date, schedule.FixedStop1Date, idEmployees, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
                         }
                         if (schedule.Fixed2)
                         {
-                            ProcessFixedSchedule(todayMoviments, date, schedule.FixedStart2, schedule.FixedStop2, idEmployees, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
+                            ProcessFixedSchedule(todayMoviments, date, schedule.FixedStart2Date, schedule.FixedStop2Date, idEmployees, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
                         }
                     }
                     else if (todayMoviments.Rows.Count == 0)
                     {
                         if (schedule.Fixed1)
                         {
-                            ProcessFixedScheduleWithoutMovements(date, schedule.FixedStart1, schedule.FixedStop1, idEmployees, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
+                            ProcessFixedScheduleWithoutMovements(date, schedule.FixedStart1Date, schedule.FixedStop1Date, idEmployees, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
                         }
                         if (schedule.Fixed2)
                         {
-                            ProcessFixedScheduleWithoutMovements(date, schedule.FixedStart2, schedule.FixedStop2, idEmployees, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
+                            ProcessFixedScheduleWithoutMovements(date, schedule.FixedStart2Date, schedule.FixedStop2Date, idEmployees, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
                         }
                     }
                 }

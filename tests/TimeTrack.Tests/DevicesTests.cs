@@ -33,7 +33,9 @@ namespace TimeTrack.Tests
         {
             string id = AddDevice("Front door", "PC-7", 7, "10.0.0.7");
 
-            DataRow device = Assert.Single(dataLayer.getAllDevices().Rows.Cast<DataRow>());
+            DataTable all = dataLayer.getAllDevices();
+            Assert.Equal(new[] { "Front door", "System" }, Names(all));
+            DataRow device = all.Rows[0];
             Assert.Equal(new object[] { id, "Front door", "10.0.0.7", 7, true, true, "CC1" },
                 new[] { "idDevices", "name", "ipAddress", "number", "isTimeDevice", "exclusiveTaskDevice", "idCostCenter" }.Select(c => device[c]).ToArray());
             Assert.Equal(id, dataLayer.GetIdDeviceByCode("PC-7"));
@@ -51,10 +53,10 @@ namespace TimeTrack.Tests
                 0, 10, 0, "", "", false, 0, 0, false, true, false, false, false, "CC2", "", "", false, 0, false, false, 0, false, "", "", "", "", 0, false));
             Assert.Equal("10.0.0.9", dataLayer.GetIpDeviceFromIdDevice(id));
             Assert.Equal("", dataLayer.GetIdDeviceByCode("PC-7"));
-            Assert.Equal(new[] { "Back door", "Main door" }, Names(dataLayer.getAllDevices()));
+            Assert.Equal(new[] { "Back door", "Main door", "System" }, Names(dataLayer.getAllDevices()));
 
             Assert.Equal(1, dataLayer.delDevice(id));
-            Assert.Equal(new[] { "Back door" }, Names(dataLayer.getAllDevices()));
+            Assert.Equal(new[] { "Back door", "System" }, Names(dataLayer.getAllDevices()));
             Assert.Equal("", dataLayer.GetIdDeviceByCode("PC-9"));
             Assert.Equal("", dataLayer.getIdDeviceFromMachineNumber(9));
             Assert.Equal("", dataLayer.GetIpDeviceFromIdDevice(id));

@@ -21,7 +21,6 @@ namespace TimeTrack.Tests
             db.Insert("Employees", "idEmployees", "E2", "number", 2, "name", "Rui", "idDepartment", "D1", "enable", true, "typeOfApproval", 3, "auxiliar", "-1");
             db.Insert("Reasons", "idReasons", "R1", "name", "Doctor");
             db.Insert("Reasons", "idReasons", "R2", "name", "Training");
-            db.Insert("Reasons", "idReasons", SystemFault, "name", "Fault");
         }
 
         private void AddAbsence(string id, string reason, DateTime start, bool approved, string comments = "")

@@ -4,7 +4,7 @@ using time.track.logic;
 namespace TimeTrack.Tests
 {
     // A fresh database with one employee on a 09:00-18:00 schedule (break 13:00-14:00, windows of 30 minutes),
-    // a time terminal and the system device; settings are added with Setting(...) before Logic() is built.
+    // a time terminal (the system device comes with the schema); settings are added with Setting(...) before Logic() is built.
     public sealed class LogicScenario
     {
         public const string Department = "8b1c6a10-0000-4000-8000-000000000001";
@@ -28,7 +28,6 @@ namespace TimeTrack.Tests
                 "startEntryHour", Time(0, 30), "stopEntryHour", Time(0, 30), "startExitHour", Time(0, 30), "stopExitHour", Time(0, 30),
                 "countToRemoveLunchHour", false, "proccessTimeAndMovs", false);
             AddDevice(Device, 1, true, false);
-            AddDevice(SystemDevice, 0, true, false);
         }
 
         // A time of day (or a duration) as the schedules store it: on 2000-01-01.

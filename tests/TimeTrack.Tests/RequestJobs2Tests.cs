@@ -116,7 +116,6 @@ namespace TimeTrack.Tests
         [Fact]
         public void J22_AnAuditEntryIsWrittenInFourLanguagesExceptForTheSkippedUser()
         {
-            scenario.Db.Insert("SystemAuditType", "idSystemAuditType", AddAbsenceAudit, "name", "Add absence", "resources", "AddAbsence");
             Logic logic = scenario.Logic();
 
             logic.Core.addSystemAudit(AddAbsenceAudit, "(AB) 05/03 14:00 a 16:00 Ana", "(AB) 05/03 14:00 to 16:00 Ana", "(AB) 05/03 14:00 à 16:00 Ana", "(AB) 05/03 14:00 a 16:00 Ana", "U1", "APP");

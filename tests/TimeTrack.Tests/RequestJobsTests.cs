@@ -97,7 +97,6 @@ namespace TimeTrack.Tests
         public void J15_ARequestIsClampedToTheScheduleWindowAndStoredWithItsApprovalTrackingAndAudit()
         {
             Reason("R");
-            Db.Insert("SystemAuditType", "idSystemAuditType", "4a6e396f-1d89-4f5d-b315-097aa408b855", "name", "AddAbsence", "resources", "AddAbsence");
             Logic logic = scenario.Logic();
 
             Assert.Equal(new object[] { 0 }, Request(logic, "R", Mon.AddHours(7), Mon.AddHours(20), out string ids));
@@ -143,6 +142,9 @@ namespace TimeTrack.Tests
             DataRow edited = Absences()[1];
             Assert.Equal(new object[] { thursday, Mon.AddDays(3).AddHours(10), Mon.AddDays(3).AddHours(12), 2 }, Columns(edited, "idAbsences", "startDate", "endDate", "hours"));
             Assert.StartsWith("Editada em ", edited["comments"].ToString());
+            DataRow audit = Db.Query("SELECT * FROM SystemAudit WHERE idSystemAuditType = '4a6e396f-1d89-4f5d-b315-097aa408b857'").Rows[0];
+            Assert.Equal(new[] { "Alterou a ausência (R)", "Changed the absence (R)", "A modifié l'absence (R)", "Cambió la ausencia (R)" },
+                Columns(audit, "descriptionPT", "descriptionEN", "descriptionFR", "descriptionES").Select(d => d.ToString().Substring(0, d.ToString().IndexOf(')') + 1)));
             logic.Core.UpdateAbsencesInfo(E, Mon.AddDays(3));
             DataRow day = Db.Query("SELECT * FROM WorkResume WHERE date = @p0", Mon.AddDays(3)).Rows[0];
             Assert.Equal(new object[] { "Reason R 10:00-12:00", "R", "Reason R 02:00", "Red", "White" },

@@ -17,7 +17,7 @@ namespace TimeTrack.Tests
         private const string ExtraStatus = "54a695ab-7a75-4aa3-864d-2058e8ac9d67", E = LogicScenario.Employee;
         private static readonly DateTime Mon = new DateTime(2024, 3, 4);
 
-        // The scenario's employee on the 09:00-18:00 schedule for two weeks from Mon, night from 22:00 to 07:00, and the system-fault reason.
+        // The scenario's employee on the 09:00-18:00 schedule for two weeks from Mon, night from 22:00 to 07:00.
         private static LogicScenario Scenario(params (string name, object value)[] settings)
         {
             var s = new LogicScenario();
@@ -26,8 +26,6 @@ namespace TimeTrack.Tests
             s.Setting("ExtraHourNightShiftEnd", "07:00");
             foreach (var (name, value) in settings)
                 s.Setting(name, value);
-            s.Db.Insert("Reasons", "idReasons", SystemFault, "name", "System fault", "backColor", "Red", "textColor", "White", "discountFromExpectedHours", false,
-                "countToEffectiveHours", false, "discountFromPackageHours", false, "addToEffectiveHours", false);
             return s;
         }
 
@@ -49,9 +47,10 @@ namespace TimeTrack.Tests
             Punch(s, day, (9, 0, In), (13, 0, BreakOut), (14, 0, BreakIn), (exitHour, exitMinute, Out));
         }
 
-        private static void ExtraType(LogicScenario s, string id, double factor)
+        // Of the extra-hour types the schema brings, only these count (the others get factor 0).
+        private static void OnlyExtraTypes(LogicScenario s, params string[] ids)
         {
-            s.Db.Insert("TypeExtraHours", "idTypeExtraHours", id, "factor", factor, "numberHours", 0);
+            s.Db.Exec("UPDATE TypeExtraHours SET factor = 0 WHERE idTypeExtraHours NOT IN ('" + string.Join("', '", ids) + "')");
         }
 
         private static Logic Recalc(LogicScenario s, DateTime from, DateTime to)
@@ -81,7 +80,7 @@ namespace TimeTrack.Tests
         private static string[] Extras(LogicScenario s)
         {
             return s.Db.Query("SELECT date, quantity, idTypeExtraHours FROM ExtraHours WHERE deletedAt IS NULL ORDER BY date, idTypeExtraHours").Rows.Cast<DataRow>()
-                .Select(r => $"{r[0]:MM-dd} {r[1]} {r[2].ToString().Substring(0, 8)}").ToArray();
+                .Select(r => $"{r[0]:MM-dd} {r[1]} {(r[2].ToString().StartsWith("20bc") ? r[2] : r[2].ToString().Substring(0, 8))}").ToArray();
         }
 
         [Fact]
@@ -107,7 +106,6 @@ namespace TimeTrack.Tests
             var s = Scenario();
             s.Db.Insert("WorkResume", "idWorkResume", "W1", "idEmployee", E, "date", Mon, "closed", true, "extraHours", LogicScenario.Time(3));
             FullDay(s, Mon, 18);
-            ExtraType(s, CatchAll, 1.25);
             FullDay(s, Mon.AddDays(1), 19);
 
             Recalc(s, Mon, Mon.AddDays(2));
@@ -115,7 +113,7 @@ namespace TimeTrack.Tests
 
             Assert.True(logic.Core.IgnoredRecalc);
             Assert.Equal(new object[] { true, "03:00", DBNull.Value }, Values(Resume(s, Mon), "closed", "extraHours", "expectedWorkHours"));
-            Assert.Equal(new[] { "03-05 1 053cca18" }, Extras(s));
+            Assert.Equal(new[] { "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff211" }, Extras(s));
             Assert.Equal(new[] { "03-06 09:00:00-18:00:00 64696ecc 8h0" }, Absences(s));
             Assert.Equal(3, Convert.ToInt32(s.Db.Scalar("SELECT COUNT(*) FROM WorkResume")));
         }
@@ -218,9 +216,11 @@ namespace TimeTrack.Tests
 
             // The second run changes the work resumes the first one added (the colours go through both).
             Recalc(s, Mon, Mon.AddDays(3));
-            Recalc(s, Mon, Mon.AddDays(3));
+            Logic logic = Recalc(s, Mon, Mon.AddDays(3));
 
             Assert.Equal(new[] { "03-04 09:00:00-09:45:00 64696ecc 0h45", "03-05 17:00:00-18:00:00 64696ecc 1h0", "03-07 09:00:00-18:00:00 64696ecc 8h0" }, Absences(s));
+            Assert.Equal(new[] { "System fault", "System fault", "System fault" },
+                logic.DbMethods.GetAllEmployeesAbsences(E, Mon, Mon.AddDays(4)).Rows.Cast<DataRow>().Select(r => r["nameReason"]));
             Assert.Equal(new object[] { true, true, "System fault 09:00-09:45", "White", "Red" }, Values(Resume(s, Mon), "fault", "onAbsences", "absenceDescription", "textColor", "backColor"));
             Assert.Equal(new object[] { false, "07:45" }, Values(Resume(s, Mon.AddDays(2)), "fault", "efectiveWorkHours"));
         }
@@ -238,14 +238,40 @@ namespace TimeTrack.Tests
         }
 
         [Fact]
+        public void J11_AMissedFixedPeriodIsAFaultOnItsDayOnce()
+        {
+            var s = Scenario(("FaultInCaseOfMissingFixedSchedule", 1));
+            s.Db.Exec("UPDATE Schedules SET fixed1 = 1, fixedStart1 = @p0, fixedStop1 = @p1", LogicScenario.Time(10), LogicScenario.Time(12));
+            Punch(s, Mon, (10, 30, In), (13, 0, BreakOut), (14, 0, BreakIn), (18, 0, Out));
+
+            Recalc(s, Mon, Mon);
+            Recalc(s, Mon, Mon);
+
+            Assert.Equal(new[] { "03-04 10:00:00-10:30:00 64696ecc 0h30" }, Absences(s));
+            Assert.Equal("64696ecc-4ffd-4e76-b646-67b947444cbc", s.Db.Scalar("SELECT reason FROM Absences WHERE deletedAt IS NULL"));
+        }
+
+        [Fact]
+        public void J12_TheSchemasTypesFillTheMonthlyAllowancePassItAndTakeASaturdayAsADayOff()
+        {
+            var s = Scenario();
+            FullDay(s, Mon, 23);
+            FullDay(s, Mon.AddDays(1), 23);
+            Punch(s, Mon.AddDays(5), (9, 0, In), (12, 30, Out));
+
+            Recalc(s, Mon, Mon.AddDays(5));
+
+            // Each evening has 1 h of night work; Monday's 6 h (5 extra, 1 night) leave 2 of the monthly allowance of 8 for Tuesday, its other 3 go past it.
+            Assert.Equal(new[] { "03-04 1 20bc091b-dfce-43d9-b09d-d45a989ff210", "03-04 5 20bc091b-dfce-43d9-b09d-d45a989ff211", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff210",
+                "03-05 2 20bc091b-dfce-43d9-b09d-d45a989ff211", "03-05 3 20bc091b-dfce-43d9-b09d-d45a989ff212", "03-09 3.5 20bc091b-dfce-43d9-b09d-d45a989ff213",
+                "03-09 3.5 20bc091b-dfce-43d9-b09d-d45a989ff216" }, Extras(s));
+        }
+
+        [Fact]
         public void J12_ExtraHoursByTypeNightWorkRoundingAndCaps()
         {
             var s = Scenario(("RoundParamExtraHours", 1), ("MinTimeForExtraHours", 15), ("MaxExtraHoursWorkDays", 4));
-            ExtraType(s, "b529c03c-e0a1-4eac-923b-180d5942bc6b", 1.5);
-            ExtraType(s, "20bc091b-dfce-43d9-b09d-d45a989ff29f", 1.5);
-            ExtraType(s, "20bc091b-dfce-43d9-b09d-d45a989ff210", 1.25);
-            ExtraType(s, CatchAll, 1.25);
-            ExtraType(s, "20bc091b-dfce-43d9-b09d-d45a989ff216", 0);
+            OnlyExtraTypes(s, "b529c03c-e0a1-4eac-923b-180d5942bc6b", "20bc091b-dfce-43d9-b09d-d45a989ff29f", "20bc091b-dfce-43d9-b09d-d45a989ff210", CatchAll);
             FullDay(s, Mon, 18, 25);
             FullDay(s, Mon.AddDays(1), 23);
             Punch(s, Mon.AddDays(5), (9, 0, In), (11, 45, Out));
@@ -255,8 +281,7 @@ namespace TimeTrack.Tests
             // 00:25 rounds down to a quarter; 5 h past the exit are capped at 4 h, 1 h of them at night (also 1 h of night work);
             // a Saturday's 2 h 45 go to the Saturday type, the zero-factor type is left out.
             Assert.Equal(new[] { "03-04 0.25 053cca18", "03-05 3 053cca18", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff210", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff29f", "03-09 2.75 b529c03c" },
-                s.Db.Query("SELECT date, quantity, idTypeExtraHours FROM ExtraHours WHERE deletedAt IS NULL ORDER BY date, idTypeExtraHours").Rows.Cast<DataRow>()
-                    .Select(r => $"{r[0]:MM-dd} {r[1]} {(r[2].ToString().StartsWith("20bc") ? r[2] : r[2].ToString().Substring(0, 8))}"));
+                Extras(s));
             Assert.Equal(new object[] { "04:00", "04:00", "01:00" }, Values(Resume(s, Mon.AddDays(1)), "extraHours", "extraHoursToDisplay", "nightWork"));
             Assert.Equal(new object[] { "00:25", "02:45" }, new[] { Values(Resume(s, Mon), "extraHours")[0], Values(Resume(s, Mon.AddDays(5)), "extraHours")[0] });
         }
@@ -292,7 +317,6 @@ namespace TimeTrack.Tests
             s.AddSchedule(WeekSchedule, "Week", LogicScenario.Time(9), LogicScenario.Time(18), LogicScenario.Time(4));
             s.Db.Exec("UPDATE Schedules SET weekSchedule = 1, isento = 1, minWeekWorkHours = @p0 WHERE idSchedules = @p1", new DateTime(2001, 1, 1, 20, 0, 0), WeekSchedule);
             s.AssignSchedule(monday, monday.AddDays(6), WeekSchedule);
-            ExtraType(s, CatchAll, 1.25);
             return s;
         }
 
@@ -305,7 +329,7 @@ namespace TimeTrack.Tests
 
             Recalc(s, Mon, Mon.AddDays(6));
 
-            Assert.Equal(new[] { "03-08 1 053cca18" }, Extras(s));
+            Assert.Equal(new[] { "03-08 1 20bc091b-dfce-43d9-b09d-d45a989ff211", "03-09 0 20bc091b-dfce-43d9-b09d-d45a989ff216", "03-10 0 20bc091b-dfce-43d9-b09d-d45a989ff215" }, Extras(s));
             Assert.Equal(new object[] { "04:00", "00:12" }, Values(Resume(s, Mon.AddDays(4)), "efectiveWorkHours", "extraHours"));
         }
 
@@ -333,10 +357,12 @@ namespace TimeTrack.Tests
             FullDay(s, Mon, 19, 30);
             FullDay(s, Mon.AddDays(1), 17);
 
+            // A second run keeps the one compensated fault and pays it once.
+            Recalc(s, Mon, Mon.AddDays(1));
             Recalc(s, Mon, Mon.AddDays(1));
 
             Assert.Equal(new object[] { 90L, -60L }, s.Db.Query("SELECT minutes FROM HoursPackageResume WHERE deletedAt IS NULL ORDER BY date").Rows.Cast<DataRow>().Select(r => (object)Convert.ToInt64(r[0])));
-            Assert.Equal(Compensated, s.Db.Scalar("SELECT reason FROM Absences"));
+            Assert.Equal(new[] { "03-05 17:00:00-18:00:00 " + Compensated.Substring(0, 8) + " 1h0" }, Absences(s));
             Assert.Equal(30, Convert.ToInt32(s.Db.Scalar("SELECT balance FROM HoursPackage WHERE year = 2024 AND month = 3")));
             Assert.Equal(new object[] { "01:30", "00:00" }, Values(Resume(s, Mon), "extraHours", "extraHoursToDisplay"));
         }
