@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -10,8 +11,9 @@ namespace Data
         // idGeneral is one id, or several joined as "a','b" for an IN-list.
         public DataTable GetApprovalsById(string idGeneral)
         {
+            List<SqlParameter> parameters = new List<SqlParameter>();
             return GetFromDBDataTable("SELECT idApprovals, typeOfApproval, idGeneral, idEmployeesWhoApproved, numberOfApprovals, levelOfApproval, approved FROM Approvals "
-                + "WHERE idGeneral IN (" + Employees.ToSqlInList("'" + idGeneral + "'") + ")");
+                + "WHERE idGeneral IN (" + InParameters("idGeneral", "'" + idGeneral + "'", parameters) + ")", parameters.ToArray());
         }
 
         public string AddApprovals(string typeOfApproval, string idGeneral, string idEmployeesWhoApproved, int numberOfApprovals, int levelOfApproval, bool approved)

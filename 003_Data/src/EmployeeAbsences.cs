@@ -53,8 +53,9 @@ namespace Data
 
         public DataTable GetAllEmployeesAbsences(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
-            return GetFromDBDataTable(SelectAbsences + "AND ea.idEmployee IN (" + Employees.ToSqlInList(listIdEmployees) + ")" + Overlapping + "ORDER BY ea.idEmployee, a.startDate",
-                new SqlParameter("@start", startDate), new SqlParameter("@end", endDate));
+            List<SqlParameter> parameters = new List<SqlParameter> { new SqlParameter("@start", startDate), new SqlParameter("@end", endDate) };
+            return GetFromDBDataTable(SelectAbsences + "AND ea.idEmployee IN (" + InParameters("employee", listIdEmployees, parameters) + ")" + Overlapping + "ORDER BY ea.idEmployee, a.startDate",
+                parameters.ToArray());
         }
 
         // The absences that overlap [start, stop]: the approved ones, or all of them with allAbsences.

@@ -16,7 +16,7 @@ namespace Data
             return ExecuteScalar(sql, false, false);
         }
 
-        internal static string ToSqlInList(string listIds)
+        private static string ToSqlInList(string listIds)
         {
             List<string> items = new List<string>();
             foreach (string item in (listIds ?? string.Empty).Split(','))

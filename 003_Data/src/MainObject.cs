@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -21,6 +22,29 @@ namespace Data
         protected static SqlParameter Parameter(string name, object value)
         {
             return new SqlParameter(name, value ?? DBNull.Value);
+        }
+
+        // "@name0, @name1, ..." for a list of values, added to the parameters; NULL (no match) for an empty list.
+        protected static string InParameters(string name, List<string> values, List<SqlParameter> parameters)
+        {
+            List<string> names = (values ?? new List<string>()).Select((value, i) => { parameters.Add(Parameter("@" + name + i, value)); return "@" + name + i; }).ToList();
+            return names.Count == 0 ? "NULL" : string.Join(", ", names);
+        }
+
+        // The same for a comma-separated list of ids, each quoted with ' or not: trimmed, one pair of quotes taken off, empty ones left out.
+        protected static string InParameters(string name, string listIds, List<SqlParameter> parameters)
+        {
+            List<string> values = new List<string>();
+            foreach (string item in (listIds ?? string.Empty).Split(','))
+            {
+                string id = item.Trim();
+                if (id.Length >= 2 && id[0] == '\'' && id[id.Length - 1] == '\'')
+                    id = id.Substring(1, id.Length - 2);
+                if (id.Length == 0)
+                    continue;
+                values.Add(id);
+            }
+            return InParameters(name, values, parameters);
         }
 
         protected DataSet GetFromDB(string query, params SqlParameter[] parameters)

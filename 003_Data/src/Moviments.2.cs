@@ -81,9 +81,9 @@ namespace Data
 
         public DataSet GetLastMoviments(int numberOfMovs, string idUser, DateTime startDate, DateTime endDate, bool arg4, int arg5, string idDevices, string arg7)
         {
-            string devices = string.IsNullOrEmpty(idDevices) ? "" : " AND m.device IN (" + Employees.ToSqlInList(idDevices) + ")";
-            return First(Select("m.ignored = 0 AND " + UserEmployees + " AND m.date BETWEEN @start AND @end" + devices, true, true,
-                Parameter("@idUser", idUser), Parameter("@start", startDate), Parameter("@end", endDate)), numberOfMovs);
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@idUser", idUser), Parameter("@start", startDate), Parameter("@end", endDate) };
+            string devices = string.IsNullOrEmpty(idDevices) ? "" : " AND m.device IN (" + InParameters("device", idDevices, parameters) + ")";
+            return First(Select("m.ignored = 0 AND " + UserEmployees + " AND m.date BETWEEN @start AND @end" + devices, true, true, parameters.ToArray()), numberOfMovs);
         }
 
         public DataSet GetLastMovimentsTasks(int numberOfMovs, string idUser)
@@ -121,8 +121,9 @@ namespace Data
 
         private DataSet ToApprove(string approval, string idEmployee, DateTime start, DateTime end, string listIdEmployees)
         {
-            string employees = string.IsNullOrEmpty(listIdEmployees) ? "m.idEmployees = @id" : "m.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ")";
-            return Select("m.ignored = 0 AND " + approval + " AND " + employees + " AND m.date BETWEEN @start AND @end", true, false, Parameter("@id", idEmployee), Parameter("@start", start), Parameter("@end", end));
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@id", idEmployee), Parameter("@start", start), Parameter("@end", end) };
+            string employees = string.IsNullOrEmpty(listIdEmployees) ? "m.idEmployees = @id" : "m.idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ")";
+            return Select("m.ignored = 0 AND " + approval + " AND " + employees + " AND m.date BETWEEN @start AND @end", true, false, parameters.ToArray());
         }
 
         // The approved attendance movements (no task type), time movements only unless access movements are asked for.
@@ -160,13 +161,15 @@ namespace Data
 
         public DataTable GetAccessMovimentsFrominterval(string listIdEmployees, DateTime start, DateTime end)
         {
-            return Select("m.ignored = 0 AND m.isAccessMoviment = 1 AND m.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND m.date BETWEEN @start AND @end", true, false,
-                Parameter("@start", start), Parameter("@end", end))?.Tables[0];
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@start", start), Parameter("@end", end) };
+            return Select("m.ignored = 0 AND m.isAccessMoviment = 1 AND m.idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ") AND m.date BETWEEN @start AND @end", true, false,
+                parameters.ToArray())?.Tables[0];
         }
 
         public DataTable GetEmployeeAllMovimentsByListIdEmployeesAndInterval(string listIdEmployees, DateTime start, DateTime end)
         {
-            return Select("m.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND m.date BETWEEN @start AND @end", true, false, Parameter("@start", start), Parameter("@end", end))?.Tables[0];
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@start", start), Parameter("@end", end) };
+            return Select("m.idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ") AND m.date BETWEEN @start AND @end", true, false, parameters.ToArray())?.Tables[0];
         }
 
         public DataSet GetMovimentsByIdDeviceAndDate(string idDevice, DateTime start, DateTime end)

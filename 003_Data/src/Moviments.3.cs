@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -77,8 +78,9 @@ namespace Data
         // Soft-deletes the exceptions of the listed employees on the days from start to end, before these days are recalculated.
         public int DeleteExceptions(string listIdEmployees, DateTime start, DateTime end)
         {
-            return ExecuteNonQuery("UPDATE Exceptions SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND date >= @start AND date < @end",
-                Parameter("@now", DateTime.Now), Parameter("@start", start.Date), Parameter("@end", end.Date.AddDays(1)));
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@now", DateTime.Now), Parameter("@start", start.Date), Parameter("@end", end.Date.AddDays(1)) };
+            return ExecuteNonQuery("UPDATE Exceptions SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ") AND date >= @start AND date < @end",
+                parameters.ToArray());
         }
 
         public int AddMovimentsLogs(string idEmployee, DateTime date, int day, int month, int year, int accessMethod, string idDevice)
@@ -127,9 +129,10 @@ namespace Data
         // The movements of the listed employees in the interval, under both spellings of the employee id, for the recalculation.
         public DataSet GetAllEmployeesMovements(string listIdEmployees, DateTime start, DateTime end)
         {
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@start", start), Parameter("@end", end) };
             return GetFromDB("SELECT " + MovimentColumns + ", m.idEmployees AS idEmployee, e.number, e.name FROM Moviments m INNER JOIN Employees e ON e.idEmployees = m.idEmployees " +
-                "WHERE m.deletedAt IS NULL AND m.ignored = 0 AND m.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND m.date BETWEEN @start AND @end ORDER BY m.date",
-                Parameter("@start", start), Parameter("@end", end));
+                "WHERE m.deletedAt IS NULL AND m.ignored = 0 AND m.idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ") AND m.date BETWEEN @start AND @end ORDER BY m.date",
+                parameters.ToArray());
         }
 
         // Like GetLastEmployeeMovimentsWithoutWorkCodeFrominterval, unapproved movements included.

@@ -41,13 +41,6 @@ namespace Data
         }
 
 
-        // "@name0, @name1, ..." for a list of values, added to the parameters; NULL (no match) for an empty list.
-        private static string InParameters(string name, List<string> values, List<SqlParameter> parameters)
-        {
-            List<string> names = (values ?? new List<string>()).Select((value, i) => { parameters.Add(Parameter("@" + name + i, value)); return "@" + name + i; }).ToList();
-            return names.Count == 0 ? "NULL" : string.Join(", ", names);
-        }
-
         private string InsertMoviment(DateTime date, string idEmp, string movimentType, string device, string idUser, string just, string workCode, string latitude, string longitude,
             bool approved, bool isTimeMoviment, bool isAccessMoviment, bool approvedBySuperior, int insertType, bool manualyClassified, string idZones, bool ignoreToBreakTime)
         {

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 
 namespace Data
 {
@@ -45,8 +47,9 @@ namespace Data
 
         public DataTable GetSchedulesChanges(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
-            return GetFromDBDataTable(SchedulesChangesSelect + "idEmployee IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND year * 10000 + month * 100 + day BETWEEN @start AND @end ORDER BY idEmployee, year, month, day",
-                Parameter("@start", DayNumber(startDate)), Parameter("@end", DayNumber(endDate)));
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@start", DayNumber(startDate)), Parameter("@end", DayNumber(endDate)) };
+            return GetFromDBDataTable(SchedulesChangesSelect + "idEmployee IN (" + InParameters("employee", listIdEmployees, parameters) + ") AND year * 10000 + month * 100 + day BETWEEN @start AND @end ORDER BY idEmployee, year, month, day",
+                parameters.ToArray());
         }
 
         private const string SchedulesChangesSelect = "SELECT idSchedulesChanges, idEmployee, day, month, year, idScheduleBefore, idScheduleAfter FROM SchedulesChanges WHERE deletedAt IS NULL AND ";
@@ -60,11 +63,12 @@ namespace Data
         // schedule that the month schedule of the employee's profile sets on that day (Guid.Empty when none).
         public DataTable GetEmployeeScheduleFromInterval(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@startMonth", startDate.Year * 100 + startDate.Month), Parameter("@endMonth", endDate.Year * 100 + endDate.Month) };
             DataTable days = GetFromDBDataTable("SELECT e.idEmployees, ms.year, ms.month, msd.day, msd.idSchedule FROM Employees e " +
                 "LEFT JOIN MonthSchedule ms ON ms.idProfile = e.idProfile AND ms.deletedAt IS NULL AND ms.year * 100 + ms.month BETWEEN @startMonth AND @endMonth " +
                 "LEFT JOIN MonthScheduleDays msd ON msd.idMonthSchedule = ms.idMonthSchedule " +
-                "WHERE e.deletedAt IS NULL AND e.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") ORDER BY e.idEmployees",
-                Parameter("@startMonth", startDate.Year * 100 + startDate.Month), Parameter("@endMonth", endDate.Year * 100 + endDate.Month));
+                "WHERE e.deletedAt IS NULL AND e.idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ") ORDER BY e.idEmployees",
+                parameters.ToArray());
             if (days == null)
             {
                 return null;
@@ -94,9 +98,10 @@ namespace Data
 
         public DataTable GetEmployeesServiceScale(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@start", startDate), Parameter("@end", endDate) };
             return GetFromDBDataTable("SELECT idScaleServiceSchedules, idScaleServices, idEmployees, date, idSchedules FROM ScaleServiceSchedules " +
-                "WHERE deletedAt IS NULL AND idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND date BETWEEN @start AND @end ORDER BY idEmployees, date",
-                Parameter("@start", startDate), Parameter("@end", endDate));
+                "WHERE deletedAt IS NULL AND idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ") AND date BETWEEN @start AND @end ORDER BY idEmployees, date",
+                parameters.ToArray());
         }
 
         // The schedule of each profile's month schedule on that day.

@@ -92,10 +92,11 @@ namespace Data
         // the expected, effective and extra hours in minutes.
         public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string listIdEmployees)
         {
-            string employees = string.IsNullOrEmpty(idEmployee) ? "wr.idEmployee IN (" + Employees.ToSqlInList(listIdEmployees) + ")" : "wr.idEmployee = @idEmployee";
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@idEmployee", idEmployee), Parameter("@start", startDate), Parameter("@end", endDate) };
+            string employees = string.IsNullOrEmpty(idEmployee) ? "wr.idEmployee IN (" + InParameters("employee", listIdEmployees, parameters) + ")" : "wr.idEmployee = @idEmployee";
             DataTable dt = GetFromDBDataTable("SELECT wr.*, wr.idEmployee AS idEmployees, wr.expectedWorkHours AS minWorkHours, e.name AS emplName FROM WorkResume wr LEFT JOIN Employees e ON e.idEmployees = wr.idEmployee " +
                 "WHERE wr.deletedAt IS NULL AND " + employees + " AND wr.date BETWEEN @start AND @end ORDER BY wr.idEmployee, wr.date",
-                Parameter("@idEmployee", idEmployee), Parameter("@start", startDate), Parameter("@end", endDate));
+                parameters.ToArray());
             if (dt == null)
             {
                 return null;
@@ -179,8 +180,9 @@ namespace Data
         // listIdEmployees: a quoted list of ids; the extra hours that the processing of the period wrote.
         public int DeleteExtraHoursFromEmployeeOnPeriod(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
-            return Write("UPDATE ExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND dateOfProccess BETWEEN @start AND @end",
-                Parameter("@now", DateTime.Now), Parameter("@start", startDate), Parameter("@end", endDate));
+            List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@now", DateTime.Now), Parameter("@start", startDate), Parameter("@end", endDate) };
+            return Write("UPDATE ExtraHours SET deletedAt = @now WHERE deletedAt IS NULL AND idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ") AND dateOfProccess BETWEEN @start AND @end",
+                parameters.ToArray());
         }
 
         public DataSet GetEmployeeExtraHours(string idEmployees, DateTime date)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -12,8 +13,9 @@ namespace Data
 
         public DataTable GetAllEmployeesVacations(string listIdEmployees, DateTime startDate, DateTime endDate)
         {
-            return GetFromDBDataTable(SelectVacations + "AND ev.idEmployees IN (" + Employees.ToSqlInList(listIdEmployees) + ") AND v.startDate BETWEEN @start AND @end "
-                + "ORDER BY ev.idEmployees, v.startDate", new SqlParameter("@start", startDate), new SqlParameter("@end", endDate));
+            List<SqlParameter> parameters = new List<SqlParameter> { new SqlParameter("@start", startDate), new SqlParameter("@end", endDate) };
+            return GetFromDBDataTable(SelectVacations + "AND ev.idEmployees IN (" + InParameters("employee", listIdEmployees, parameters) + ") AND v.startDate BETWEEN @start AND @end "
+                + "ORDER BY ev.idEmployees, v.startDate", parameters.ToArray());
         }
 
         public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
