@@ -132,7 +132,5 @@ namespace Data
             parameters.AddRange(more);
             return parameters.ToArray();
         }
-
-        // A quoted IN-list such as "'a', 'b'", each id between quotes with its own quotes doubled.
     }
 }

@@ -24,17 +24,10 @@ namespace Data
             return new SqlParameter(name, value ?? DBNull.Value);
         }
 
-        // "@name0, @name1, ..." for a list of values, added to the parameters; NULL (no match) for an empty list.
-        protected static string InParameters(string name, List<string> values, List<SqlParameter> parameters)
-        {
-            List<string> names = (values ?? new List<string>()).Select((value, i) => { parameters.Add(Parameter("@" + name + i, value)); return "@" + name + i; }).ToList();
-            return names.Count == 0 ? "NULL" : string.Join(", ", names);
-        }
-
-        // The same for a comma-separated list of ids, each quoted with ' or not: trimmed, one pair of quotes taken off, empty ones left out.
+        // "@name0, @name1, ..." for a comma-separated list of ids, each quoted with ' or not, added to the parameters; NULL (no match) for an empty list.
         protected static string InParameters(string name, string listIds, List<SqlParameter> parameters)
         {
-            List<string> values = new List<string>();
+            List<string> names = new List<string>();
             foreach (string item in (listIds ?? string.Empty).Split(','))
             {
                 string id = item.Trim();
@@ -42,9 +35,10 @@ namespace Data
                     id = id.Substring(1, id.Length - 2);
                 if (id.Length == 0)
                     continue;
-                values.Add(id);
+                names.Add("@" + name + names.Count);
+                parameters.Add(Parameter(names[names.Count - 1], id));
             }
-            return InParameters(name, values, parameters);
+            return names.Count == 0 ? "NULL" : string.Join(", ", names);
         }
 
         protected DataSet GetFromDB(string query, params SqlParameter[] parameters)

@@ -185,14 +185,14 @@ namespace Data
         public DataSet GetMovimentsFromIntervalByDepList(List<string> idDep, DateTime start, DateTime end)
         {
             List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@start", start), Parameter("@end", end) };
-            return Select("m.ignored = 0 AND e.idDepartment IN (" + InParameters("dep", idDep, parameters) + ") AND m.date BETWEEN @start AND @end", true, false, parameters.ToArray());
+            return Select("m.ignored = 0 AND e.idDepartment IN (" + InParameters("dep", string.Join(",", idDep ?? new List<string>()), parameters) + ") AND m.date BETWEEN @start AND @end", true, false, parameters.ToArray());
         }
 
         // The movements of the listed employees, with their number and name (what a recalculation replays).
         public DataSet GetMovimentsFromIntervalByEmpl(List<string> idEmpl, DateTime start, DateTime end)
         {
             List<SqlParameter> parameters = new List<SqlParameter> { Parameter("@start", start), Parameter("@end", end) };
-            return Select("m.ignored = 0 AND m.idEmployees IN (" + InParameters("emp", idEmpl, parameters) + ") AND m.date BETWEEN @start AND @end", true, false, parameters.ToArray());
+            return Select("m.ignored = 0 AND m.idEmployees IN (" + InParameters("emp", string.Join(",", idEmpl ?? new List<string>()), parameters) + ") AND m.date BETWEEN @start AND @end", true, false, parameters.ToArray());
         }
 
         public DataSet GetDeviceLastMoviment(string idDevice)

@@ -98,6 +98,7 @@ namespace TimeTrack.Tests
             Assert.Equal(new object[] { true, false }, Values(Resume(s, Mon, "E2"), "fault", "existExceptions"));
             Assert.Equal(new object[] { false, true }, Values(Resume(s, Mon.AddDays(1), "E2"), "fault", "existExceptions"));
             Assert.Equal("24c92363-f52f-44f1-b8c0-c10a09961cd8", s.Db.Scalar("SELECT exceptionType FROM Exceptions WHERE idEmployees = 'E2'"));
+            Assert.Equal(new object[] { E, "E2" }, s.Logic().DbMethods.GetAllEmployeesMovements("'" + E + "','E2'", Mon, Mon.AddDays(2)).Rows.Cast<DataRow>().Select(r => r["idEmployees"]).Distinct());
         }
 
         [Fact]
