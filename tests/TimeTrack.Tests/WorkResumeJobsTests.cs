@@ -280,7 +280,7 @@ namespace TimeTrack.Tests
             Recalc(s, Mon, Mon.AddDays(5));
 
             // 00:25 rounds down to a quarter; 5 h past the exit are capped at 4 h, 1 h of them at night (also 1 h of night work);
-            // a Saturday's 2 h 45 go to the Saturday type, the zero-factor type is left out.
+            // a Saturday's 2 h 45 go to the Saturday type; the types set to factor 0 are left out.
             Assert.Equal(new[] { "03-04 0.25 053cca18", "03-05 3 053cca18", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff210", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff29f", "03-09 2.75 b529c03c" },
                 Extras(s));
             Assert.Equal(new object[] { "04:00", "04:00", "01:00" }, Values(Resume(s, Mon.AddDays(1)), "extraHours", "extraHoursToDisplay", "nightWork"));
