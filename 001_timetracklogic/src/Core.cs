@@ -407,9 +407,9 @@ namespace time.track.logic {
                                             valueToUpdate = 60;
                                             secondMinutes = secondMinutes * employeeParameters.HourPackageSecondHourPercentage / 100;
                                         }
-                                        if (valueToUpdate > 0 && employeeParameters.HourPackageFirstHourPercentage > 0) {
+                                        if (valueToUpdate > 0) {
                                             finalMinutes = valueToUpdate;
-                                            finalMinutes = finalMinutes * employeeParameters.HourPackageFirstHourPercentage / 100;
+                                            finalMinutes = finalMinutes * (employeeParameters.HourPackageFirstHourPercentage > 0 ? employeeParameters.HourPackageFirstHourPercentage : 100) / 100;
                                         }
                                         valueToUpdate = finalMinutes + secondMinutes + thirdMinutes;
                                     }
@@ -434,10 +434,10 @@ namespace time.track.logic {
                                         Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Minutes to discount greater than the defined for the day!:   " + valueToUpdate + "  <  " + employeeMaxDayMinutes);
                                         valueToUpdate = employeeMaxDayMinutes;
                                     }
-                                    if (valueToUpdate + minutesFromPackageMonth < employeeParameters.HourPackageMaxMonthMinutesNegative &&
-                                        employeeParameters.HourPackageMaxMonthMinutesNegative < 0) {
-                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Minutes to discount greater than the defined to the max of the month, valueToUpdate: " + valueToUpdate + " + monthValue: " + minutesFromPackageMonth + "  >  " + employeeParameters.HourPackageMaxMonthMinutesNegative);
-                                        valueToUpdate = employeeParameters.HourPackageMaxMonthMinutesNegative - minutesFromPackageMonth;
+                                    if (valueToUpdate + minutesFromPackageMonth < employeeMaxMonthMinutes &&
+                                        employeeMaxMonthMinutes < 0) {
+                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Minutes to discount greater than the defined to the max of the month, valueToUpdate: " + valueToUpdate + " + monthValue: " + minutesFromPackageMonth + "  >  " + employeeMaxMonthMinutes);
+                                        valueToUpdate = employeeMaxMonthMinutes - minutesFromPackageMonth;
                                     }
                                 }
                                 else if (valueToUpdate >= employeeParameters.HourPackageMinDayMinutes) {

@@ -384,6 +384,21 @@ namespace TimeTrack.Tests
         }
 
         [Fact]
+        public void J14_TieredPercentagesAndTheMonthlyNegativeCap()
+        {
+            var s = Scenario(("UseHourPackage", 1), ("HourPackageDayToUse", "23456"), ("HourPackageDayToUseNegative", "23456"),
+                ("HourPackagePermitDiscountEffectiveWorkLessThanExpectedWork", 1), ("HourPackageMaxMonthMinutesNegative", 30), ("HourPackageSecondHourPercentage", 200));
+            s.Db.Exec("UPDATE Employees SET hoursPackage = 1");
+            FullDay(s, Mon, 17);
+            FullDay(s, Mon.AddDays(1), 20, 30);
+
+            Recalc(s, Mon, Mon.AddDays(1));
+
+            // The hour short is capped at the month's 30 minutes (set as a positive number); of 2 h 30 extra the first hour counts whole, the rest twice.
+            Assert.Equal(new object[] { -30L, 240L }, s.Db.Query("SELECT minutes FROM HoursPackageResume WHERE deletedAt IS NULL ORDER BY date").Rows.Cast<DataRow>().Select(r => (object)Convert.ToInt64(r[0])));
+        }
+
+        [Fact]
         public void J27_HolidaysVacationsAndAbsencesOnTheCalendar()
         {
             var s = Scenario(("VacationsBackColor", "Green"));
