@@ -456,7 +456,7 @@ namespace time.track.logic
                     if (totalExtraHoursMinutes + tsExtraHours.TotalMinutes > maxExtraHoursMinutesWeek)
                     {
                         int diferenceNumberOfMinutes = maxExtraHoursMinutesWeek - totalExtraHoursMinutes;
-                        tsExtraHours = TimeSpan.FromMinutes(diferenceNumberOfMinutes);
+                        tsExtraHours = TimeSpan.FromMinutes(Math.Max(0, diferenceNumberOfMinutes));
                     }
                 }
             }
@@ -487,7 +487,7 @@ namespace time.track.logic
                 if (totalExtraHoursMinutes + tsExtraHours.TotalMinutes > maxExtraHoursMinutesMonth)
                 {
                     int diferenceNumberOfMinutes = maxExtraHoursMinutesMonth - totalExtraHoursMinutes;
-                    tsExtraHours = TimeSpan.FromMinutes(diferenceNumberOfMinutes);
+                    tsExtraHours = TimeSpan.FromMinutes(Math.Max(0, diferenceNumberOfMinutes));
                 }
             }
 
@@ -516,7 +516,7 @@ namespace time.track.logic
                 if (totalExtraHoursMinutes + tsExtraHours.TotalMinutes > maxExtraHoursMinutesYear)
                 {
                     int diferenceNumberOfMinutes = maxExtraHoursMinutesYear - totalExtraHoursMinutes;
-                    tsExtraHours = TimeSpan.FromMinutes(diferenceNumberOfMinutes);
+                    tsExtraHours = TimeSpan.FromMinutes(Math.Max(0, diferenceNumberOfMinutes));
                 }
             }
         }

@@ -1488,7 +1488,7 @@ namespace time.track.logic
                                 if (end > endNightShift)
                                 {
                                     TimeSpan ts = end - endNightShift;
-                                    double diff = ts.TotalHours;
+                                    double diff = Math.Min(ts.TotalHours, hoursNightShift);
 
                                     hoursNightShift -= diff;
                                     totalHours += diff;

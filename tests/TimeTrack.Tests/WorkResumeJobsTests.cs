@@ -239,6 +239,24 @@ namespace TimeTrack.Tests
         }
 
         [Fact]
+        public void J10_BreakOverrunRepeatedBadgeAndPartOfADayOfVacation()
+        {
+            var s = Scenario(("MovementsInBreakToleranceCountToWork", 1));
+            Punch(s, Mon, (9, 0, In), (13, 0, BreakOut), (15, 0, BreakIn), (18, 0, Out));
+            Punch(s, Mon.AddDays(1), (9, 0, In), (13, 0, BreakOut), (14, 0, BreakIn), (14, 5, BreakIn), (18, 0, Out));
+            s.Db.Insert("Vacations", "idVacations", "V1", "startDate", Mon.AddDays(2).AddHours(9), "endDate", Mon.AddDays(2).AddHours(15), "numberDays", 0.75,
+                "approved", true, "approvedBySuperior", true, "approvedByAdmin", true);
+            s.Db.Insert("EmployeeVacations", "idEmployees", E, "idVacations", "V1");
+
+            Recalc(s, Mon, Mon.AddDays(2));
+
+            // An hour past the break's length is beyond its 30-minute window: not work; a repeated return counts the break once; 6 h of vacation leave 2 h.
+            Assert.Equal("07:00", Values(Resume(s, Mon), "fullEfectiveWorkHours")[0]);
+            Assert.Equal("01:00", Values(Resume(s, Mon.AddDays(1)), "breakHours")[0]);
+            Assert.Equal("02:00", Values(Resume(s, Mon.AddDays(2)), "expectedWorkHours")[0]);
+        }
+
+        [Fact]
         public void J11_AMissedFixedPeriodIsAFaultOnItsDayOnce()
         {
             var s = Scenario(("FaultInCaseOfMissingFixedSchedule", 1));
@@ -285,6 +303,29 @@ namespace TimeTrack.Tests
                 Extras(s));
             Assert.Equal(new object[] { "04:00", "04:00", "01:00" }, Values(Resume(s, Mon.AddDays(1)), "extraHours", "extraHoursToDisplay", "nightWork"));
             Assert.Equal(new object[] { "00:25", "02:45" }, new[] { Values(Resume(s, Mon), "extraHours")[0], Values(Resume(s, Mon.AddDays(5)), "extraHours")[0] });
+        }
+
+        [Fact]
+        public void J12_AWeekAlreadyPastItsLimitAndANightPastItsEndWithoutSchedule()
+        {
+            var s = Scenario(("MaxExtraHoursWeek", 2), ("MaxExtraHoursNotWorkDays", 2));
+            OnlyExtraTypes(s, "20bc091b-dfce-43d9-b09d-d45a989ff29f", CatchAll);
+            s.Db.Insert("WorkResume", "idWorkResume", "W1", "idEmployee", E, "date", Mon, "closed", true, "extraHours", LogicScenario.Time(3));
+            FullDay(s, Mon.AddDays(1), 19);
+            // A night schedule on the next Friday, its day changing at noon: the Saturday without schedule runs to Sunday noon.
+            const string Night = "8b1c6a10-0000-4000-8000-0000000000b3";
+            s.AddSchedule(Night, "Night", LogicScenario.Time(22), LogicScenario.Time(6), LogicScenario.Time(8));
+            s.Db.Exec("UPDATE Schedules SET hourToChangeDay = @p0 WHERE idSchedules = @p1", LogicScenario.Time(12), Night);
+            DateTime friday = Mon.AddDays(11), saturday = Mon.AddDays(12);
+            s.AssignSchedule(friday, friday, Night);
+            Punch(s, saturday, (20, 0, In), (34, 0, Out));
+
+            Recalc(s, Mon, Mon.AddDays(1));
+            Recalc(s, saturday, saturday);
+
+            // Monday's 3 h leave nothing of the weekly 2 h; the Saturday's 2 h (capped) are its last ones, after the night's end at 07:00: none at night.
+            Assert.Equal("00:00", Values(Resume(s, Mon.AddDays(1)), "extraHours")[0]);
+            Assert.Equal(new[] { "03-16 2 053cca18" }, Extras(s));
         }
 
         [Fact]
