@@ -434,7 +434,7 @@ namespace time.track.logic
                     bool partialVacation = false;
                     if (drVacations != null && drVacations.Length != 0)
                     {
-                        if (Convert.ToInt32(drVacations[0]["numberDays"]) < 1)
+                        if (Convert.ToDouble(drVacations[0]["numberDays"]) < 1)
                         {
                             partialVacation = true;
                             DateTime vacationStart = Convert.ToDateTime(drVacations[0]["startDate"]);

@@ -107,7 +107,7 @@ namespace time.track.logic
                             {
                                 var effectiveBreakTime = breakTime - scheduleBreak.TsDuration;
                                 if (effectiveBreakTime.TotalMinutes <
-                                    scheduleBreak.StartEntryHour.TimeOfDay.TotalMinutes)
+                                    (scheduleBreak.StopExitHour - scheduleBreak.ExitHour).TotalMinutes)
                                 {
                                     tsResult = tsResult.Add(effectiveBreakTime);
                                 }
@@ -398,6 +398,7 @@ namespace time.track.logic
                     if (exitMovimentDate != new DateTime())
                     {
                         tsResult = tsResult.Add(movDate - exitMovimentDate);
+                        exitMovimentDate = new DateTime();
                     }
                 }
                 else if (SharedUtils.IsExitMovement(codMov, false))
@@ -665,7 +666,7 @@ namespace time.track.logic
             HandleDiscountOneHourDinnerAfter20h(todayMoviments, ref tsExtraHours);
 
             HandleExtraHoursLimits(date, ref tsExtraHours, isHoliday, schedule, idEmployees);
-            (bool extraHoursIsCredit, DataTable extraHoursCredDeb) = GetExtraHoursType(idEmployees, employeeParameters, dtEmployee.Rows[0]["idCountry"].ToString());
+            (bool extraHoursIsCredit, DataTable extraHoursCredDeb) = GetExtraHoursType(idEmployees, employeeParameters, dtEmployee != null && dtEmployee.Rows.Count > 0 ? dtEmployee.Rows[0]["idCountry"].ToString() : "");
             
             if ((!_logic.Parameters.HiddeExtraHoursOnDayWithSchedule || !schedule.EmployeeHasSchedule)
                 || onAbsences || onVacancies ||
