@@ -281,7 +281,10 @@ namespace time.track.logic
                     startHour = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, startHour.Hour, startHour.Minute, startHour.Second);
                     endHour = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, endHour.Hour, endHour.Minute, endHour.Second);
 
-                    if (endHour < startHour)
+                    // Hours that cross midnight: up to today's end hour the zone began yesterday.
+                    if (endHour < startHour && DateTime.Now <= endHour)
+                        startHour = startHour.AddDays(-1);
+                    else if (endHour < startHour)
                         endHour = endHour.AddDays(1);
 
                     if (DateTime.Now >= startHour && DateTime.Now <= endHour)

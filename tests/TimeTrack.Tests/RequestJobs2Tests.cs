@@ -194,13 +194,17 @@ namespace TimeTrack.Tests
             Zone("Z1", "A", LogicScenario.Time(now.Hour + 2), LogicScenario.Time(now.Hour + 3), "circle", "200", "38.7223,-9.1393");
             Zone("Z2", "B", LogicScenario.Time(0), LogicScenario.Time(23, 59), "polygon", "", "41.0,-8.0", "41.0,-7.0", "42.0,-7.0", "42.0,-8.0");
             Zone("Z3", "C", LogicScenario.Time(0), LogicScenario.Time(23, 59), "circle", "5000", "40.0,-7.5");
+            // Z4's hours cross midnight: from two minutes after this one to one minute after it, the next day.
+            Zone("Z4", "D", LogicScenario.Time(now.Hour, now.Minute + 2), LogicScenario.Time(now.Hour, now.Minute + 1), "circle", "200", "45.0,-7.5");
             scenario.Db.Exec("UPDATE Employees SET allowAllZones = 0");
             scenario.Db.Insert("EmployeesZones", "idEmployeesZones", "EZ1", "idEmployees", LogicScenario.Employee, "idZones", "Z1");
             scenario.Db.Insert("EmployeesZones", "idEmployeesZones", "EZ2", "idEmployees", LogicScenario.Employee, "idZones", "Z2");
+            scenario.Db.Insert("EmployeesZones", "idEmployeesZones", "EZ4", "idEmployees", LogicScenario.Employee, "idZones", "Z4");
             Logic logic = scenario.Logic();
 
             Assert.Equal("-1", logic.Core.CheckActualEmployeeZone(LogicScenario.Employee, "38.7230", "-9.1390"));
             Assert.Equal("Z2", logic.Core.CheckActualEmployeeZone(LogicScenario.Employee, "41,5", "-7,5"));
+            Assert.Equal("Z4", logic.Core.CheckActualEmployeeZone(LogicScenario.Employee, "45.0", "-7.5"));
             Assert.Equal("", logic.Core.CheckActualEmployeeZone(LogicScenario.Employee, "40.5", "-7.5"));
             Assert.Equal("", logic.Core.CheckActualEmployeeZone(LogicScenario.Employee, "40.0", "-7.5"));
             Assert.Equal("Z3", logic.Core.CheckActualEmployeeZone("", "40.0", "-7.5"));
