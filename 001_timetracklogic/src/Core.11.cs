@@ -825,12 +825,11 @@ namespace time.track.logic
                                     if (currentDay < contingentStartDate)
                                         currentDay = contingentStartDate;
 
-                                    // This return leaves the whole method, so contingent rows
-                                    // after this one are not processed in this call. It fires when
-                                    // any value row already starts inside the lookback window, so
-                                    // a type 6 grant is given at most once per window.
+                                    // This skips to the next contingent row when any value row
+                                    // already starts inside the lookback window, so a type 6 grant
+                                    // is given at most once per window.
                                     if (dtContingentValues.Select(string.Format("startDate >= '{0}' AND startDate <= '{1}'", currentDay, dateCalc)).Length != 0)
-                                        return;
+                                        continue;
 
                                     DataTable dtLocation = _logic.DbMethods.GetDeviceMovementsLocation(idEmployee, currentDay, dateCalc.Date.AddDays(1).AddSeconds(-1));
 

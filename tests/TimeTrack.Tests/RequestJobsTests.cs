@@ -256,6 +256,12 @@ namespace TimeTrack.Tests
             Assert.Equal(2.5, Value("CH")["usedHours"]);
             logic.Core.DeleteEmployeeContingent("H", E, Mon.AddHours(14), Mon.AddHours(16).AddMinutes(30), false);
             Assert.Equal(0.0, Value("CH")["usedHours"]);
+
+            // The location grant already given in its window leaves the quotas after it to be calculated: a monthly one from February gets its April row.
+            Db.Insert("Contingent", "idContingent", "CM", "calcValues", 1, "fixedValue", 4.0, "period", 1, "daysOrHours", 1);
+            Db.Insert("EmployeesContingent", "idEmployeesContingent", "ECCM", "idEmployees", E, "idContingent", "CM", "startDate", new DateTime(2024, 2, 1), "endDate", new DateTime(2024, 12, 31));
+            logic.Core.CalcEmployeeContingent(E, null, new DateTime(2024, 4, 15));
+            Assert.Equal(new DateTime(2024, 4, 1), Assert.Single(Db.Query("SELECT startDate FROM EmployeesContingentValues WHERE idContingent = 'CM'").Rows.Cast<DataRow>())[0]);
         }
 
         [Fact]
