@@ -431,7 +431,7 @@ namespace time.track.logic
                         // rules and the deduction of the previous year's absences.
                         if (manualyClassified)
                         {
-                            vacationsDays = Convert.ToInt32(resume.Rows[0]["total"]);
+                            vacationsDays = Convert.ToDouble(resume.Rows[0]["total"]);
                         }
                     }
                 }

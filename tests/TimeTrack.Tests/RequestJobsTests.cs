@@ -311,9 +311,9 @@ namespace TimeTrack.Tests
             logic.Core.CalcVacationsResume(E, year);
             Assert.Equal(31.0, Resume(year)["total"]);
 
-            Db.Exec("UPDATE VacationsResume SET manualyClassified = 1, total = 30");
+            Db.Exec("UPDATE VacationsResume SET manualyClassified = 1, total = 30.5");
             logic.Core.CalcVacationsResume(E, year);
-            Assert.Equal(30.0, Resume(year)["total"]);
+            Assert.Equal(30.5, Resume(year)["total"]);
 
             logic.Core.CalcVacationsResume(E, year - 3);
             Assert.Equal(new object[] { 0.0, 0.0, 0.0 }, Columns(Resume(year - 3), "total", "used", "older"));
