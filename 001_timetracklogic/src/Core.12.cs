@@ -10,10 +10,10 @@ namespace time.track.logic
     {
 
         /// <summary>
-        /// Returns "" when the request passes, when the reason is unknown, or after a logged error.
-        /// Otherwise it returns a localized message ending with the employee number. The checks run
-        /// in order: vacation balance, minimum days, maximum days, quota. The first one that fails
-        /// wins. Passing the quota check also writes the new used value.
+        /// Returns "" when the request passes or when the reason is unknown, and the error's message
+        /// after a logged error. Otherwise it returns a localized message ending with the employee
+        /// number. The checks run in order: vacation balance, minimum days, maximum days, quota. The
+        /// first one that fails wins. Passing the quota check also writes the new used value.
         /// </summary>
         public string CheckReasonsContingent(string idEmployee, string emplNumber, string reason, DateTime startDate, DateTime endDate, bool diasSeguidos, bool insert, bool reasonChanged)
         {
@@ -22,12 +22,13 @@ namespace time.track.logic
                 DataRow[] rowsRease = _logic.Parameters.AllAuxTab.Reasons.Select(string.Format("idReasons = '{0}' ", reason));
                 if (rowsRease.Length != 0)
                 {
-                    int minDuration = Convert.ToInt32(rowsRease[0]["minDuration"]);
-                    int maxDuration = Convert.ToInt32(rowsRease[0]["maxDuration"]);
-                    bool adjustFixedPeriod = Convert.ToBoolean(rowsRease[0]["adjustFixedPeriod"]);
-                    bool separateFixedPeriod = Convert.ToBoolean(rowsRease[0]["separateFixedPeriod"]);
-                    bool discountFromVacations = Convert.ToBoolean(Convert.ToInt32(rowsRease[0]["discountFromVacations"]));
-                    bool needContingent = Convert.ToBoolean(Convert.ToInt32(rowsRease[0]["needContingent"]));
+                    // Properties left unset (as on the reasons the system adds) read as 0 and false.
+                    int minDuration = Shared.SharedUtils.GetInt(rowsRease[0]["minDuration"], 0);
+                    int maxDuration = Shared.SharedUtils.GetInt(rowsRease[0]["maxDuration"], 0);
+                    bool adjustFixedPeriod = Shared.SharedUtils.GetBool(rowsRease[0]["adjustFixedPeriod"], false);
+                    bool separateFixedPeriod = Shared.SharedUtils.GetBool(rowsRease[0]["separateFixedPeriod"], false);
+                    bool discountFromVacations = Shared.SharedUtils.GetBool(rowsRease[0]["discountFromVacations"], false);
+                    bool needContingent = Shared.SharedUtils.GetBool(rowsRease[0]["needContingent"], false);
 
                     int days = 0;
 
@@ -254,8 +255,9 @@ namespace time.track.logic
             }
             catch (Exception ex)
             {
-                // A caught error falls through to "", so the request is treated as passing.
+                // A caught error returns its message, so the request does not pass.
                 Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + null, ex);
+                return ex.Message;
             }
             return "";
         }

@@ -171,6 +171,11 @@ namespace TimeTrack.Tests
             Db.Exec("UPDATE EmployeesContingentValues SET usedDays = 8");
             Assert.Equal("", Check(logic, "Q", Mon.AddHours(9), Mon.AddDays(1).AddHours(18)));
             Assert.Equal(10.0, Value("C")["usedDays"]);
+
+            // A reason the system adds (its limits left unset) passes; a vacation balance that cannot be read does not.
+            Assert.Equal("", Check(logic, "64696ecc-4ffd-4e76-b646-67b947444cbb", Mon.AddHours(9), Mon.AddHours(18)));
+            Db.Exec("DROP TABLE VacationsResume");
+            Assert.NotEqual("", Check(logic, "V", Mon.AddHours(9), Mon.AddDays(1).AddHours(18)));
         }
 
         [Fact]
