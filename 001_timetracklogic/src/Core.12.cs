@@ -553,7 +553,6 @@ namespace time.track.logic
                 {
                     if (isToApprove)
                     {
-                        list = idEmployeeMakesRequest;
                         UpdateApproval(ref list, idEmployeeMakesRequest, ref numberOfApprovals, ref levelOfApproval, type, idEmployeeForWichIsRequest, approved, idGeneral);
                     }
                     else

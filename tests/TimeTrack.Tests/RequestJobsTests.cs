@@ -342,7 +342,7 @@ namespace TimeTrack.Tests
             Assert.Equal(1, logic.Core.AddOrUpdateApprovals("absences", absence, S2, E, true, true));
 
             DataRow approval = Assert.Single(Db.Query("SELECT * FROM Approvals").Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { "absences", S1 + ";" + S1 + ";" + S2, 2, 0, true }, Columns(approval, "typeOfApproval", "idEmployeesWhoApproved", "numberOfApprovals", "levelOfApproval", "approved"));
+            Assert.Equal(new object[] { "absences", S1 + ";" + S2, 2, 0, true }, Columns(approval, "typeOfApproval", "idEmployeesWhoApproved", "numberOfApprovals", "levelOfApproval", "approved"));
         }
 
         [Fact]
