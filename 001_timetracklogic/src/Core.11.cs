@@ -577,7 +577,7 @@ namespace time.track.logic
                     string idContingent = drEmployeeContingent["idContingent"].ToString();
 
                     // caso a data a ser calculada esteja dentro das datas de contigente
-                    if (dateCalc > contingentStartDate && dateCalc < contingentEndDate)
+                    if (dateCalc >= contingentStartDate && dateCalc < contingentEndDate)
                     {
                         bool createValue = true;
                         string idEmployeesContingentValues = "";
