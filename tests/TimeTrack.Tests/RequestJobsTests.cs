@@ -171,6 +171,11 @@ namespace TimeTrack.Tests
             Db.Exec("UPDATE EmployeesContingentValues SET usedDays = 8");
             Assert.Equal("", Check(logic, "Q", Mon.AddHours(9), Mon.AddDays(1).AddHours(18)));
             Assert.Equal(10.0, Value("C")["usedDays"]);
+
+            // A reason the system adds (its limits left unset) passes; a vacation balance that cannot be read does not.
+            Assert.Equal("", Check(logic, "64696ecc-4ffd-4e76-b646-67b947444cbb", Mon.AddHours(9), Mon.AddHours(18)));
+            Db.Exec("DROP TABLE VacationsResume");
+            Assert.NotEqual("", Check(logic, "V", Mon.AddHours(9), Mon.AddDays(1).AddHours(18)));
         }
 
         [Fact]
@@ -256,6 +261,12 @@ namespace TimeTrack.Tests
             Assert.Equal(2.5, Value("CH")["usedHours"]);
             logic.Core.DeleteEmployeeContingent("H", E, Mon.AddHours(14), Mon.AddHours(16).AddMinutes(30), false);
             Assert.Equal(0.0, Value("CH")["usedHours"]);
+
+            // The location grant already given in its window leaves the quotas after it to be calculated: a monthly one from February gets its April row.
+            Db.Insert("Contingent", "idContingent", "CM", "calcValues", 1, "fixedValue", 4.0, "period", 1, "daysOrHours", 1);
+            Db.Insert("EmployeesContingent", "idEmployeesContingent", "ECCM", "idEmployees", E, "idContingent", "CM", "startDate", new DateTime(2024, 2, 1), "endDate", new DateTime(2024, 12, 31));
+            logic.Core.CalcEmployeeContingent(E, null, new DateTime(2024, 4, 15));
+            Assert.Equal(new DateTime(2024, 4, 1), Assert.Single(Db.Query("SELECT startDate FROM EmployeesContingentValues WHERE idContingent = 'CM'").Rows.Cast<DataRow>())[0]);
         }
 
         [Fact]
@@ -305,9 +316,9 @@ namespace TimeTrack.Tests
             logic.Core.CalcVacationsResume(E, year);
             Assert.Equal(31.0, Resume(year)["total"]);
 
-            Db.Exec("UPDATE VacationsResume SET manualyClassified = 1, total = 30");
+            Db.Exec("UPDATE VacationsResume SET manualyClassified = 1, total = 30.5");
             logic.Core.CalcVacationsResume(E, year);
-            Assert.Equal(30.0, Resume(year)["total"]);
+            Assert.Equal(30.5, Resume(year)["total"]);
 
             logic.Core.CalcVacationsResume(E, year - 3);
             Assert.Equal(new object[] { 0.0, 0.0, 0.0 }, Columns(Resume(year - 3), "total", "used", "older"));
@@ -331,7 +342,7 @@ namespace TimeTrack.Tests
             Assert.Equal(1, logic.Core.AddOrUpdateApprovals("absences", absence, S2, E, true, true));
 
             DataRow approval = Assert.Single(Db.Query("SELECT * FROM Approvals").Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { "absences", S1 + ";" + S1 + ";" + S2, 2, 0, true }, Columns(approval, "typeOfApproval", "idEmployeesWhoApproved", "numberOfApprovals", "levelOfApproval", "approved"));
+            Assert.Equal(new object[] { "absences", S1 + ";" + S2, 2, 0, true }, Columns(approval, "typeOfApproval", "idEmployeesWhoApproved", "numberOfApprovals", "levelOfApproval", "approved"));
         }
 
         [Fact]
