@@ -601,6 +601,10 @@ namespace time.track.logic
                     DataRow[] row1 = dtEmployees != null ? dtEmployees.Select("idEmployees = '" + employee + "'") : null;
                     DataRow[] row2 = dtFlexSchedule != null ? dtFlexSchedule.Select("idEmployee = '" + employee + "'") : null;
                     DataRow[] row3 = dtServiceScale != null ? dtServiceScale.Select("idEmployees = '" + employee + "'") : null;
+                    if (row1 == null || row1.Length == 0)
+                    {
+                        continue;
+                    }
 
                     if (row1 != null && row2 != null && row2.Length > 0)
                     {
@@ -625,11 +629,11 @@ namespace time.track.logic
                     List<Schedules> listSchedule = new List<Schedules>();
 
                     // Get schedule of first search(a day before the start date, to get the original schedule)
-                    Schedules schedules = new Schedules(_logic, employee, row1[0][$"{searchStartDate:yyyy-MM-dd}"].ToString(), searchStartDate, null, dtFlexSchedule.Select($"day = '{searchStartDate.Day}' AND month = '{searchStartDate.Month}' AND year = '{searchStartDate.Year}'").Length > 0);
+                    Schedules schedules = new Schedules(_logic, employee, row1[0][$"{searchStartDate:yyyy-MM-dd}"].ToString(), searchStartDate, null, dtFlexSchedule.Select($"idEmployee = '{employee}' AND day = '{searchStartDate.Day}' AND month = '{searchStartDate.Month}' AND year = '{searchStartDate.Year}'").Length > 0);
 
                     for (DateTime day = startDate; day <= endDate; day = day.AddDays(1))
                     {
-                        Schedules schedules2 = new Schedules(_logic, employee, row1[0][$"{day:yyyy-MM-dd}"].ToString(), day, schedules, dtFlexSchedule.Select($"day = '{day.Day}' AND month = '{day.Month}' AND year = '{day.Year}'").Length > 0);
+                        Schedules schedules2 = new Schedules(_logic, employee, row1[0][$"{day:yyyy-MM-dd}"].ToString(), day, schedules, dtFlexSchedule.Select($"idEmployee = '{employee}' AND day = '{day.Day}' AND month = '{day.Month}' AND year = '{day.Year}'").Length > 0);
                         listSchedule.Add(schedules2);
                         schedules = schedules2;
                     }

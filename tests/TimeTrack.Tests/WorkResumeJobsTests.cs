@@ -129,10 +129,15 @@ namespace TimeTrack.Tests
             s.Db.Insert("ScaleServiceSchedules", "idScaleServiceSchedules", "SS1", "idScaleServices", "S1", "idEmployees", E, "date", Mon.AddDays(5), "idSchedules", Late);
             Punch(s, Mon.AddDays(1), (14, 0, In), (22, 0, Out));
             Punch(s, Mon.AddDays(5), (14, 0, In), (22, 0, Out));
+            // A deleted employee first in the list, and another one's change on Monday: neither touches E's schedules.
+            s.AddEmployee("E0", 11, "Eva", LogicScenario.Profile);
+            s.Db.Exec("UPDATE Employees SET deletedAt = @p0 WHERE idEmployees = 'E0'", Mon);
+            s.AddEmployee("E2", 13, "Rui", LogicScenario.Profile);
+            s.Db.Insert("SchedulesChanges", "idSchedulesChanges", "SC2", "idEmployee", "E2", "day", 4, "month", 3, "year", 2024, "idScheduleBefore", LogicScenario.Schedule, "idScheduleAfter", Late);
 
             Logic logic = Recalc(s, Mon.AddDays(1), Mon.AddDays(5));
 
-            EmployeesWorkResumeInformation days = logic.Core.BuildEmployeesDataToWorkResume("'" + E + "'", Mon, Mon.AddDays(6), Mon.AddDays(-1), Mon.AddDays(7)).Single();
+            EmployeesWorkResumeInformation days = logic.Core.BuildEmployeesDataToWorkResume("'E0', '" + E + "', 'E2'", Mon, Mon.AddDays(6), Mon.AddDays(-1), Mon.AddDays(7)).Single(x => x.IdEmployees == E);
             Assert.Equal(new[] { LogicScenario.Schedule, Late, LogicScenario.Schedule, LogicScenario.Schedule, LogicScenario.Schedule, Late, "0c4ee874-5dfc-4f9d-8b8f-be71e65fb8af" }, days.ListSchedules.Select(x => x.IdSchedules));
             Assert.Equal(new[] { false, true, false }, days.ListSchedules.Take(3).Select(x => x.ChangedSchedule));
             foreach (DateTime day in new[] { Mon.AddDays(1), Mon.AddDays(5) })
