@@ -133,7 +133,7 @@ namespace time.track.logic
 
                 if (diffMinutes < 0) // Faltas
                 {
-                    if (stop > DateTime.Now)
+                    if (stop < DateTime.Now)
                     {
                         diffMinutes *= -1;
                         int intMinHours = (int)minHoursProDay * 60;

@@ -340,17 +340,20 @@ namespace TimeTrack.Tests
         }
 
         [Fact]
-        public void J13_AnOpenWeekUnderItsMinimumGivesFaultsAtTheEndOfItsDays()
+        public void J13_AnEndedWeekUnderItsMinimumGivesFaultsAtTheEndOfItsDaysAnOpenWeekNone()
         {
+            var s = WeekScenario(Mon);
+            Punch(s, Mon, (9, 0, In), (11, 0, Out));
             DateTime monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
-            var s = WeekScenario(monday);
-            Punch(s, monday, (9, 0, In), (11, 0, Out));
+            var open = WeekScenario(monday);
+            Punch(open, monday, (9, 0, In), (11, 0, Out));
 
-            Recalc(s, monday, DateTime.Today);
+            Recalc(s, Mon, Mon.AddDays(6));
+            Recalc(open, monday, DateTime.Today);
 
-            string friday = monday.AddDays(4).ToString("MM-dd");
-            Assert.Equal(new[] { monday.ToString("MM-dd") + " 21:59:59-23:59:59 64696ecc 2h0", friday + " 19:59:59-23:59:59 64696ecc 4h0" }, new[] { Absences(s).First(), Absences(s).Last() });
+            Assert.Equal(new[] { "03-04 21:59:59-23:59:59 64696ecc 2h0", "03-08 19:59:59-23:59:59 64696ecc 4h0" }, new[] { Absences(s).First(), Absences(s).Last() });
             Assert.Equal(18 * 60, s.Db.Query("SELECT hours, minutes FROM Absences WHERE deletedAt IS NULL").Rows.Cast<DataRow>().Sum(r => Convert.ToInt32(r[0]) * 60 + Convert.ToInt32(r[1])));
+            Assert.Empty(Absences(open));
         }
 
         [Fact]
