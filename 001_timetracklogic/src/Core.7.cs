@@ -54,7 +54,7 @@ namespace time.track.logic
                 var minHoursProDay = ts.TotalHours / 5;
 
                 #region Obter ts das faltas
-                if (start.Month < date.Month)
+                if (start.Month != date.Month)
                 {
                     while (!HasEmployeeSchedule(idEmployees, start, out DataTable dtSchedule, out bool changedSchedule, out bool schoolSchedule) && start < date)
                     {
@@ -136,7 +136,7 @@ namespace time.track.logic
                     if (stop < DateTime.Now)
                     {
                         diffMinutes *= -1;
-                        int intMinHours = (int)minHoursProDay * 60;
+                        int intMinHours = (int)(minHoursProDay * 60);
                         for (DateTime x = stop.Date; x >= dataFirst && diffMinutes > 0; x = x.AddDays(-1))
                         {
                             if (HasEmployeeSchedule(idEmployees, x, out DataTable dtNew, out _, out _))
@@ -639,7 +639,7 @@ namespace time.track.logic
                                 if (tsIntervalAbsence.TotalMinutes > 0)
                                 {
                                     endDate = schedule.ExitHourDate;
-                                    startDate = endDate.AddMinutes(-ts.TotalMinutes);
+                                    startDate = endDate.AddMinutes(-tsIntervalAbsence.TotalMinutes);
                                 }
                                 else
                                 {
