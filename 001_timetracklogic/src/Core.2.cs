@@ -114,7 +114,7 @@ namespace time.track.logic
             TimeSpan totalMonth = schedule.ToleranceWeekIsento.TimeOfDay;
 
             double hoursForOneDay = totalWeek.TotalHours / 5;
-            if (startDate.Month < date.Month)
+            if (startDate.Month != date.Month)
             {
                 // Retirar a partir do primeiro dia do mês os dias que não teve schedule ou que teve horario de isenção em outro mês pois não se pode guardar isso no mês anterior
                 while (!HasEmployeeSchedule(idEmployee, startDate, out DataTable dtFlexSchedule, out bool IsLastDay, out bool IsNextDay) && startDate < date)

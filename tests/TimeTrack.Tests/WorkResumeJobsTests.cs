@@ -389,6 +389,15 @@ namespace TimeTrack.Tests
             DataRow week = s.Db.Query("SELECT date, minutes FROM HoursPackageResume WHERE deletedAt IS NULL").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { Mon.AddDays(7).AddSeconds(-1), 60 }, new[] { week[0], Convert.ToInt32(week[1]) });
             Assert.Equal(60, Convert.ToInt32(s.Db.Scalar("SELECT balance FROM HoursPackage WHERE year = 2024 AND month = 3")));
+
+            // A week begun in December whose schedule starts on January 1: its two December weekdays come off the minimum (12 h 36 - 12 h).
+            DateTime newYear = new DateTime(2025, 1, 1);
+            var y = WeekScenario(newYear, ("UseHourPackage", 1), ("HourPackageDayToUse", "23456"));
+            y.Db.Exec("UPDATE Employees SET hoursPackage = 1");
+            for (int i = 0; i < 3; i++)
+                Punch(y, newYear.AddDays(i), (9, 0, In), (13, 12, Out));
+            Recalc(y, newYear.AddDays(-2), newYear.AddDays(4));
+            Assert.Equal(36, Convert.ToInt32(y.Db.Scalar("SELECT minutes FROM HoursPackageResume WHERE deletedAt IS NULL")));
         }
 
         [Fact]
