@@ -831,6 +831,7 @@ namespace time.track.logic
                             if (tsIntervalAbsence.TotalMinutes > 0)
                             {
                                 startDate = Convert.ToDateTime(todayMoviments.Rows[todayMoviments.Rows.Count - 1]["date"]).AddSeconds(1);
+                                endDate = startDate.Add(tsIntervalAbsence);
                             }
                             else
                             {

@@ -229,6 +229,11 @@ namespace TimeTrack.Tests
                 logic.DbMethods.GetAllEmployeesAbsences(E, Mon, Mon.AddDays(4)).Rows.Cast<DataRow>().Select(r => r["nameReason"]));
             Assert.Equal(new object[] { true, true, "System fault 09:00-09:45", "White", "Red" }, Values(Resume(s, Mon), "fault", "onAbsences", "absenceDescription", "textColor", "backColor"));
             Assert.Equal(new object[] { false, "07:45" }, Values(Resume(s, Mon.AddDays(2)), "fault", "efectiveWorkHours"));
+
+            // A day without its last exit: the missing time runs from just after the last punch.
+            Punch(s, Mon.AddDays(4), (9, 0, In), (13, 0, BreakOut), (14, 0, BreakIn));
+            Recalc(s, Mon.AddDays(4), Mon.AddDays(4));
+            Assert.Equal("03-08 14:00:01-18:00:01 64696ecc 4h0", Absences(s).Last());
         }
 
         [Fact]
