@@ -129,10 +129,15 @@ namespace TimeTrack.Tests
             s.Db.Insert("ScaleServiceSchedules", "idScaleServiceSchedules", "SS1", "idScaleServices", "S1", "idEmployees", E, "date", Mon.AddDays(5), "idSchedules", Late);
             Punch(s, Mon.AddDays(1), (14, 0, In), (22, 0, Out));
             Punch(s, Mon.AddDays(5), (14, 0, In), (22, 0, Out));
+            // A deleted employee first in the list, and another one's change on Monday: neither touches E's schedules.
+            s.AddEmployee("E0", 11, "Eva", LogicScenario.Profile);
+            s.Db.Exec("UPDATE Employees SET deletedAt = @p0 WHERE idEmployees = 'E0'", Mon);
+            s.AddEmployee("E2", 13, "Rui", LogicScenario.Profile);
+            s.Db.Insert("SchedulesChanges", "idSchedulesChanges", "SC2", "idEmployee", "E2", "day", 4, "month", 3, "year", 2024, "idScheduleBefore", LogicScenario.Schedule, "idScheduleAfter", Late);
 
             Logic logic = Recalc(s, Mon.AddDays(1), Mon.AddDays(5));
 
-            EmployeesWorkResumeInformation days = logic.Core.BuildEmployeesDataToWorkResume("'" + E + "'", Mon, Mon.AddDays(6), Mon.AddDays(-1), Mon.AddDays(7)).Single();
+            EmployeesWorkResumeInformation days = logic.Core.BuildEmployeesDataToWorkResume("'E0', '" + E + "', 'E2'", Mon, Mon.AddDays(6), Mon.AddDays(-1), Mon.AddDays(7)).Single(x => x.IdEmployees == E);
             Assert.Equal(new[] { LogicScenario.Schedule, Late, LogicScenario.Schedule, LogicScenario.Schedule, LogicScenario.Schedule, Late, "0c4ee874-5dfc-4f9d-8b8f-be71e65fb8af" }, days.ListSchedules.Select(x => x.IdSchedules));
             Assert.Equal(new[] { false, true, false }, days.ListSchedules.Take(3).Select(x => x.ChangedSchedule));
             foreach (DateTime day in new[] { Mon.AddDays(1), Mon.AddDays(5) })
@@ -224,6 +229,11 @@ namespace TimeTrack.Tests
                 logic.DbMethods.GetAllEmployeesAbsences(E, Mon, Mon.AddDays(4)).Rows.Cast<DataRow>().Select(r => r["nameReason"]));
             Assert.Equal(new object[] { true, true, "System fault 09:00-09:45", "White", "Red" }, Values(Resume(s, Mon), "fault", "onAbsences", "absenceDescription", "textColor", "backColor"));
             Assert.Equal(new object[] { false, "07:45" }, Values(Resume(s, Mon.AddDays(2)), "fault", "efectiveWorkHours"));
+
+            // A day without its last exit: the missing time runs from just after the last punch.
+            Punch(s, Mon.AddDays(4), (9, 0, In), (13, 0, BreakOut), (14, 0, BreakIn));
+            Recalc(s, Mon.AddDays(4), Mon.AddDays(4));
+            Assert.Equal("03-08 14:00:01-18:00:01 64696ecc 4h0", Absences(s).Last());
         }
 
         [Fact]
@@ -376,17 +386,20 @@ namespace TimeTrack.Tests
         }
 
         [Fact]
-        public void J13_AnOpenWeekUnderItsMinimumGivesFaultsAtTheEndOfItsDays()
+        public void J13_AnEndedWeekUnderItsMinimumGivesFaultsAtTheEndOfItsDaysAnOpenWeekNone()
         {
+            var s = WeekScenario(Mon);
+            Punch(s, Mon, (9, 0, In), (11, 0, Out));
             DateTime monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
-            var s = WeekScenario(monday);
-            Punch(s, monday, (9, 0, In), (11, 0, Out));
+            var open = WeekScenario(monday);
+            Punch(open, monday, (9, 0, In), (11, 0, Out));
 
-            Recalc(s, monday, DateTime.Today);
+            Recalc(s, Mon, Mon.AddDays(6));
+            Recalc(open, monday, DateTime.Today);
 
-            string friday = monday.AddDays(4).ToString("MM-dd");
-            Assert.Equal(new[] { monday.ToString("MM-dd") + " 21:59:59-23:59:59 64696ecc 2h0", friday + " 19:59:59-23:59:59 64696ecc 4h0" }, new[] { Absences(s).First(), Absences(s).Last() });
+            Assert.Equal(new[] { "03-04 21:59:59-23:59:59 64696ecc 2h0", "03-08 19:59:59-23:59:59 64696ecc 4h0" }, new[] { Absences(s).First(), Absences(s).Last() });
             Assert.Equal(18 * 60, s.Db.Query("SELECT hours, minutes FROM Absences WHERE deletedAt IS NULL").Rows.Cast<DataRow>().Sum(r => Convert.ToInt32(r[0]) * 60 + Convert.ToInt32(r[1])));
+            Assert.Empty(Absences(open));
         }
 
         [Fact]
@@ -422,6 +435,15 @@ namespace TimeTrack.Tests
             DataRow week = s.Db.Query("SELECT date, minutes FROM HoursPackageResume WHERE deletedAt IS NULL").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { Mon.AddDays(7).AddSeconds(-1), 60 }, new[] { week[0], Convert.ToInt32(week[1]) });
             Assert.Equal(60, Convert.ToInt32(s.Db.Scalar("SELECT balance FROM HoursPackage WHERE year = 2024 AND month = 3")));
+
+            // A week begun in December whose schedule starts on January 1: its two December weekdays come off the minimum (12 h 36 - 12 h).
+            DateTime newYear = new DateTime(2025, 1, 1);
+            var y = WeekScenario(newYear, ("UseHourPackage", 1), ("HourPackageDayToUse", "23456"));
+            y.Db.Exec("UPDATE Employees SET hoursPackage = 1");
+            for (int i = 0; i < 3; i++)
+                Punch(y, newYear.AddDays(i), (9, 0, In), (13, 12, Out));
+            Recalc(y, newYear.AddDays(-2), newYear.AddDays(4));
+            Assert.Equal(36, Convert.ToInt32(y.Db.Scalar("SELECT minutes FROM HoursPackageResume WHERE deletedAt IS NULL")));
         }
 
         [Fact]
