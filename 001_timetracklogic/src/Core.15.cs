@@ -152,7 +152,7 @@ namespace time.track.logic
                                     else
                                     {
                                         //Entry movement, stay same state
-                                        isStart = true;
+                                        isStart = false;
                                     }
                                 }
                             }

@@ -275,14 +275,15 @@ namespace TimeTrack.Tests
             OnlyExtraTypes(s, "b529c03c-e0a1-4eac-923b-180d5942bc6b", "20bc091b-dfce-43d9-b09d-d45a989ff29f", "20bc091b-dfce-43d9-b09d-d45a989ff210", CatchAll);
             FullDay(s, Mon, 18, 25);
             FullDay(s, Mon.AddDays(1), 23);
+            Punch(s, Mon.AddDays(2), (9, 0, In), (13, 0, BreakOut), (14, 0, BreakIn), (14, 5, BreakIn), (23, 0, Out));
             Punch(s, Mon.AddDays(5), (9, 0, In), (11, 45, Out));
 
             Recalc(s, Mon, Mon.AddDays(5));
 
             // 00:25 rounds down to a quarter; 5 h past the exit are capped at 4 h, 1 h of them at night (also 1 h of night work);
-            // a Saturday's 2 h 45 go to the Saturday type; the types set to factor 0 are left out.
-            Assert.Equal(new[] { "03-04 0.25 053cca18", "03-05 3 053cca18", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff210", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff29f", "03-09 2.75 b529c03c" },
-                Extras(s));
+            // Wednesday's repeated break in keeps its hour of night work; a Saturday's 2 h 45 go to the Saturday type; the types set to factor 0 are left out.
+            Assert.Equal(new[] { "03-04 0.25 053cca18", "03-05 3 053cca18", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff210", "03-05 1 20bc091b-dfce-43d9-b09d-d45a989ff29f",
+                "03-06 3 053cca18", "03-06 1 20bc091b-dfce-43d9-b09d-d45a989ff210", "03-06 1 20bc091b-dfce-43d9-b09d-d45a989ff29f", "03-09 2.75 b529c03c" }, Extras(s));
             Assert.Equal(new object[] { "04:00", "04:00", "01:00" }, Values(Resume(s, Mon.AddDays(1)), "extraHours", "extraHoursToDisplay", "nightWork"));
             Assert.Equal(new object[] { "00:25", "02:45" }, new[] { Values(Resume(s, Mon), "extraHours")[0], Values(Resume(s, Mon.AddDays(5)), "extraHours")[0] });
         }
