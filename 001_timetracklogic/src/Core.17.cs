@@ -697,7 +697,7 @@ namespace time.track.logic {
                                 }
                             } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
                                 if (schedule.StartExitHourDate <= lastMovementDate && lastMovementDate <= schedule.StopExitHourDate) { /* Was on interval */
-                                    if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
+                                    if (!_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
@@ -1277,7 +1277,7 @@ namespace time.track.logic {
                                             UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;

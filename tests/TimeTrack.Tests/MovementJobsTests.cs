@@ -115,13 +115,15 @@ namespace TimeTrack.Tests
         public void J1_ManualRulesFollowTheTerminalState()
         {
             Logic logic = Logic("AutomaticAnalyseMovs", "0");
-            foreach ((DateTime date, int attState) in new[] { (At(7, 50), 0), (At(13, 2), 1), (At(13, 58), 0), (At(18, 5), 1), (Saturday.AddHours(9), 0),
-                (Saturday.AddHours(12), 1) })
+            foreach ((DateTime date, int attState) in new[] { (At(7, 50), 0), (At(13, 2), 1), (At(13, 58), 0), (At(18, 5), 1), (At(18, 15), 0), (Saturday.AddHours(9), 0),
+                (Saturday.AddHours(12), 1), (Day.AddDays(2).AddHours(7.5), 0), (Day.AddDays(2).AddHours(8), 1), (Day.AddDays(2).AddHours(18.25), 1) })
             {
                 Assert.True(Punch(logic, date, attState: attState));
             }
-            Assert.Equal(new[] { "07:50:00 efbee471", "13:02:00 0570cc01", "13:58:00 e1129b5a", "18:05:00 15fdeb65" }, Movements(Day));
+            // Without fixed hours an in after an out in the exit window starts extra hours, and an out there keeps its punched time.
+            Assert.Equal(new[] { "07:50:00 efbee471", "13:02:00 0570cc01", "13:58:00 e1129b5a", "18:05:00 15fdeb65", "18:15:00 efbee471" }, Movements(Day));
             Assert.Equal(new[] { "09:00:00 efbee471", "12:00:00 537680e4" }, Movements(Saturday));
+            Assert.Equal(new[] { "07:30:00 efbee471", "08:00:00 537680e4", "18:15:00 15fdeb65" }, Movements(Day.AddDays(2)));
 
             logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule = true;
             Assert.True(Punch(logic, Day.AddDays(1).AddHours(7.5)));
