@@ -306,10 +306,9 @@ namespace time.track.logic
                 {
                     if (movimentEmployee.Rows.Count != 0)
                     {
-                        // This branch reads the row at index 0, while the schedule branches read
-                        // the last row.
-                        string movimentType = movimentEmployee.Rows[0]["movimentType"].ToString();
-                        DateTime dMov = Convert.ToDateTime(movimentEmployee.Rows[0]["date"]);
+                        // Like the schedule branches, this branch reads the last row.
+                        string movimentType = movimentEmployee.Rows[movimentEmployee.Rows.Count - 1]["movimentType"].ToString();
+                        DateTime dMov = Convert.ToDateTime(movimentEmployee.Rows[movimentEmployee.Rows.Count - 1]["date"]);
                         if (dMov < DateTime.Now.Date.AddDays(-1))
                         {
                             employeesOthers.Add(worker);

@@ -141,6 +141,9 @@ namespace TimeTrack.Tests
             scenario.AddEmployee("C", 14, "Carla", LogicScenario.Profile);
             scenario.AddEmployee("L", 15, "Luis", LogicScenario.Profile);
             scenario.AddEmployee("D", 16, "Diana", LogicScenario.Profile);
+            scenario.AddEmployee("F", 17, "Filipe", "P2");   // no schedule: classified by today's last movement, an out
+            Movement("F", DateTime.Now.AddMinutes(-2), Entry);
+            Movement("F", DateTime.Now.AddMinutes(-1), "15fdeb65-f005-4af2-bce3-b65007b2044a");
             Movement(LogicScenario.Employee, day.AddHours(8).AddMinutes(58), Entry);
             Movement("L", day.AddHours(9).AddMinutes(45), Entry);
             scenario.Db.Insert("Vacations", "idVacations", "V1", "startDate", day, "endDate", day.AddHours(23).AddMinutes(59), "numberDays", 1.0, "approved", true);
@@ -158,7 +161,7 @@ namespace TimeTrack.Tests
             Assert.Equal(new[] { "B" }, Ids(logic.Core.EmployeesLATEOUT));
             Assert.Equal(new[] { "C" }, Ids(logic.Core.EmployeesVACANCIES));
             Assert.Equal(new[] { "D" }, Ids(logic.Core.EmployeesABCENSES));
-            Assert.Empty(logic.Core.EmployeesOthers);
+            Assert.Equal(new[] { "F" }, Ids(logic.Core.EmployeesOthers));
             var row = OneRow(scenario.Db.Query("SELECT * FROM [Statistics]"));
             Assert.Equal(LogicScenario.Employee + ";L", row["employeesIn"]);
             Assert.Equal("L", row["employeesLate"]);
