@@ -708,7 +708,7 @@ namespace time.track.logic
                     0,
                     false,
                     date.Date,
-                    date.ToString("yyyy-MM-dd HH:mm:ss"),
+                    date.Date.ToString("yyyy-MM-dd HH:mm:ss"),
                     false,
                     0,
                     0,
@@ -733,6 +733,7 @@ namespace time.track.logic
                     date.Date,
                     date.Date);
 
+                dtSchedule = AddColumnsStartAndEndOfDay(dtSchedule, date);
                 schoolSchedule = true;
                 return true;
             }

@@ -234,6 +234,14 @@ namespace TimeTrack.Tests
             Assert.Equal("Normal True False 04 04:00:00-05 03:59:59 in 04 08:30/09:00/09:30 out 04 17:30/18:00/18:30",
                 Describe(new Schedules(logic, LogicScenario.Employee, Tuesday.AddHours(3), true, false, false, true)));
             Assert.False(new Schedules(logic, LogicScenario.Employee, new DateTime(2024, 3, 9, 12, 0, 0), true, false, false, true).EmployeeHasSchedule);
+            // An employee whose only schedule is a school schedule: a punch finds it, its day from midnight.
+            scenario.AddEmployee("K", 20, "Rita", "P2");
+            scenario.Db.Insert("SchoolSchedules", "idSchoolSchedules", "SS1", "startTime", "08:00:00", "endTime", "12:00:00");
+            scenario.Db.Insert("SchoolSchedulesScales", "idSchoolSchedulesScales", "SC1", "name", "School", "tuesdaySchoolSchedules", "SS1");
+            scenario.Db.Insert("EmployeesSchoolSchedulesScales", "idEmployeesSchoolSchedulesScales", "ESC1", "idEmployees", "K", "idSchoolSchedulesScales", "SC1",
+                "startDate", Tuesday, "endDate", Tuesday);
+            var school = new Schedules(logic, "K", Tuesday.AddHours(10), true, false, false, true);
+            Assert.Equal((true, true, Tuesday, Tuesday.AddDays(1).AddSeconds(-1)), (school.EmployeeHasSchedule, school.SchoolSchedule, school.StartOfDay, school.EndOfDay));
 
             logic.Core.VerifyDayBeforeSchedule(LogicScenario.Employee, Tuesday.AddDays(1), out bool dayBeforePasses, out DateTime dayBeforeEnd);
             logic.Core.VerifyDayAfterSchedule(LogicScenario.Employee, Tuesday.AddDays(1), out bool dayAfterPasses, out DateTime dayAfterStart);
