@@ -579,7 +579,7 @@ namespace time.track.logic
                             else
                             {
                                 AddLogInformation("Application Core (NewMoviment) - Moviment ignored because parameter ScheduleEntryHourFixed is active and the employee already entry and can exit on the schedule entry hour. " + "Employee(" + idEmployees + ")", -1);
-
+                                return false;
                             }
 
                         }
