@@ -847,7 +847,7 @@ namespace time.track.logic
                                     startEntryHourC = startEntryHourC.AddHours(-startEntryHour.Hour);
                                     startEntryHourC = startEntryHourC.AddMinutes(-startEntryHour.Minute);
                                     startEntryHourC = startEntryHourC.AddSeconds(-startEntryHour.Second);
-                                    var operation1 = new CoreOperations(startEntryHourC, 0, idCoreSchedulesCount);
+                                    var operation1 = new CoreOperations(startEntryHourC, 3, idCoreSchedulesCount);
                                     operations.Add(operation1);
 
                                     //get stop entry hour
