@@ -570,11 +570,11 @@ namespace time.track.logic
                     {
                         // Exempt schedules dated before today skip the removal loop below, so they
                         // stay in the working copy even if an elapsed operation named them.
-                        if (schedule.Date.Day < _logic.Core.DateToday.Day)
+                        if (schedule.Date.Date < _logic.Core.DateToday.Date)
                             continue;
                         // Exempt schedules dated after today are marked not started, and
                         // LoadEmployeesInfoBasedOnTheLastMovs drops them.
-                        if (schedule.Date.Day > _logic.Core.DateToday.Day)
+                        if (schedule.Date.Date > _logic.Core.DateToday.Date)
                             notStartedSchedulesCoreId.Add(schedule.Id);
                     }
                     foreach (int coreId in schedulesAux)
