@@ -565,7 +565,8 @@ namespace time.track.logic
             }
             catch (Exception ex)
             {
-                Shared.Log.Error("", ex);
+                Shared.Log.Error("Error on bind Schedules(" + IdSchedules + ")", ex);
+                HasErrorOnLoad = true;
             }
         }
 
@@ -731,7 +732,8 @@ namespace time.track.logic
                     date.Date,
                     false,
                     date.Date,
-                    date.Date);
+                    date.Date,
+                    false);
 
                 dtSchedule = AddColumnsStartAndEndOfDay(dtSchedule, date);
                 schoolSchedule = true;
@@ -781,6 +783,7 @@ namespace time.track.logic
             dtSchedule.Columns.Add("monthIsento", typeof(bool));
             dtSchedule.Columns.Add("minMonthWorkHours", typeof(DateTime));
             dtSchedule.Columns.Add("toleranceMonthIsento", typeof(DateTime));
+            dtSchedule.Columns.Add("countAsNightHours", typeof(bool));
         }
 
         private string[] GetSplitArray(DayOfWeek dayOfWeek, DataTable dtEmployeeSchoolSchedule)
