@@ -565,7 +565,8 @@ namespace time.track.logic
             }
             catch (Exception ex)
             {
-                Shared.Log.Error("", ex);
+                Shared.Log.Error("Error on bind Schedules(" + IdSchedules + ")", ex);
+                HasErrorOnLoad = true;
             }
         }
 
@@ -708,7 +709,7 @@ namespace time.track.logic
                     0,
                     false,
                     date.Date,
-                    date.ToString("yyyy-MM-dd HH:mm:ss"),
+                    date.Date.ToString("yyyy-MM-dd HH:mm:ss"),
                     false,
                     0,
                     0,
@@ -731,8 +732,10 @@ namespace time.track.logic
                     date.Date,
                     false,
                     date.Date,
-                    date.Date);
+                    date.Date,
+                    false);
 
+                dtSchedule = AddColumnsStartAndEndOfDay(dtSchedule, date);
                 schoolSchedule = true;
                 return true;
             }
@@ -780,6 +783,7 @@ namespace time.track.logic
             dtSchedule.Columns.Add("monthIsento", typeof(bool));
             dtSchedule.Columns.Add("minMonthWorkHours", typeof(DateTime));
             dtSchedule.Columns.Add("toleranceMonthIsento", typeof(DateTime));
+            dtSchedule.Columns.Add("countAsNightHours", typeof(bool));
         }
 
         private string[] GetSplitArray(DayOfWeek dayOfWeek, DataTable dtEmployeeSchoolSchedule)
