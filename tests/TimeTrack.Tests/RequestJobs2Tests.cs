@@ -142,8 +142,8 @@ namespace TimeTrack.Tests
             scenario.AddEmployee("L", 15, "Luis", LogicScenario.Profile);
             scenario.AddEmployee("D", 16, "Diana", LogicScenario.Profile);
             scenario.AddEmployee("F", 17, "Filipe", "P2");   // no schedule: classified by today's last movement, an out
-            Movement("F", DateTime.Now.AddMinutes(-2), Entry);
-            Movement("F", DateTime.Now.AddMinutes(-1), "15fdeb65-f005-4af2-bce3-b65007b2044a");
+            Movement("F", DateTime.Today, Entry);
+            Movement("F", DateTime.Today.AddSeconds(1), "15fdeb65-f005-4af2-bce3-b65007b2044a");
             Movement(LogicScenario.Employee, day.AddHours(8).AddMinutes(58), Entry);
             Movement("L", day.AddHours(9).AddMinutes(45), Entry);
             scenario.Db.Insert("Vacations", "idVacations", "V1", "startDate", day, "endDate", day.AddHours(23).AddMinutes(59), "numberDays", 1.0, "approved", true);
