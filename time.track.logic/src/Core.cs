@@ -1,496 +1,780 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using time.track.utils;
+using System.Diagnostics;
+using static time.track.utils.Shared;
 
-namespace time.track.logic {
-    public partial class Core {
+namespace time.track.logic
+{
+    public partial class Core
+    {
+        #region Vars
 
-        public bool ResumePackageHours(string idEmployee, DateTime date, System.Data.DataTable dtEmployee, Schedules schedule = null, bool isHoliday = false, string idWorkResume = "", DateTime? extraHours = null, DateTime? extraNight = null,
-            DateTime? minWorkHours = null, DateTime? efectiveWorkHours = null, EmployeeParameters employeeParameters = null) {
-            System.Data.DataTable dtAbsences = null;
+        private readonly Logic _logic;
 
-            if (_logic.Parameters.UseHourPackage) {//se temos a opção a true (package ativo)
-                if (dtEmployee == null) {
-                    dtEmployee = _logic.DbMethods.getEmployee(idEmployee, false);
+        #endregion
+
+
+        /// <summary>
+        /// Atualizar o Resumo com a informação de Ausencias
+        /// </summary>
+        /// <param name="idEmployee">Identificador do empregado</param>
+        /// <param name="date">Dia a ser viasualizado</param>      
+        public void UpdateAbsencesInfo(string idEmployee, DateTime date)
+        {
+            try
+            {
+                DataTable dtDay = _logic.DbMethods.GetWorkResume(date.Date, date.Date.AddDays(1).AddSeconds(-1), idEmployee, "", false, false, false, false, false, false);
+                if (dtDay != null && dtDay.Rows.Count > 0)
+                {
+                    DataTable dt = _logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, Convert.ToDateTime(dtDay.Rows[0]["startOfDay"]), Convert.ToDateTime(dtDay.Rows[0]["endOfDay"]), date, Convert.ToBoolean(dtDay.Rows[0]["isento"]), false, true);
+                    string AllAbsenceInfo = Utils.BuildAbsenceInfo(dt);
+                    string InitialAbsenceInfo = Utils.BuildAbsenceInfo(dt, true);
+                    string usedAbsenceInfo = Utils.BuildAbsenceInfo(dt, false, true);
+                    string fullDurationAbsenceInfo = Utils.BuildAbsenceInfo(dt, false, false, true);
+
+                    string backColor = dtDay.Rows[0]["backColor"].ToString();
+                    string textColor = dtDay.Rows[0]["textColor"].ToString();
+
+                    if (dt != null && dt.Rows.Count > 0)
+                    {
+                        backColor = dt.Rows[0]["backColor"].ToString();
+                        textColor = dt.Rows[0]["textColor"].ToString();
+                    }
+
+                    _logic.DbMethods.changeWorkResumeAbsenceInfo(dtDay.Rows[0]["idWorkResume"].ToString()
+                                                                , AllAbsenceInfo
+                                                                , InitialAbsenceInfo
+                                                                , usedAbsenceInfo
+                                                                , fullDurationAbsenceInfo
+                                                                , textColor
+                                                                , backColor);
                 }
-                if (employeeParameters == null) {
-                    employeeParameters = new EmployeeParameters(_logic);
-                    employeeParameters.GetEmployeeParameters(dtEmployee, idEmployee, false, true);
+            }
+            catch (Exception ex)
+            {
+                Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : ""), ex);
+            }
+        }
+
+
+        /// <summary>
+        /// Obter o dia da semana a ser apresentado na coluna do dia da semana
+        /// </summary>
+        /// <param name="idEmployees">Identificador do empregado</param>
+        /// <param name="date">Data a ser analizada</param>
+        /// <returns>Descrição do dia da semana na lingua do computador</returns>
+        public string GetDayOfWeek(string idEmployees, DateTime date)
+        {
+            return SharedUtils.GetDayOhWeek(!_logic.Parameters.HolidayAsNormalDayIfEmployeeHasSchedule && VerifyHolidays(date, idEmployees), date);
+        }
+
+
+        public bool ResumePackageHoursWeek(string idEmployee, DateTime date, Schedules schedule, bool HoursPackageAutomaticallyApproved, bool HourPackageNeedEmployeeJustification, string HourPackageDayToUse, EmployeeParameters employeeParameters, DataTable dtEmployee)
+        {
+            DateTime startDate = new DateTime(date.Year, date.Month, date.Day, 0, 0, 0);
+            DateTime endDate = new DateTime(date.Year, date.Month, date.Day, 23, 59, 59);
+
+            // Get Start Date of the week
+            switch (date.DayOfWeek)
+            {
+                case DayOfWeek.Monday:
+                    startDate = startDate.AddDays(0);
+                    endDate = endDate.AddDays(6);
+                    break;
+                case DayOfWeek.Tuesday:
+                    startDate = startDate.AddDays(-1);
+                    endDate = endDate.AddDays(5);
+                    break;
+                case DayOfWeek.Wednesday:
+                    startDate = startDate.AddDays(-2);
+                    endDate = endDate.AddDays(4);
+                    break;
+                case DayOfWeek.Thursday:
+                    startDate = startDate.AddDays(-3);
+                    endDate = endDate.AddDays(3);
+                    break;
+                case DayOfWeek.Friday:
+                    startDate = startDate.AddDays(-4);
+                    endDate = endDate.AddDays(2);
+                    break;
+                case DayOfWeek.Saturday:
+                    startDate = startDate.AddDays(-5);
+                    endDate = endDate.AddDays(1);
+                    break;
+                case DayOfWeek.Sunday:
+                    startDate = startDate.AddDays(-6);
+                    endDate = endDate.AddDays(0);
+                    break;
+            }
+
+            TimeSpan totalWeek = schedule.MinWeekWorkHours - new DateTime(2001, 1, 1);
+            TimeSpan totalMonth = schedule.ToleranceWeekIsento.TimeOfDay;
+
+            double hoursForOneDay = totalWeek.TotalHours / 5;
+            if (startDate.Month != date.Month)
+            {
+                // Retirar a partir do primeiro dia do mês os dias que não teve schedule ou que teve horario de isenção em outro mês pois não se pode guardar isso no mês anterior
+                while (!HasEmployeeSchedule(idEmployee, startDate, out DataTable dtFlexSchedule, out bool IsLastDay, out bool IsNextDay) && startDate < date)
+                {
+                    if (startDate.DayOfWeek == DayOfWeek.Monday || startDate.DayOfWeek == DayOfWeek.Tuesday || startDate.DayOfWeek == DayOfWeek.Wednesday || startDate.DayOfWeek == DayOfWeek.Thursday || startDate.DayOfWeek == DayOfWeek.Friday)
+                    {
+                        totalWeek = totalWeek.Subtract(TimeSpan.FromHours(hoursForOneDay));
+                    }
+                    startDate = startDate.AddDays(1);
                 }
-                if (dtEmployee != null && dtEmployee.Rows.Count > 0) {
-                    try {
-                        if (employeeParameters.HoursPackage) {//verificar se as condições são validas
-                            int valueToUpdate;
-                            int employeeMaxDayMinutes = employeeParameters.HourPackageMaxDayMinutesNegative;
-                            int employeeMaxMonthMinutes = employeeParameters.HourPackageMaxMonthMinutesNegative;
-                            if (employeeMaxDayMinutes > 0) {
-                                employeeMaxDayMinutes *= -1;
-                            }
-                            if (employeeMaxMonthMinutes > 0) {
-                                employeeMaxMonthMinutes *= -1;
-                            }
-                            System.Data.DataTable dtPackageHoursDay = _logic.DbMethods.GetHoursPackageResumeDay(idEmployee, date);//verificar se já existe package hours para o dia em questão
-                            if (dtPackageHoursDay != null && dtPackageHoursDay.Rows.Count > 0) {
-                                try {
-                                    for (int i = 1; i < dtPackageHoursDay.Rows.Count; i++) {
-                                        _logic.DbMethods.DeleteHoursPackageResumeById(dtPackageHoursDay.Rows[i]["idHoursPackageResume"].ToString());
-                                    }
-                                    if (dtPackageHoursDay.Rows[0]["locked"] != null && dtPackageHoursDay.Rows[0]["locked"].ToString() != "" && Convert.ToBoolean(dtPackageHoursDay.Rows[0]["locked"])) {
-                                        return true;
-                                    }
-                                }
-                                catch (Exception ex1) {
-                                    Shared.Log.Error($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Error getting locked state: " + ex1.Message, ex1);
-                                }
-                            }
+            }
 
-                            #region Validate Employee Schedule
-                            if (schedule == null) {
-                                schedule = new Schedules(_logic, idEmployee, date, true, true);
-                                System.Data.DataTable dtWorkResumeTmp = _logic.DbMethods.GetWorkResume(date.Date, date.Date.AddDays(1).AddSeconds(-1), idEmployee);
+            for (DateTime iDateTime = startDate; iDateTime < endDate; iDateTime = iDateTime.AddDays(1))
+            {
+                Schedules schedules = new Schedules(_logic, idEmployee, iDateTime, false, false, true, false);
+                if (schedules.EmployeeHasSchedule && schedules.IdSchedules != schedule.IdSchedules)
+                {
+                    totalWeek = totalWeek.Subtract(TimeSpan.FromHours(hoursForOneDay));
+                    continue;
+                }
 
-                                isHoliday = ((_logic.Parameters.HolidayAsNormalDayIfEmployeeHasSchedule && schedule.EmployeeHasSchedule) ? false : (dtWorkResumeTmp.Rows.Count > 0 ? GetHolidayFromWorkResume(dtWorkResumeTmp.Rows[0], date, idEmployee) :
-                                    VerifyHolidays(date, idEmployee)));//verificar se é feriado
-                                if (dtWorkResumeTmp != null && dtWorkResumeTmp.Rows.Count > 0) {
-                                    idWorkResume = dtWorkResumeTmp.Rows[0]["idWorkResume"].ToString();
-                                    extraHours = Convert.ToDateTime(dtWorkResumeTmp.Rows[0]["extraHours"]);
-                                    extraNight = Convert.ToDateTime(dtWorkResumeTmp.Rows[0]["extraNight"]);
-                                    minWorkHours = Convert.ToDateTime(dtWorkResumeTmp.Rows[0]["minWorkHours"]);
-                                    efectiveWorkHours = Convert.ToDateTime(dtWorkResumeTmp.Rows[0]["efectiveWorkHours"]);//Import unfoldedWorkDay values
-                                    //We need to remove from EffectiveWork the ExtraHours we give for Package Hours, caus this will be always counted as Package hours
-                                    //And not as extra hours. For example: We have 8:24 of EffectiveWork and 0:24 of extra Hours, if we don't remove, the system will give 8:48 of ExtraHours to Package Hours and that will not happen
-                                    if (_logic.Parameters.FullEffectiveHours == false)
-                                        efectiveWorkHours = efectiveWorkHours.Value.AddHours(extraHours.Value.Hour).AddMinutes(extraHours.Value.Minute);
-                                }
-                            }
+                DataTable dt = _logic.DbMethods.GetHoursPackageResumeDay(idEmployee, iDateTime);
+                if(dt != null && dt.Rows.Count != 0)
+                {
+                    _logic.DbMethods.UpdateHoursPackageResume(dt.Rows[0]["idHoursPackageResume"].ToString(), 0);
+                }
+                
+                DataTable dtAbsence = _logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, iDateTime, iDateTime.AddDays(1).AddSeconds(-1), iDateTime, true, false, true);
+                for (int y = 0; y < dtAbsence.Rows.Count; y++) // Retirar ao total as Faltas para trabalho gravadas na tabela AA_EmployeesAbsences
+                {
+                    if(!SharedUtils.IsSystemFault(dtAbsence.Rows[y]["idReason"].ToString(), true) && employeeParameters.HourPackageDayToUse.Contains(GetDayOfWeek(idEmployee, Convert.ToDateTime(dtAbsence.Rows[y]["startDate"]))))
+                    {
+                        int hours = Convert.ToInt32(dtAbsence.Rows[y]["hours"]);
+                        int minutes = Convert.ToInt32(dtAbsence.Rows[y]["minutes"]);
 
+                        totalWeek = totalWeek.Subtract(TimeSpan.FromHours(hours));
+                        totalWeek = totalWeek.Subtract(TimeSpan.FromMinutes(minutes));
+                    }
+                }
 
-                            #endregion
+                string dayOfWeek = GetDayOfWeek(idEmployee, iDateTime);
+                if (IsEmployeeOnVacations(idEmployee, iDateTime, out int typeOfVacations) && (employeeParameters.HourPackageDayToUse.Contains(dayOfWeek))) // Retirar ao total as Faltas para Ferias
+                {
+                    totalWeek = totalWeek.Subtract(TimeSpan.FromHours(hoursForOneDay));
+                }
+                if (iDateTime.DayOfWeek != DayOfWeek.Sunday && iDateTime.DayOfWeek != DayOfWeek.Saturday && VerifyHolidays(iDateTime, idEmployee)) // Feriados
+                {
+                    totalWeek = totalWeek.Subtract(TimeSpan.FromHours(hoursForOneDay));
+                }
+            }
 
-                            if (schedule.EmployeeHasSchedule) {
-                                if (schedule.MonthIsento) {
-                                    return ResumePackageHoursMonth(idEmployee, date, schedule, employeeParameters.HoursPackageAutomaticallyApproved, employeeParameters.HourPackageNeedEmployeeJustification, employeeParameters, dtEmployee);
-                                }
-                                else if (schedule.WeekSchedule) {
-                                    // Implementação do regime semanal
-                                    return ResumePackageHoursWeek(idEmployee, date, schedule, employeeParameters.HoursPackageAutomaticallyApproved, employeeParameters.HourPackageNeedEmployeeJustification, employeeParameters.HourPackageDayToUse, employeeParameters, dtEmployee);
-                                }
-                            }
-                            else {
-                                //Processing weekend schedule
-                                if (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday) {
-                                    Schedules scheduleWeekend = new Schedules(_logic, idEmployee, date.DayOfWeek == DayOfWeek.Saturday ? date.AddDays(-1) : date.AddDays(-2), true, true);
-                                    if (scheduleWeekend.EmployeeHasSchedule && (scheduleWeekend.MonthIsento || scheduleWeekend.WeekSchedule)) {
-                                        if (scheduleWeekend.MonthIsento) {
-                                            return ResumePackageHoursMonth(idEmployee, date, scheduleWeekend, employeeParameters.HoursPackageAutomaticallyApproved, employeeParameters.HourPackageNeedEmployeeJustification, employeeParameters, dtEmployee);
-                                        }
-                                        else if (scheduleWeekend.WeekSchedule) {
-                                            return ResumePackageHoursWeek(idEmployee, date, scheduleWeekend, employeeParameters.HoursPackageAutomaticallyApproved, employeeParameters.HourPackageNeedEmployeeJustification, employeeParameters.HourPackageDayToUse, employeeParameters, dtEmployee);
-                                        }
-                                    }
-                                }
-                            }
+            int totalWorkWeek = 0;
+            
+            DataTable dtWorkResume = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployee, "", false, false, false, false, false, false);
+            for (int i = 0; i < dtWorkResume.Rows.Count; i++) // Fazer o somatório do WorkResume
+            {
+                if (employeeParameters.HourPackageDayToUse.Contains(GetDayOfWeek(idEmployee, Convert.ToDateTime(dtWorkResume.Rows[i]["date"]))))
+                {
+                    DateTime efectiveWorkHours = Convert.ToDateTime(dtWorkResume.Rows[i]["efectiveWorkHours"]);
+                    DateTime extraHours = Convert.ToDateTime(dtWorkResume.Rows[i]["extraHours"]);
 
-                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Calc package hours for employee: {dtEmployee.Rows[0]["name"]}, " +
-                                $"date: {date.ToString("yyyy-MM-dd")}, ID: {idEmployee}");
+                    if (_logic.Parameters.FullEffectiveHours)
+                    {
+                        extraHours = DateTime.Now.Date;
+                    }
 
-                            valueToUpdate = 0;
-                            string dayOfWeek = SharedUtils.GetDayOhWeek(isHoliday, date);// definimos o tipo de dia da semana: sábado, domingo ou dia de semana
-                            bool positiveDay = employeeParameters.HourPackageDayToUse.Contains(dayOfWeek);
-                            Boolean negativeDay = employeeParameters.HourPackageDayToUseNegative.Contains(dayOfWeek);
+                    totalWorkWeek += efectiveWorkHours.Hour * 60;
+                    totalWorkWeek += efectiveWorkHours.Minute;
+                    totalWorkWeek += (extraHours.Hour * 60);
+                    totalWorkWeek += extraHours.Minute;
+                }
+            }
 
-                            if (positiveDay || negativeDay) {
-                                if (!string.IsNullOrEmpty(idWorkResume)) {
-                                    if (employeeParameters.HourPackageNotCountNightWork) {
-                                        if (extraNight >= extraHours) {
-                                            extraHours = new DateTime(2000, 1, 1, 0, 0, 0);
-                                        }
-                                        else {
-                                            extraHours = extraHours.Value.AddHours(-extraNight.Value.Hour).AddMinutes(-extraNight.Value.Minute).AddSeconds(-extraNight.Value.Second);
-                                        }
-                                    }
+            int balance = (int)(totalWorkWeek - totalWeek.TotalMinutes);
+            if (balance > 0 && totalMonth.TotalMinutes > 0)
+            {
+                balance = (int)(balance - totalMonth.TotalMinutes);
+                if (balance < 0)
+                {
+                    balance = 0;
+                }
+            }
 
-                                    if (positiveDay) {
-                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employee work on this day. Total extra hours to process: " + extraHours.Value.ToString("HH:mm:ss"));
-                                        if (employeeParameters.HourPackageFullDayHoliday == true && isHoliday == true) {//we have option on
-                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}It's holiday, and option hourPackageFullDayHoliday is active!");
-                                            valueToUpdate = (efectiveWorkHours.Value.Hour * 60) + (efectiveWorkHours.Value.Minute);
-                                        }
-                                        else if (extraHours.Value.Hour < 0 || extraHours.Value.Minute < 0 || extraHours.Value.Second < 0 || (extraHours.Value.Hour == 0 && extraHours.Value.Minute == 0 && extraHours.Value.Second == 0)) {
-                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employee does not have extra hours on this day");
-                                        }
-                                        else {
-                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employees made extra hours! Going to Package hours!");
-                                            if (dayOfWeek.Equals("1") && _logic.Parameters.HourPackageDifferentValueSunday) {//If isHoliday, also process default day
-                                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Day of week sunday and have different value to Sunday!");
-                                                if (_logic.Parameters.HourPackageFullDaySunday) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Add full day of work!");
-                                                    valueToUpdate = (minWorkHours.Value.Hour * 60) + (minWorkHours.Value.Minute);
-                                                }
-                                                else if (_logic.Parameters.HourPackageHalfDaySunday) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Add half day of work!");
-                                                    valueToUpdate = ((minWorkHours.Value.Hour * 60) + (minWorkHours.Value.Minute)) / 2;
-                                                }
-                                                else if (_logic.Parameters.HourPackageFixedValueSunday) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Add fixed value of work!");
-                                                    valueToUpdate = _logic.Parameters.HourPackageFixedValueSundayMinutes;
-                                                }
-                                            }
-                                            else {
-                                                valueToUpdate = (extraHours.Value.Hour * 60) + (extraHours.Value.Minute);
-                                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Normal package hours, value to process: " + valueToUpdate.ToString());
-                                                if (employeeParameters.HourPackageFirstToExtraHours > 0) {
-                                                    valueToUpdate -= employeeParameters.HourPackageFirstToExtraHours;
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}First " + employeeParameters.HourPackageFirstToExtraHours + " minutes are for extra hours, remaining: " + valueToUpdate);
-                                                    if (valueToUpdate > 0) {
-                                                        TimeSpan toSeeHours = TimeSpan.FromMinutes(employeeParameters.HourPackageFirstToExtraHours);//para mostrar na tabela
-                                                        _logic.DbMethods.changeWorkResumeExtraHoursToDisplay(idWorkResume, SharedUtils.GetMinimunDate().Add(toSeeHours), toSeeHours.ToString(@"hh\:mm"));
-                                                    }
-                                                    else {
-                                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Does not remaining any value to package hours!");
-                                                        valueToUpdate = 0;
-                                                    }
-                                                }
-                                                else if (employeeParameters.HourPackageFirstToPackageHours > 0) {
-                                                    valueToUpdate -= employeeParameters.HourPackageFirstToPackageHours;
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}First " + employeeParameters.HourPackageFirstToPackageHours + " minutes are for package hours, remaining: " + valueToUpdate);
-                                                    if (valueToUpdate > 0) {
-                                                        TimeSpan toSeeHours = TimeSpan.FromMinutes(valueToUpdate);//para mostrar na tabela
-                                                        valueToUpdate = employeeParameters.HourPackageFirstToPackageHours;
-                                                        _logic.DbMethods.changeWorkResumeExtraHoursToDisplay(idWorkResume, SharedUtils.GetMinimunDate().Add(toSeeHours), toSeeHours.ToString(@"hh\:mm"));
-                                                    }
-                                                    else {
-                                                        valueToUpdate += employeeParameters.HourPackageFirstToPackageHours;
-                                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Does not remaining any value to extra hours!");
-                                                        _logic.DbMethods.changeWorkResumeExtraHoursToDisplay(idWorkResume, new DateTime(2001, 1, 1, 0, 0, 0), "00:00");
-                                                    }
-                                                }
-                                                else if (employeeParameters.HoursPackagePercent > 0) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}First " + employeeParameters.HoursPackagePercent + " percent are for package hours!");
-                                                    int extraMinutes = valueToUpdate;
-                                                    valueToUpdate = (int)((employeeParameters.HoursPackagePercent / 100d) * extraMinutes);
-                                                    extraMinutes -= valueToUpdate;
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Value of packageHours: " + employeeParameters.HoursPackagePercent + ", value of extra hours: " + extraMinutes);
-                                                    TimeSpan toSeeHours = TimeSpan.FromMinutes(extraMinutes);//para mostrar na tabela
-                                                    _logic.DbMethods.changeWorkResumeExtraHoursToDisplay(idWorkResume, SharedUtils.GetMinimunDate().Add(toSeeHours), toSeeHours.ToString(@"hh\:mm"));
-                                                }
-                                                else if (employeeParameters.HourPackageNumberOfMinutesToAccumulateForEachExtraHours > 0 && employeeParameters.HourPackageDaysToUseNumberOfMinutesToAccumulateForEachExtraHours.Contains(dayOfWeek)) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Only count " + employeeParameters.HourPackageNumberOfMinutesToAccumulateForEachExtraHours + " of each extra hours for package hours!");
-                                                    valueToUpdate = employeeParameters.HourPackageNumberOfMinutesToAccumulateForEachExtraHours * extraHours.Value.Hour;
-                                                }
-                                                else if (employeeParameters.HourPackageOnlyUnroundedTimeOfExtraHoursCounts) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Only remain unrounded extra hours counts for package hours!");
-                                                    DateTime aux = extraHours.Value;
-                                                    if (_logic.Parameters.RoundExtraHours) {
-                                                        int timeRound = Convert.ToInt32(_logic.Parameters.MinTimeForExtraHours);
-                                                        int blocks = 60 / timeRound;
-                                                        for (int i = 0; i < blocks; i++) {
-                                                            if (i == 0) {
-                                                                if (aux.Minute > 0 && aux.Minute < timeRound) {
-                                                                    aux = aux.AddMinutes(-aux.Minute);
-                                                                    aux = aux.AddSeconds(-aux.Second);
-                                                                }
-                                                                continue;
-                                                            }
-                                                            else if (aux.Minute > timeRound * i && aux.Minute < timeRound * (i + 1)) {
-                                                                int rememberAux = aux.Minute;
-                                                                aux = aux.AddMinutes((timeRound * i) - rememberAux);
-                                                                aux = aux.AddSeconds(-aux.Second);
-                                                            }
-                                                        }
-                                                    }
-                                                    DateTime valueNotRounded = extraHours.Value.AddHours(-aux.Hour).AddMinutes(-aux.Minute).AddSeconds(-aux.Second);
-                                                    valueToUpdate = (valueNotRounded.Hour * 60) + (valueNotRounded.Minute);
-                                                    if (valueToUpdate < 0) {
-                                                        valueToUpdate = 0;
-                                                    }
-                                                }
-                                                else {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}All value to package hours!");
-                                                    valueToUpdate = (extraHours.Value.Hour * 60) + (extraHours.Value.Minute);
-                                                }
-                                            }
-                                        }
-                                    }
-                                    else {
-                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employee does not have option to add positive value on this day");
-                                    }
-                                }
-                                if (negativeDay) {
-                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Check absences");
-                                    if (schedule.EmployeeHasSchedule) {
-                                        int hoursPackageTotalEmployee = getTotalHourPackage(idEmployee, employeeParameters.HourPackageMaxMonthMinutes, employeeParameters.HourPackageMaxMonthPass, employeeParameters.HourPackageMaxQuarterPass, employeeMaxMonthMinutes);
-                                        bool hasValueToDiscount = false;
-                                        dtAbsences = _logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, schedule.StartOfDay, schedule.EndOfDay, date, schedule.Isento, false, true);
-                                        //verify employee absences
-                                        if (dtAbsences != null && dtAbsences.Rows.Count > 0) {
-                                            //caso a absence estivesse marcada para determinada compensação a code tem de ser aqui acimentada
-                                            for (int i = 0; i < dtAbsences.Rows.Count; i++) {
-                                                bool compensateAbsence = false; //para saber se a compensação é feita ou não
-                                                bool discountAbsence = false; //discount absence from package hours
-                                                Boolean addToEffectiveHours = true;
-                                                try {
-                                                    discountAbsence = Convert.ToBoolean(dtAbsences.Rows[i]["discountFromPackageHours"]);
-                                                    addToEffectiveHours = Convert.ToBoolean(dtAbsences.Rows[i]["addToEffectiveHours"]);
-                                                }
-                                                catch (Exception e) {
-                                                    Shared.Log.Error($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}", e);
-                                                }
-                                                int minutesAbsence = (Convert.ToInt32(dtAbsences.Rows[i]["hours"]) * 60) + Convert.ToInt32(dtAbsences.Rows[i]["minutes"]); //por absence
+            DataTable dt1 = _logic.DbMethods.GetHoursPackageResumeDay(idEmployee, endDate);
+            if (dt1 == null || dt1.Rows.Count == 0)
+            {
+                if (balance != 0)
+                {
+                    _logic.DbMethods.InsertHoursPackageResume(idEmployee, balance, endDate, employeeParameters.HoursPackageAutomaticallyApproved, "28e78659-e182-484f-9a16-3db0aaffd012", !employeeParameters.HourPackageNeedEmployeeJustification);
+                }
+            }
+            else
+            {
+                _logic.DbMethods.UpdateHoursPackageResume(dt1.Rows[0]["idHoursPackageResume"].ToString(), balance);
+            }
 
-                                                if (dtAbsences.Rows[i]["idReason"].ToString() == "64696ecc-4ffd-4e76-b646-67b947444cbb" ||
-                                                    dtAbsences.Rows[i]["idReason"].ToString() == "64696ecc-4ffd-4e76-b646-67b947444cbe") {
-                                                    //atrasos ou faltas
-                                                    if (employeeParameters.HourPackageUseAutomaticallyAbsences == true) {
-                                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Discount hours for the absence");
-                                                        if ((minWorkHours.Value.Hour * 60) + (minWorkHours.Value.Minute) <= minutesAbsence) {
-                                                            if (employeeParameters.HourPackagePermitDiscountFullDayOfAbsence) {
-                                                                compensateAbsence = true;
-                                                                hasValueToDiscount = true;
-                                                            }
-                                                        }
-                                                        else if (minutesAbsence > hoursPackageTotalEmployee)// para caso o funcionário não tenha tantos horas para descontar
-                                                        {
-                                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Not enough package hours to discount! minutesAbsence: " + minutesAbsence + ", totalHoursPackage: " + hoursPackageTotalEmployee);
-                                                            if (employeeParameters.HoursPackageNegativeValues) //se funcionario pode ficar a saldo negativo ou não
-                                                            {
-                                                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Is permited to have negative values, continue processing");
-                                                                compensateAbsence = true;
-                                                                hasValueToDiscount = true;
-                                                            }
-                                                            else {
-                                                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Is not permited to have negative values, ignore justification");
-                                                            }
-                                                        }
-                                                        else {
-                                                            compensateAbsence = true;
-                                                            hasValueToDiscount = true;
-                                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employee has value to discount on absence");
-                                                        }
-                                                    }
-                                                    else {
-                                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Not allow to automatic discount on absences");
-                                                    }
-                                                }
-                                                else if (dtAbsences.Rows[i]["idReason"].ToString() == "de0032ab-357b-42e9-9188-d61592dbe2c5") {
-                                                    //atrasos no chegar
-                                                    if (employeeParameters.HourPackageUseAutomaticallyDelays) {
-                                                        if (minutesAbsence > hoursPackageTotalEmployee) {// para caso o funcionário não tenha tantos horas para descontar
-                                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Not enough package hours to discount! minutesAbsence: " + minutesAbsence + ", totalHoursPackage: " + hoursPackageTotalEmployee);
-                                                            if (employeeParameters.HoursPackageNegativeValues) {//se funcionario pode ficar a saldo negativo ou não
-                                                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Is permited to have negative values, continue processing");
-                                                                compensateAbsence = true;
-                                                                hasValueToDiscount = true;
-                                                            }
-                                                            else {
-                                                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Is not permited to have negative values, ignore justification");
-                                                            }
-                                                        }
-                                                        else {
-                                                            compensateAbsence = true;
-                                                            hasValueToDiscount = true;
-                                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employee has value to discount on lates");
-                                                        }
-                                                    }
-                                                    else {
-                                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Not allow to automatic discount on lates");
-                                                    }
-                                                }
-                                                else {
-                                                    if (discountAbsence) {
-                                                        //outras ausencias? ausencia a 100% tipo medica ou outro motivo, onde o parametro diga q é necessário descontar no package hours
-                                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employees have package hours absence that discount");
-                                                        valueToUpdate -= (Convert.ToInt32(dtAbsences.Rows[i]["hours"]) * 60) + Convert.ToInt32(dtAbsences.Rows[i]["minutes"]);
-                                                        if (addToEffectiveHours) {
-                                                            efectiveWorkHours = efectiveWorkHours.Value.AddHours(Convert.ToInt32(dtAbsences.Rows[i]["hours"])).AddMinutes(Convert.ToInt32(dtAbsences.Rows[i]["minutes"]));//Adiciona hoo unfoldedWorkDay
-                                                        }
-                                                    }
-                                                    else {
-                                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employees have justified absence that does not discount");
-                                                        if (addToEffectiveHours) {
-                                                            efectiveWorkHours = efectiveWorkHours.Value.AddHours(Convert.ToInt32(dtAbsences.Rows[i]["hours"])).AddMinutes(Convert.ToInt32(dtAbsences.Rows[i]["minutes"]));//Adiciona hoo unfoldedWorkDay
-                                                        }
-                                                    }
-                                                }
-                                                if (compensateAbsence) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Discount hours for the delay : " + minutesAbsence);
-                                                    valueToUpdate -= (Convert.ToInt32(dtAbsences.Rows[i]["hours"]) * 60) + Convert.ToInt32(dtAbsences.Rows[i]["minutes"]);
-                                                    _logic.DbMethods.updateAbsencesReason(dtAbsences.Rows[i]["idAbsences"].ToString(), "ecc9338f-64ed-4ce0-84df-4be195cd4757"); //all good
-                                                    UpdateAbsencesInfo(idEmployee, date);
-                                                }
-                                            }
-                                        }
-                                        else {
-                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employees does not have absences");
-                                        }
+            updateHoursPackageTable(idEmployee, date, employeeParameters, dtEmployee);
+            return true;
+        }
 
-                                        if (employeeParameters.HourPackagePermitDiscountEffectiveWorkLessThanExpectedWork && !hasValueToDiscount) {
-                                            Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Check if employee work less than expected");
-                                            TimeSpan tsExpected = minWorkHours.Value.TimeOfDay;
-                                            TimeSpan tsEffective = efectiveWorkHours.Value.TimeOfDay;
-                                            Shared.Log.Debug($"tsExpected: {tsExpected.ToString(@"hh\:mm")}, tsEffective: {tsEffective.ToString(@"hh\:mm")}");
-                                            if (tsExpected > tsEffective) {
-                                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employee work less than expected, discount from package hours");
-                                                TimeSpan toDiscount = tsExpected - tsEffective;
-                                                bool discount = true;
-                                                if (_logic.Parameters.MaxAbsencesWorkDays > 0) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employee has tolerance, check if greater");
-                                                    TimeSpan timeSpanTolerance = TimeSpan.FromMinutes(_logic.Parameters.MaxAbsencesWorkDays);
-                                                    if (toDiscount < timeSpanTolerance) {
-                                                        discount = false;
-                                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Tolerance is greater, do not discount");
-                                                    }
-                                                }
-                                                if (discount) {
-                                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Value to discount: " + (int)toDiscount.TotalMinutes);
-                                                    valueToUpdate -= (int)toDiscount.TotalMinutes;
-                                                }
-                                            }
-                                        }
-                                    }
-                                }
-                                else {
-                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Employee does not have option to add negative value on this day");
-                                }
+        public bool ResumePackageHoursMonth(string idEmployee, DateTime date, Schedules schedule, bool HoursPackageAutomaticallyApproved, bool HourPackageNeedEmployeeJustification, EmployeeParameters employeeParameters, DataTable dtEmployee)
+        {
+            DateTime startDate = new DateTime(date.Year, date.Month, 1, 0, 0, 0);
+            DateTime endDate = startDate.AddMonths(1).AddSeconds(-1);
 
-                                if (isHoliday && employeeParameters.HourPackageHolidayFixedValue > 0 && efectiveWorkHours.Value.TimeOfDay.TotalMinutes >= employeeParameters.HourPackageHolidayMinTimeToUseFixedValue
-                                    && valueToUpdate < employeeParameters.HourPackageHolidayFixedValue) {
-                                    valueToUpdate = employeeParameters.HourPackageHolidayFixedValue;
-                                }
-                                if (isHoliday) {
-                                    System.Data.DataTable dt = _logic.DbMethods.GetAllHoursPackageReasonsConfigurations();
-                                    if (dt != null && dt.Rows.Count > 0) {
-                                        if (dtAbsences == null) {
-                                            dtAbsences = _logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, schedule.StartOfDay, schedule.EndOfDay, date, schedule.Isento, false, true);
-                                        }
-                                        if (dtAbsences != null && dtAbsences.Rows.Count > 0) {
-                                            foreach (DataRow dataRow in dtAbsences.Rows) {
-                                                DataRow[] foundRows;
-                                                foundRows = dt.Select($"idReasons = '{dataRow["idReason"]}'");
-                                                if (foundRows != null && foundRows.Length > 0) {
-                                                    valueToUpdate += Convert.ToInt32(foundRows[0]["numberMinutes"]);
-                                                    break;
-                                                }
-                                            }
-                                        }
-                                        DataRow[] foundRowsVacation = dt.Select("idReasons = '00000000-0000-0000-0000-000000000000'");
-                                        if (foundRowsVacation != null && foundRowsVacation.Length > 0) {
-                                            System.Data.DataTable dtVacation = _logic.DbMethods.GetEmployeeVacationFromDate(idEmployee, date);
-                                            if (dtVacation != null && dtVacation.Rows.Count > 0) {
-                                                valueToUpdate += Convert.ToInt32(foundRowsVacation[0]["numberMinutes"]);
-                                            }
-                                        }
-                                    }
-                                }
-                                if (valueToUpdate > 0) {
-                                    if (isHoliday && employeeParameters.HourPackageHolidayPercentage > 0) {
-                                        valueToUpdate = valueToUpdate * employeeParameters.HourPackageHolidayPercentage / 100;
-                                    }
-                                    else if (dayOfWeek == "1" && employeeParameters.HourPackageDayToUse.Contains(dayOfWeek) && employeeParameters.HourPackageSundayPercentage > 0) {
-                                        valueToUpdate = valueToUpdate * employeeParameters.HourPackageSundayPercentage / 100;
-                                    }
-                                    else if (dayOfWeek == "7" && employeeParameters.HourPackageDayToUse.Contains(dayOfWeek) && employeeParameters.HourPackageSaturdayPercentage > 0) {
-                                        valueToUpdate = valueToUpdate * employeeParameters.HourPackageSaturdayPercentage / 100;
-                                    }
-                                    else if (employeeParameters.HourPackageFirstHourPercentage > 0 || employeeParameters.HourPackageSecondHourPercentage > 0 || employeeParameters.HourPackageThirdHourPercentage > 0) {
-                                        int finalMinutes = 0;
-                                        int secondMinutes = 0;
-                                        int thirdMinutes = 0;
-                                        if (valueToUpdate > 120 && employeeParameters.HourPackageThirdHourPercentage > 0) {
-                                            thirdMinutes = valueToUpdate - 120;
-                                            valueToUpdate = 120;
-                                            thirdMinutes = thirdMinutes * employeeParameters.HourPackageThirdHourPercentage / 100;
-                                        }
-                                        if (valueToUpdate > 60 && employeeParameters.HourPackageSecondHourPercentage > 0) {
-                                            secondMinutes = valueToUpdate - 60;
-                                            valueToUpdate = 60;
-                                            secondMinutes = secondMinutes * employeeParameters.HourPackageSecondHourPercentage / 100;
-                                        }
-                                        if (valueToUpdate > 0) {
-                                            finalMinutes = valueToUpdate;
-                                            finalMinutes = finalMinutes * (employeeParameters.HourPackageFirstHourPercentage > 0 ? employeeParameters.HourPackageFirstHourPercentage : 100) / 100;
-                                        }
-                                        valueToUpdate = finalMinutes + secondMinutes + thirdMinutes;
-                                    }
-                                }
+            TimeSpan totalMonth = schedule.MinMonthWorkHours - new DateTime(2001, 1, 1);
+            TimeSpan totalTolerance = schedule.ToleranceMonthIsento.TimeOfDay;
 
-                                #region discount minutes logic
-                                //ver se existe algum horas package no mês para somar a este dia
-                                System.Data.DataTable dtPackageMonthMinutes = _logic.DbMethods.GetTotalHoursPackageFromMonthOfEmployee(idEmployee, date.Month, date.Year, date.Day);
-                                int minutesFromPackageMonth = 0;
-                                if (dtPackageMonthMinutes.Rows.Count > 0) {
-                                    try {
-                                        minutesFromPackageMonth = Convert.ToInt32(dtPackageMonthMinutes.Rows[0][0]);
-                                    }
-                                    catch {
-                                        minutesFromPackageMonth = 0;
-                                    }
-                                }
-                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}value To Update before conditions: " + valueToUpdate);
-                                if (valueToUpdate < 0) {//valor negativo, logo tem que descontar
-                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Negative value, has to discount");
-                                    if (valueToUpdate < employeeMaxDayMinutes && employeeMaxDayMinutes < 0) {
-                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Minutes to discount greater than the defined for the day!:   " + valueToUpdate + "  <  " + employeeMaxDayMinutes);
-                                        valueToUpdate = employeeMaxDayMinutes;
-                                    }
-                                    if (valueToUpdate + minutesFromPackageMonth < employeeMaxMonthMinutes &&
-                                        employeeMaxMonthMinutes < 0) {
-                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Minutes to discount greater than the defined to the max of the month, valueToUpdate: " + valueToUpdate + " + monthValue: " + minutesFromPackageMonth + "  >  " + employeeMaxMonthMinutes);
-                                        valueToUpdate = employeeMaxMonthMinutes - minutesFromPackageMonth;
-                                    }
-                                }
-                                else if (valueToUpdate >= employeeParameters.HourPackageMinDayMinutes) {
-                                    if (_logic.Parameters.HourPackageRoundValues == true) {
-                                        int block = _logic.Parameters.HourPackageRoundValuesBlock;
-                                        int reminder = valueToUpdate % block;
-                                        if (_logic.Parameters.HourPackageRoundLower) {
-                                            valueToUpdate -= reminder;
-                                        }
-                                        else if (_logic.Parameters.HourPackageRoundHigher && reminder > 0) {
-                                            valueToUpdate += block - reminder;
-                                        }
-                                    }
-                                    if (valueToUpdate > employeeParameters.HourPackageMaxDayMinutes && employeeParameters.HourPackageMaxDayMinutes > 0) {
-                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Minutes to add greater than the defined for the day!:   " + valueToUpdate + "  >  " + employeeParameters.HourPackageMaxDayMinutes);
-                                        valueToUpdate = employeeParameters.HourPackageMaxDayMinutes;
-                                    }
-                                    if (valueToUpdate + minutesFromPackageMonth > employeeParameters.HourPackageMaxMonthMinutes && employeeParameters.HourPackageMaxMonthMinutes > 0) {
-                                        Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Minutes to add greater than the defined to the max of the month, valueToUpdate: " + valueToUpdate + " + monthValue: " + minutesFromPackageMonth + "  >  " + employeeParameters.HourPackageMaxMonthMinutes);
-                                        valueToUpdate = employeeParameters.HourPackageMaxMonthMinutes - minutesFromPackageMonth;
-                                    }
-                                }
-                                else {
-                                    valueToUpdate = 0;
-                                    Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Not enough minutes to count to package hours!");
-                                }
-                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}value To Update after conditions: " + valueToUpdate);
-                                #endregion
+            DateTime[] dateTimes = new DateTime[] { };
+            int numberOfDaysOfMonth = Utils.BusinessDaysUntil(startDate, endDate, dateTimes);
+            double hoursForOneDay = totalMonth.TotalHours / numberOfDaysOfMonth;
 
-                            }
-                            else {
-                                Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}This day is not day of package hours");
-                            }
-                            if (dtPackageHoursDay == null || dtPackageHoursDay.Rows.Count == 0) {
-                                if (valueToUpdate != 0) {
-                                    _logic.DbMethods.InsertHoursPackageResume(idEmployee, valueToUpdate, date, employeeParameters.HoursPackageAutomaticallyApproved, "28e78659-e182-484f-9a16-3db0aaffd012", !employeeParameters.HourPackageNeedEmployeeJustification);
-                                }
-                            }
-                            else {
-                                _logic.DbMethods.UpdateHoursPackageResume(dtPackageHoursDay.Rows[0]["idHoursPackageResume"].ToString(), valueToUpdate);
-                            }
-                            updateHoursPackageTable(idEmployee, date, employeeParameters, dtEmployee);
+            for (DateTime iDateTime = startDate; iDateTime < endDate; iDateTime = iDateTime.AddDays(1))
+            {
+                Schedules schedules = new Schedules(_logic, idEmployee, iDateTime, false, false, true, false);
+                if (schedules.EmployeeHasSchedule && schedules.IdSchedules != schedule.IdSchedules)
+                {
+                    totalMonth = totalMonth.Subtract(TimeSpan.FromHours(hoursForOneDay));
+                    continue;
+                }
+
+                DataTable dtHoursPackageResume = _logic.DbMethods.GetHoursPackageResumeDay(idEmployee, iDateTime);
+                if (dtHoursPackageResume != null && dtHoursPackageResume.Rows.Count > 0)
+                {
+                    _logic.DbMethods.UpdateHoursPackageResume(dtHoursPackageResume.Rows[0]["idHoursPackageResume"].ToString(), 0);
+                }
+
+                DataTable dtAbsence = _logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, iDateTime, iDateTime.AddDays(1).AddSeconds(-1), iDateTime, true, false, true);
+                for (int y = 0; y < dtAbsence.Rows.Count; y++) // Retirar ao total as Faltas para trabalho gravadas na tabela AA_EmployeesAbsences
+                {
+                    if (!SharedUtils.IsSystemFault(dtAbsence.Rows[y]["idReason"].ToString(), true))
+                    {
+                        int hours = Convert.ToInt32(dtAbsence.Rows[y]["hours"]);
+                        int minutes = Convert.ToInt32(dtAbsence.Rows[y]["minutes"]);
+
+                        totalMonth = totalMonth.Subtract(TimeSpan.FromHours(hours));
+                        totalMonth = totalMonth.Subtract(TimeSpan.FromMinutes(minutes));
+                    }
+                }
+
+                if (IsEmployeeOnVacations(idEmployee, iDateTime, out int typeOfVacations)) // Retirar ao total as Faltas para Ferias
+                {
+                    totalMonth = totalMonth.Subtract(TimeSpan.FromHours(hoursForOneDay));
+                }
+                if (iDateTime.DayOfWeek != DayOfWeek.Sunday && iDateTime.DayOfWeek != DayOfWeek.Saturday && VerifyHolidays(iDateTime, idEmployee)) // Feriados
+                {
+                    totalMonth = totalMonth.Subtract(TimeSpan.FromHours(hoursForOneDay));
+                }
+            }
+
+            int totalWorkMonth = 0;
+
+            DataTable dtWorkResume = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployee, "", false, false, false, false, false, false);
+            for (int i = 0; i < dtWorkResume.Rows.Count; i++) // Fazer o somatório do WorkResume
+            {
+                DateTime efectiveWorkHours = Convert.ToDateTime(dtWorkResume.Rows[i]["efectiveWorkHours"]);
+                DateTime extraHours = Convert.ToDateTime(dtWorkResume.Rows[i]["extraHours"]);
+
+                if (_logic.Parameters.FullEffectiveHours)
+                {
+                    extraHours = DateTime.Now.Date;
+                }
+
+                totalWorkMonth += efectiveWorkHours.Hour * 60;
+                totalWorkMonth += efectiveWorkHours.Minute;
+                totalWorkMonth += (extraHours.Hour * 60);
+                totalWorkMonth += extraHours.Minute;
+            }
+
+            int balance = (int)(totalWorkMonth - totalMonth.TotalMinutes);
+            if (balance > 0 && totalTolerance.TotalMinutes > 0)
+            {
+                balance = (int)(balance - totalTolerance.TotalMinutes);
+                if (balance < 0)
+                {
+                    balance = 0;
+                }
+            }
+
+            DataTable dt = _logic.DbMethods.GetHoursPackageResumeDay(idEmployee, endDate);
+            if (dt == null || dt.Rows.Count == 0)
+            {
+                if (balance != 0)
+                {
+                    _logic.DbMethods.InsertHoursPackageResume(idEmployee, balance, endDate, employeeParameters.HoursPackageAutomaticallyApproved, "28e78659-e182-484f-9a16-3db0aaffd012", !employeeParameters.HourPackageNeedEmployeeJustification);
+                }
+            }
+            else
+            {
+                _logic.DbMethods.UpdateHoursPackageResume(dt.Rows[0]["idHoursPackageResume"].ToString(), balance);
+            }
+
+            updateHoursPackageTable(idEmployee, date, employeeParameters, dtEmployee);
+            return true;
+        }
+
+        public void updateHoursPackageTable(string idEmployee, DateTime date, EmployeeParameters employeeParameters, DataTable dtEmployee)
+        {
+            int totalHours = 0;
+
+            // Ver se já existe um regisro daquele mês e retornar o balanço atual
+            DataTable dtHoursPackage = _logic.DbMethods.GetAllHoursPackageFiltrerByIdEmployeeAndDate(idEmployee, date.Month, date.Year);
+            
+            // Ir buscar o balanço do mês anterior 
+            DataTable dtBalance = _logic.DbMethods.GetAllHoursPackageFiltrerByIdEmployeeAndBeforeDate(idEmployee, date);
+
+            if(dtEmployee == null)
+            {
+                dtEmployee = _logic.DbMethods.getEmployee(idEmployee, false);
+            }
+            if(employeeParameters == null)
+            {
+                employeeParameters = new EmployeeParameters(_logic);
+                employeeParameters.GetEmployeeParameters(dtEmployee, idEmployee, false, true);
+            }
+
+            int totalMovements = 0;
+            if (dtBalance != null && dtBalance.Rows.Count != 0)
+            {
+                totalMovements = Convert.ToInt32(dtBalance.Rows[0]["balance"]);
+                if (employeeParameters.HourPackageMaxQuarterPass > 0)
+                {
+                    if (date.Month == 1 || date.Month == 5 || date.Month == 9)
+                    {
+                        if (totalMovements > employeeParameters.HourPackageMaxQuarterPass && employeeParameters.HourPackageMaxQuarterPass > 0)
+                        {
+                            totalMovements = employeeParameters.HourPackageMaxQuarterPass;
                         }
                     }
-                    catch (Exception ex2) {
-                        Shared.Log.Error($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}saveWorkResume: if (_logic.Parameters.defaultHourPackage)  ", ex2);
+                }
+                if (totalMovements > employeeParameters.HourPackageMaxMonthPass && employeeParameters.HourPackageMaxMonthPass > 0)
+                {
+                    totalMovements = employeeParameters.HourPackageMaxMonthPass;
+                }
+            }
+
+            DataTable dtHoursPackageResume = _logic.DbMethods.GetTotalHoursPackageFromMonthOfEmployee(idEmployee, date.Month, date.Year, -1);
+            if (dtHoursPackageResume != null && dtHoursPackageResume.Rows.Count > 0)
+            {
+                try
+                {
+                    totalHours = Convert.ToInt32(dtHoursPackageResume.Rows[0][0]);
+
+                }
+                catch
+                {
+                    totalHours = 0; 
+                }
+            }
+
+            DataTable dtHoursPackageManual = _logic.DbMethods.GetHoursPackageManualFromMonthOfEmployee(idEmployee, date.Month, date.Year);
+            if (dtHoursPackageManual != null && dtHoursPackageManual.Rows.Count > 0)
+            {
+                foreach(DataRow dr in dtHoursPackageManual.Rows)
+                {
+                    totalHours -= Convert.ToInt32(dr["total"]);
+                    totalHours += Convert.ToInt32(dr["totalManual"]);
+                }
+            }
+
+            totalHours += totalMovements;
+            if (totalHours > employeeParameters.HourPackageMaxMonthMinutes && employeeParameters.HourPackageMaxMonthMinutes > 0)
+            {
+                totalHours = employeeParameters.HourPackageMaxMonthMinutes;
+            }
+
+            DataTable dtHoursPackageManualAdjustments = _logic.DbMethods.GetHoursPackageManualAdjustmentsByDate(idEmployee, date.Month, date.Year);
+            if (dtHoursPackageManualAdjustments != null && dtHoursPackageManualAdjustments.Rows.Count > 0)
+            {
+                foreach (DataRow dr in dtHoursPackageManualAdjustments.Rows)
+                {
+                    totalHours += Convert.ToInt32(dr["balance"]);             
+                }
+            }
+
+            if (dtHoursPackage == null || dtHoursPackage.Rows.Count == 0)
+            {
+                _logic.DbMethods.InsertHoursPackage(idEmployee, date, totalHours);
+            }
+            else
+            {
+                _logic.DbMethods.UpdateHoursPackage(idEmployee, date, totalHours);
+            }
+            return;
+        }
+
+        /// <summary>
+        /// Obter as Horas Totais do Pacote
+        /// </summary>
+        /// <param name="idEmployee">identificador do empregado</param>
+        /// <param name="hourPackageMaxMonthMinutes">Numero maximo em que o saldo pode ficar</param>
+        /// <param name="hourPackageMaxMonthPass">Numero maximo de entrada dos pacote de horas num mês</param>
+        /// <param name="hourPackageMaxQuarterPass">Numero maximo de entrada dos pacote de horas num trimestre</param>
+        /// <param name="hourPackageMaxMonthMinutesNegative">Numero de horas totais que pode estar negativo</param>
+        private int getTotalHourPackage(string idEmployee, int hourPackageMaxMonthMinutes, int hourPackageMaxMonthPass, int hourPackageMaxQuarterPass, int hourPackageMaxMonthMinutesNegative)
+        {
+            int totalHourPackage = 0;
+            try
+            {
+                DataTable dt1 = _logic.DbMethods.GetAllHoursPackageFiltrerByIdEmployeeAndDate(idEmployee, DateTime.Now.Month, DateTime.Now.Year);
+                if (dt1 == null || dt1.Rows.Count == 0)
+                {
+                    DataTable dt2 = _logic.DbMethods.GetAllHoursPackageFiltrerByIdEmployeeAndBeforeDate(idEmployee, DateTime.Now);
+                    int totalMovements = 0;
+
+                    if (dt2 != null && dt2.Rows.Count != 0)
+                    {
+                        totalMovements = Convert.ToInt32(dt2.Rows[0]["balance"]);
+                        if (hourPackageMaxQuarterPass > 0)
+                        {
+                            if (DateTime.Now.Month == 1 || DateTime.Now.Month == 5 || DateTime.Now.Month == 9)
+                            {
+                                if (totalMovements > hourPackageMaxQuarterPass && hourPackageMaxQuarterPass > 0)
+                                {
+                                    totalMovements = hourPackageMaxQuarterPass;
+                                }
+                            }
+                        }
+                        if (totalMovements > hourPackageMaxMonthPass && hourPackageMaxMonthPass > 0)
+                        {
+                            totalMovements = hourPackageMaxMonthPass;
+                        }
+                    }
+
+                    DataTable dt3 = _logic.DbMethods.GetTotalHoursPackageFromMonthOfEmployee(idEmployee, DateTime.Now.Month, DateTime.Now.Year, -1);
+                    if (dt3 != null && dt3.Rows.Count > 0)
+                    {
+                        try
+                        {
+                            totalHourPackage = Convert.ToInt32(dt3.Rows[0][0]);
+
+                        }
+                        catch
+                        {
+                            totalHourPackage = 0;
+                        }
+                    }
+
+                    totalHourPackage += totalMovements;
+
+                    if (totalHourPackage > hourPackageMaxMonthMinutes && hourPackageMaxMonthMinutes > 0)
+                    {
+                        totalHourPackage = hourPackageMaxMonthMinutes;
+                    }
+
+                    if (totalHourPackage < hourPackageMaxMonthMinutesNegative && hourPackageMaxMonthMinutesNegative < 0)
+                    {
+                        totalHourPackage = hourPackageMaxMonthMinutesNegative;
+                    }
+
+                    _logic.DbMethods.InsertHoursPackage(idEmployee, DateTime.Now, totalHourPackage);
+
+                }
+                else
+                {
+                    totalHourPackage = Convert.ToInt32(dt1.Rows[0]["balance"]);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : ""), ex);
+            }
+
+            return totalHourPackage;
+        }
+
+        public bool GetHolidayFromWorkResume(DataRow drWorkResume, DateTime date, string idEmployee)
+        {
+            if (drWorkResume != null && bool.TryParse(drWorkResume["isHoliday"].ToString(), out bool isHoliday))
+                return isHoliday;
+
+            bool calcIsHoliday = VerifyHolidays(date, idEmployee);
+
+            if (drWorkResume != null)
+            {
+                _logic.DbMethods.UpdateWorkResumeIsHoliday(drWorkResume["idWorkResume"].ToString(), calcIsHoliday);
+            }
+
+            return calcIsHoliday;
+        }
+
+        /// <summary>
+        /// Função que verifica em BD se uma data corresponde a um feriado, para todo o cliente ou para a localidade do utilizador.
+        /// Alimenta a componente interna em memoria 'Sem.Feriados'
+        /// </summary>
+        /// <param name="date">Dia a ser obtido na base de dados (dia, mes, ano, isFixed(Feriado que se repete todos os anos) e Halfday (Feriado de manhã))</param>
+        /// <param name="idEmployee">Identificador do Area com o Local do Trabalho</param>
+        /// <returns>True se o dia for feriado, False se não for</returns>
+        public bool VerifyHolidays(DateTime date, string idEmployee)
+        {
+            return VerifyHolidaysWithHalfDay(date, idEmployee).Item1;
+        }
+
+        public (bool,bool) VerifyHolidaysWithHalfDay(DateTime date, string idEmployee)
+        {
+            try
+            {
+                bool ignoreHolidays = _logic.Parameters.IgnoreHolidays;
+                string workCity = "34e64f4f-07a3-4723-a660-27a1eef32f0d";
+
+                if (_logic.Parameters.AllAuxTab.Employees == null)
+                {
+                    _logic.Parameters.AllAuxTab.Employees = _logic.DbMethods.getAllEmployeesDetails(_logic.Parameters.UserAutentication.IdUser, false, false);
+                }
+
+                DataRow[] drsEmployee = _logic.Parameters.AllAuxTab.Employees.Select("idEmployees = '" + idEmployee + "'");
+                if (drsEmployee.Length > 0)
+                {
+                    DataRow drEmployee = drsEmployee[0];
+                    ignoreHolidays = SharedUtils.GetBool(drEmployee["ignoreHolidays"], false);
+                    workCity = drEmployee["workCity"].ToString();
+                }
+                if (!ignoreHolidays)
+                {
+
+                    DataRow[] drsHoliday = _logic.Parameters.AllAuxTab.Holidays.Select(string.Format("day = '{0}' AND month = '{1}' AND (year = '{2}' OR fixed = 1)", date.Day, date.Month, date.Year));
+                    foreach (DataRow drHoliday in drsHoliday)
+                    {
+                        string holidayCity = drHoliday["holidayCity"].ToString();
+                        if (holidayCity == "34e64f4f-07a3-4723-a660-27a1eef32f0d" || holidayCity == workCity)
+                        {
+                            return (true, SharedUtils.GetBool(drHoliday["halfDay"],false));
+                        }
                     }
                 }
 
             }
+            catch (Exception ex)
+            {
+                Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : ""), ex);
+            }
 
-            return true;
 
+            return (false, false);
         }
+
+
+        public bool IgnoredRecalc { get; set; }
+
+
+
+
+        public Core(Logic logic)
+        {
+            _logic = logic;
+        }
+
+
+
+        /// <summary>
+        /// Processa os dados pendentes de empregados que têm registos no WorkResume para o período em causa 
+        /// </summary>
+        /// <param name="listIdEmployees">Lista de identificadores dos empregados</param>
+        /// <param name="startDate">Datainício</param>
+        /// <param name="endDate">Datafim</param>
+        /// <param name="searchStartDate">Data de início da pesquisa</param>
+        /// <param name="searchEndDate">Data de fim da pesquisa</param>
+        public List<EmployeesWorkResumeInformation> BuildEmployeesDataToWorkResume(string listIdEmployees, DateTime startDate, DateTime endDate, DateTime searchStartDate, DateTime searchEndDate)
+        {
+            List<EmployeesWorkResumeInformation> list = new List<EmployeesWorkResumeInformation>();
+
+            try
+            {
+                // Query to check if the idEmployees has schedule changes
+                DataTable dtEmployees = _logic.DbMethods.GetEmployeeScheduleFromInterval(listIdEmployees, searchStartDate, searchEndDate);
+
+                // Query to check if the idEmployees has flexible schedule
+                DataTable dtFlexSchedule = _logic.DbMethods.GetSchedulesChanges(listIdEmployees, searchStartDate, searchEndDate);
+
+                // Query to check if the idEmployees has service scale
+                DataTable dtServiceScale = _logic.DbMethods.GetEmployeesServiceScale(listIdEmployees, searchStartDate, searchEndDate);
+
+                // In this process we are using search start and search end date to get the schedules from the last day of truth, if not we are compromissing the truth of the data
+
+                string[] employees = listIdEmployees.Replace("'", "").Split(new string[] { ", " }, StringSplitOptions.None);
+
+                // Get All Schedules to employees in the data interval
+                _logic.Parameters.AllAuxTab.Schedules = _logic.DbMethods.getAllSchedules("", false);
+
+                // Get All Schedules Break to recalc
+                _logic.Parameters.AllAuxTab.Breaks = _logic.DbMethods.getAllSchedulesBreaks();
+                foreach (string employee in employees)
+                {
+                    DataRow[] row1 = dtEmployees != null ? dtEmployees.Select("idEmployees = '" + employee + "'") : null;
+                    DataRow[] row2 = dtFlexSchedule != null ? dtFlexSchedule.Select("idEmployee = '" + employee + "'") : null;
+                    DataRow[] row3 = dtServiceScale != null ? dtServiceScale.Select("idEmployees = '" + employee + "'") : null;
+                    if (row1 == null || row1.Length == 0)
+                    {
+                        continue;
+                    }
+
+                    if (row1 != null && row2 != null && row2.Length > 0)
+                    {
+                        foreach (DataRow dr in row2)
+                        {
+                            row1[0][$"{dr["year"]}-{dr["month"]:D2}-{dr["day"]:D2}"] = Guid.Parse(dr["idScheduleAfter"].ToString());
+                        }
+                    }
+
+                    if (row1 != null && row3 != null && row1.Length > 0 && row3.Length > 0)
+                    {
+                        foreach (DataRow dr in row3)
+                        {
+                            bool isSame = row1[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")].ToString() == "00000000-0000-0000-0000-000000000000";
+                            if (isSame)
+                            {
+                                row1[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")] = Guid.Parse(dr["idSchedules"].ToString());
+                            }
+                        }
+                    }
+
+                    List<Schedules> listSchedule = new List<Schedules>();
+
+                    // Get schedule of first search(a day before the start date, to get the original schedule)
+                    Schedules schedules = new Schedules(_logic, employee, row1[0][$"{searchStartDate:yyyy-MM-dd}"].ToString(), searchStartDate, null, dtFlexSchedule.Select($"idEmployee = '{employee}' AND day = '{searchStartDate.Day}' AND month = '{searchStartDate.Month}' AND year = '{searchStartDate.Year}'").Length > 0);
+
+                    for (DateTime day = startDate; day <= endDate; day = day.AddDays(1))
+                    {
+                        Schedules schedules2 = new Schedules(_logic, employee, row1[0][$"{day:yyyy-MM-dd}"].ToString(), day, schedules, dtFlexSchedule.Select($"idEmployee = '{employee}' AND day = '{day.Day}' AND month = '{day.Month}' AND year = '{day.Year}'").Length > 0);
+                        listSchedule.Add(schedules2);
+                        schedules = schedules2;
+                    }
+
+                    EmployeesWorkResumeInformation employeesWork = list
+                                                                .Where(x => x.IdEmployees == employee)
+                                                                .FirstOrDefault();
+                    if (employeesWork != null)
+                    {
+                        employeesWork.ListSchedules = listSchedule;
+                    }
+                    else
+                    {
+                        list.Add(new EmployeesWorkResumeInformation()
+                        {
+                            IdEmployees = employee,
+                            ListSchedules = listSchedule
+                        });
+                    }
+
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + " Error " + ex.Message, ex);
+            }
+
+            return list;
+        }
+
+        /// <summary>
+        /// Atualizar o dados do recalculo, e necessário que o DataTable que vem cumpra as especificações que estão no BuildEmployeesDataToWorkResume
+        /// </summary>
+        /// <param name="dtEmployees"></param>
+        /// <param name="idEmployees"> Só é utilizado este campo caso o dtEmployee passe null</param>
+        /// <param name="startDate"></param>
+        /// <param name="endDate"></param>
+        /// <param name="closeDays"></param>
+        public void RecalcData(DataTable dtEmployees, string idEmployees, DateTime startDate, DateTime endDate, bool closeDays, bool recalcMovements, ArrayList selectedIdEmployees)
+        {
+            try
+            {
+
+                Stopwatch stopwatch = Stopwatch.StartNew();
+
+
+                string listIdEmployees;
+                if (dtEmployees != null)
+                {
+                    listIdEmployees = SharedUtils.ConvertDataTableToListString(dtEmployees, "idEmployees");
+                }
+                else
+                {
+                    if (idEmployees != "")
+                        listIdEmployees = "'" + idEmployees + "'";
+                    else if (selectedIdEmployees != null)
+                        listIdEmployees = SharedUtils.ConvertArrayListToString(selectedIdEmployees);
+                    else
+                        listIdEmployees = "";
+                }
+
+                // Datas preparadas para efeitos do calculo, para ver alteração da tolerancia antes do dia e depois do dia
+                DateTime searchStartDate = startDate.Date.AddDays(-1);
+                DateTime searchEndDate = SharedUtils.GetEndDay(endDate.AddDays(1));
+
+
+                _logic.DbMethods.DeleteExtraHoursFromEmployeeOnPeriod(listIdEmployees, startDate, endDate);
+                _logic.DbMethods.DeleteExceptions(listIdEmployees, startDate, endDate);
+                _logic.DbMethods.DeleteAllEmployeesSystemFaults(listIdEmployees, startDate, SharedUtils.GetEndDay(endDate));
+
+                List<EmployeesWorkResumeInformation> list = BuildEmployeesDataToWorkResume(listIdEmployees, startDate, endDate, searchStartDate, searchEndDate);
+
+                DataTable dtAbsences = _logic.DbMethods.GetAllEmployeesAbsences(listIdEmployees, searchStartDate, searchEndDate);
+                DataTable dtVacations = _logic.DbMethods.GetAllEmployeesVacations(listIdEmployees, searchStartDate, searchEndDate);
+                DataTable dtMovements = _logic.DbMethods.GetAllEmployeesMovements(listIdEmployees, searchStartDate, searchEndDate);
+                DataTable dtWorkResumes = _logic.DbMethods.GetWorkResume(searchStartDate, searchEndDate, "", listIdEmployees, false, false, false, false, false, false);
+
+
+                // Tratar dos registos empregado a empregado 
+                if (dtEmployees != null)
+                {
+                    for (int i = 0; i < dtEmployees.Rows.Count; i++)
+                    {
+                        string idEmployee = dtEmployees.Rows[i]["idEmployees"].ToString();
+
+                        RecalcEmployeeData(idEmployee,
+                                startDate,
+                                endDate,
+                                closeDays,
+                                recalcMovements,
+                                list
+                                .Where(x => x.IdEmployees == idEmployee)
+                                .FirstOrDefault(),
+                                dtAbsences,
+                                dtVacations,
+                                dtMovements,
+                                dtWorkResumes);
+                    }
+                }
+                else if (idEmployees != "")
+                {
+                    RecalcEmployeeData(idEmployees,
+                                    startDate,
+                                    endDate,
+                                    closeDays,
+                                    recalcMovements,
+                                    list
+                                    .Where(x => x.IdEmployees == idEmployees)
+                                    .FirstOrDefault(),
+                                    dtAbsences,
+                                    dtVacations,
+                                    dtMovements,
+                                    dtWorkResumes);
+                }
+                else if (selectedIdEmployees != null)
+                {
+                    foreach (string idEmpl in selectedIdEmployees)
+                    {
+                        RecalcEmployeeData(idEmpl,
+                                        startDate,
+                                        endDate,
+                                        closeDays,
+                                        recalcMovements,
+                                        list
+                                        .Where(x => x.IdEmployees == idEmpl)
+                                        .FirstOrDefault(),
+                                        dtAbsences,
+                                        dtVacations,
+                                        dtMovements,
+                                        dtWorkResumes);
+                    }
+                }
+                stopwatch.Stop();
+                Log.Debug("Recalc time: " + (stopwatch.ElapsedMilliseconds / 1000L).ToString());
+            }
+            catch (Exception ex)
+            {
+                Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : ""), ex);
+            }
+        }
+
     }
 }
