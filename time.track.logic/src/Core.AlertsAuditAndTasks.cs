@@ -392,15 +392,15 @@ namespace time.track.logic {
                             if (date < startEntryHour) { // o dia começa as 10:00 e a entrada é as 11:00, caso o movimento seja as 09:00, entao fora dos limites
                                 DataTable dt = _logic.DbMethods.GetAllEmployeeMovimentsWithoutWorkCodeFrominterval(idEmployees, startEntryHour, stopEntryHour, false);
                                 if (dt != null && dt.Rows.Count == 0) {
-                                    _logic.DbMethods.addMoviment(entryHour, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", "1b427d1e-48e0-43b4-b960-30020af78eaa", "", _logic.Parameters.UserAutentication.IdUser, "Movimento criado com a rejeição de um movimento fora do horário", "0", "", "", true, true, false);
+                                    _logic.DbMethods.addMoviment(entryHour, idEmployees, MovimentTypes.ScheduleIN.Identifier, "1b427d1e-48e0-43b4-b960-30020af78eaa", "", _logic.Parameters.UserAutentication.IdUser, "Movimento criado com a rejeição de um movimento fora do horário", "0", "", "", true, true, false);
                                 }
 
                             } else if (date > stopExitHour) {// o dia termina as 20:00 e a saída é as 19:00, caso o movimento seja as 21:00, entao fora dos limites
                                 DataTable dt = _logic.DbMethods.GetAllEmployeeMovimentsWithoutWorkCodeFrominterval(idEmployees, startExitHour, stopExitHour, false);
                                 if (dt != null && dt.Rows.Count == 0) {
-                                    _logic.DbMethods.addMoviment(exitHour, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", "1b427d1e-48e0-43b4-b960-30020af78eaa", "", _logic.Parameters.UserAutentication.IdUser, "Movimento criado com a rejeição de um movimento fora do horário", "0", "", "", true, true, false);
+                                    _logic.DbMethods.addMoviment(exitHour, idEmployees, MovimentTypes.ScheduleOUT.Identifier, "1b427d1e-48e0-43b4-b960-30020af78eaa", "", _logic.Parameters.UserAutentication.IdUser, "Movimento criado com a rejeição de um movimento fora do horário", "0", "", "", true, true, false);
                                 }
-                            } else if (movimentType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53" || movimentType == "0570cc01-35b1-4060-a64b-dc047fcb5276") {
+                            } else if (movimentType == MovimentTypes.BreakIN.Identifier || movimentType == MovimentTypes.BreakOUT.Identifier) {
                                 // ver pausas
                                 schedule.LoadScheduleBreaks(startDate, stopDate, true);
 
@@ -408,12 +408,12 @@ namespace time.track.logic {
                                     if (date < breaks.StartEntryHour) {
                                         DataTable dt = _logic.DbMethods.GetAllEmployeeMovimentsWithoutWorkCodeFrominterval(idEmployees, breaks.StartEntryHour, breaks.StopEntryHour, false);
                                         if (dt != null && dt.Rows.Count == 0) {
-                                            _logic.DbMethods.addMoviment(breaks.EntryHour, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", "1b427d1e-48e0-43b4-b960-30020af78eaa", "", _logic.Parameters.UserAutentication.IdUser, "Movimento criado com a rejeição de um movimento fora do horário", "0", "", "", true, true, false);
+                                            _logic.DbMethods.addMoviment(breaks.EntryHour, idEmployees, MovimentTypes.BreakOUT.Identifier, "1b427d1e-48e0-43b4-b960-30020af78eaa", "", _logic.Parameters.UserAutentication.IdUser, "Movimento criado com a rejeição de um movimento fora do horário", "0", "", "", true, true, false);
                                         }
                                     } else if (date > breaks.StopExitHour) {
                                         DataTable dt = _logic.DbMethods.GetAllEmployeeMovimentsWithoutWorkCodeFrominterval(idEmployees, breaks.StartExitHour, breaks.StopExitHour, false);
                                         if (dt != null && dt.Rows.Count == 0) {
-                                            _logic.DbMethods.addMoviment(breaks.ExitHour, idEmployees, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", "1b427d1e-48e0-43b4-b960-30020af78eaa", "", _logic.Parameters.UserAutentication.IdUser, "Movimento criado com a rejeição de um movimento fora do horário", "0", "", "", true, true, false);
+                                            _logic.DbMethods.addMoviment(breaks.ExitHour, idEmployees, MovimentTypes.BreakIN.Identifier, "1b427d1e-48e0-43b4-b960-30020af78eaa", "", _logic.Parameters.UserAutentication.IdUser, "Movimento criado com a rejeição de um movimento fora do horário", "0", "", "", true, true, false);
                                         }
                                     }
                                 }

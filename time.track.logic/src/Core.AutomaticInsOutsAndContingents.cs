@@ -280,7 +280,7 @@ namespace time.track.logic
                                                     DataTable lastMov =
                                                         _logic.DbMethods.GetLastMovimentFromDateFiltredByMovimentType(
                                                             idEmployee, processarDia,
-                                                            "47dbbf47-5a16-4c7b-85eb-f85f88e83cce");
+                                                            MovimentTypes.ScheduleIN.Identifier);
                                                     // The entry is added only when no movement of the
                                                     // entry type exists for the day, so processing the
                                                     // same day again does not duplicate it.
@@ -291,7 +291,7 @@ namespace time.track.logic
                                                             new DateTime(entryPoint.Year, entryPoint.Month,
                                                                 entryPoint.Day, entryPoint.Hour, entryPoint.Minute,
                                                                 entryPoint.Second), idEmployee,
-                                                            "47dbbf47-5a16-4c7b-85eb-f85f88e83cce",
+                                                            MovimentTypes.ScheduleIN.Identifier,
                                                             "1b427d1e-48e0-43b4-b960-30020af78eaa",
                                                             string.Empty, _logic.Parameters.UserAutentication.IdUser,
                                                             "Marcação Automática",
@@ -302,7 +302,7 @@ namespace time.track.logic
                                                     lastMov =
                                                         _logic.DbMethods.GetLastMovimentFromDateFiltredByMovimentType(
                                                             idEmployee, processarDia,
-                                                            "15fdeb65-f005-4af2-bce3-b65007b2044a");
+                                                            MovimentTypes.ScheduleOUT.Identifier);
                                                     // The same check for the exit type keeps the exit
                                                     // from being added twice.
                                                     if (lastMov == null || lastMov.Rows.Count == 0)
@@ -312,7 +312,7 @@ namespace time.track.logic
                                                             new DateTime(exitPoint.Year, exitPoint.Month,
                                                                 exitPoint.Day, exitPoint.Hour, exitPoint.Minute,
                                                                 exitPoint.Second), idEmployee,
-                                                            "15fdeb65-f005-4af2-bce3-b65007b2044a",
+                                                            MovimentTypes.ScheduleOUT.Identifier,
                                                             "1b427d1e-48e0-43b4-b960-30020af78eaa",
                                                             string.Empty, _logic.Parameters.UserAutentication.IdUser,
                                                             "Marcação Automática",

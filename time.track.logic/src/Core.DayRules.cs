@@ -242,7 +242,7 @@ namespace time.track.logic
                         var timeToVerifyHalfWorkedOnAbsence = schedule.ExitHourDate.AddMinutes(-(halfInterval.TotalMinutes / 2));
 
                         CheckIfCanAddAbsence(idEmployees, timeToVerifyHalfWorkedOnAbsence, schedule.ExitHourDate,
-                            "de0032ab-357b-42e9-9188-d61592dbe2c5", false, false, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
+                            EAbsenceType.LateEntry, false, false, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
                     }
                 }
             }

@@ -712,7 +712,7 @@ namespace time.track.logic
                                         }
                                     }
                                 }
-                                else if (typeMoviment == "15fdeb65-f005-4af2-bce3-b65007b2044a" || typeMoviment == "537680e4-965b-4464-a75d-9571fca36bb5")
+                                else if (typeMoviment == MovimentTypes.ScheduleOUT.Identifier || typeMoviment == MovimentTypes.WorkOUT.Identifier)
                                 {
                                     if (i > 0 && (dateMoviment > endExitHour || (dateMoviment > exitSchedule && !_logic.Parameters.ExtraHoursDiscountTolerancePeriod)))
                                     {
@@ -1141,7 +1141,7 @@ namespace time.track.logic
                                         }
                                     }
                                 }
-                                else if (typeMoviment == "0570cc01-35b1-4060-a64b-dc047fcb5276" && !removeBreakHour && i + 1 < todayMoviments.Rows.Count)
+                                else if (typeMoviment == MovimentTypes.BreakOUT.Identifier && !removeBreakHour && i + 1 < todayMoviments.Rows.Count)
                                 {
                                     // Find the break of the schedule this movement belongs to, since a break may appear more than once in the schedule
                                     Breaks br = null;

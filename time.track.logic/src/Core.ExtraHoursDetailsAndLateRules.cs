@@ -129,7 +129,7 @@ namespace time.track.logic
                                         }
                                     }
                                 }
-                                else if (typeM == "15fdeb65-f005-4af2-bce3-b65007b2044a" || typeM == "537680e4-965b-4464-a75d-9571fca36bb5")
+                                else if (typeM == MovimentTypes.ScheduleOUT.Identifier || typeM == MovimentTypes.WorkOUT.Identifier)
                                 {
                                     if (i > 0 && (dtm > schedule.StopExitHourDate || (dtm > schedule.ExitHourDate && !_logic.Parameters.ExtraHoursDiscountTolerancePeriod)))
                                     {
@@ -264,7 +264,7 @@ namespace time.track.logic
                                         }
                                     }
                                 }
-                                else if (typeM == "0570cc01-35b1-4060-a64b-dc047fcb5276" && !removeBreakHour)
+                                else if (typeM == MovimentTypes.BreakOUT.Identifier && !removeBreakHour)
                                 {
                                     if (i + 1 < todayMoviments.Rows.Count)
                                     {
@@ -589,11 +589,11 @@ namespace time.track.logic
                                         if (datemoviment < schedule.StartExitHourDate)
                                             CheckIfCanAddAbsence(idEmployee, datemoviment, schedule.ExitHourDate, EAbsenceType.EarlyExit, false, true, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
                                     }
-                                    else if (typeMoviment == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53" && _logic.Parameters.FaultInCaseOfLateEntryOrEarlyExitBreaks)
+                                    else if (typeMoviment == MovimentTypes.BreakIN.Identifier && _logic.Parameters.FaultInCaseOfLateEntryOrEarlyExitBreaks)
                                     {
                                         HandleBreakEntry(idEmployee, date, schedule, datemoviment, row, todayMoviments, ref late, ref lateTime, ref dtAbsencessAdded, ref tsTotalAbsences);
                                     }
-                                    else if (typeMoviment == "0570cc01-35b1-4060-a64b-dc047fcb5276" && _logic.Parameters.FaultInCaseOfLateEntryOrEarlyExitBreaks)
+                                    else if (typeMoviment == MovimentTypes.BreakOUT.Identifier && _logic.Parameters.FaultInCaseOfLateEntryOrEarlyExitBreaks)
                                     {
                                         HandleBreakExit(idEmployee, date, schedule, datemoviment, ref dtAbsencessAdded, ref tsTotalAbsences);
                                     }
@@ -643,7 +643,7 @@ namespace time.track.logic
                     }
                 }
 
-                if (!lately && todayMoviments.Rows.IndexOf(row) > 0 && todayMoviments.Rows[todayMoviments.Rows.IndexOf(row) - 1]["movimentType"].ToString() == "0570cc01-35b1-4060-a64b-dc047fcb5276")
+                if (!lately && todayMoviments.Rows.IndexOf(row) > 0 && todayMoviments.Rows[todayMoviments.Rows.IndexOf(row) - 1]["movimentType"].ToString() == MovimentTypes.BreakOUT.Identifier)
                 {
                     DateTime Date = todayMoviments.Rows[todayMoviments.Rows.IndexOf(row) - 1]["date"].GetDateTime(_logic.Parameters.IgnoreSecondsOfMovements);
 

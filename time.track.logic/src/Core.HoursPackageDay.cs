@@ -240,7 +240,7 @@ namespace time.track.logic {
                                                 int minutesAbsence = (Convert.ToInt32(dtAbsences.Rows[i]["hours"]) * 60) + Convert.ToInt32(dtAbsences.Rows[i]["minutes"]); //por absence
 
                                                 if (dtAbsences.Rows[i]["idReason"].ToString() == "64696ecc-4ffd-4e76-b646-67b947444cbb" ||
-                                                    dtAbsences.Rows[i]["idReason"].ToString() == "64696ecc-4ffd-4e76-b646-67b947444cbe") {
+                                                    dtAbsences.Rows[i]["idReason"].ToString() == EAbsenceType.EarlyExit) {
                                                     //atrasos ou faltas
                                                     if (employeeParameters.HourPackageUseAutomaticallyAbsences == true) {
                                                         Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Discount hours for the absence");
@@ -273,7 +273,7 @@ namespace time.track.logic {
                                                         Shared.Log.Debug($"{((_logic.DbMethods.UseCloud) ? _logic.DbMethods.AccountID + " " : "")}Not allow to automatic discount on absences");
                                                     }
                                                 }
-                                                else if (dtAbsences.Rows[i]["idReason"].ToString() == "de0032ab-357b-42e9-9188-d61592dbe2c5") {
+                                                else if (dtAbsences.Rows[i]["idReason"].ToString() == EAbsenceType.LateEntry) {
                                                     //atrasos no chegar
                                                     if (employeeParameters.HourPackageUseAutomaticallyDelays) {
                                                         if (minutesAbsence > hoursPackageTotalEmployee) {// para caso o funcionário não tenha tantos horas para descontar

@@ -28,8 +28,8 @@ namespace time.track.logic {
         /// AddMovement in the generic block at the end. Only row 0 of lastMovement is read, through
         /// its movimentType and date columns; any further rows are ignored. idDevice, workCode,
         /// tnaEvent and nameEmployee reach only AddMovement, and enrollNumber only the closing
-        /// debug line. Movement types are compared as full id strings; these comments name them by
-        /// their first eight hex digits.
+        /// debug line. Movement types are compared through their MovimentTypes names, which these
+        /// comments use too.
         /// </summary>
         private bool ProccessManualMovements(Schedules schedule, bool isEmployeeOnVacations, bool isHoliday, string idEmployees, DateTime movementDate, DataTable lastMovement, bool update, string nameEmployee, string idDevice, string workCode, int tnaEvent, int attState, int enrollNumber, DataTable dtReason) {
             // Only a scheduled working day goes through the window rules. No schedule, vacation or
@@ -64,11 +64,11 @@ namespace time.track.logic {
 
                     // Overtime-in 2 is handled exactly like check-in 0 in the scheduled block. If
                     // no range below matches, the punch leaves this block without returning. The
-                    // generic block then adds efbee471 for attState 0, and returns false for
+                    // generic block then adds WorkIN for attState 0, and returns false for
                     // attState 2.
                     if (attState == 0 /*Check-in*/ || attState == 2 /*Overtime-in*/) {
                         // When schedule.Isento is true, the windows are ignored. Every first in is
-                        // 47dbbf47 at the punched time. No extra-hours type is used, and nothing
+                        // ScheduleIN at the punched time. No extra-hours type is used, and nothing
                         // is moved to EntryHourDate.
                         if (schedule.Isento == true) {
                             // The update half passes UpdateMovement only the date, employee, type,
@@ -77,10 +77,10 @@ namespace time.track.logic {
                             // branch below.
                             if (update) {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                             }
                             return true;
                         } else if (movementDate < schedule.StartEntryHourDate) {
@@ -88,23 +88,23 @@ namespace time.track.logic {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                 // With TypologyExtraHoursOnlyOnDaysWithoutSchedule on, extra hours
-                                // on a scheduled day use the ordinary types: 47dbbf47 for an in,
-                                // 15fdeb65 for an out. With it off they use efbee471 and 537680e4.
+                                // on a scheduled day use the ordinary types: ScheduleIN for an in,
+                                // ScheduleOUT for an out. With it off they use WorkIN and WorkOUT.
                                 // Every extra-hours branch in the scheduled block repeats this
                                 // same switch, in both its update and add halves, so a change to
                                 // the rule has to be made in all of them.
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
-                                    UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                 }
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 } else {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
@@ -118,31 +118,31 @@ namespace time.track.logic {
                             if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
                                     // Added at schedule.EntryHourDate rather than at the punched
                                     // time. The description prints EntryHourDate as well, so the
                                     // log text matches the stored time.
-                                    AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             } else {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
                         } else if ((movementDate > schedule.StopEntryHourDate && movementDate < schedule.StartExitHourDate)) {
                             if (update) {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                             }
                             return true;
                         } else if ((schedule.StartExitHourDate <= movementDate && movementDate <= schedule.StopExitHourDate)) {
@@ -150,17 +150,17 @@ namespace time.track.logic {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
-                                    UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                 }
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 } else {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
@@ -169,31 +169,31 @@ namespace time.track.logic {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
-                                    UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                 }
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 } else {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
                         }
                     } else if (attState == 1 /*Check-out*/ || attState == 3 /*Overtime-out*/) {
-                        // Isento: every first out is 15fdeb65 at the punched time, whichever
+                        // Isento: every first out is ScheduleOUT at the punched time, whichever
                         // window it falls in.
                         if (schedule.Isento == true) {
                             if (update) {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                             }
                             return true;
                         } else if (movementDate < schedule.StartEntryHourDate) {
@@ -201,17 +201,17 @@ namespace time.track.logic {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
                                 } else {
-                                    UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                 }
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Extra Hours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Extra Hours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 } else {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " Extra Hours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Extra Hours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
@@ -220,17 +220,17 @@ namespace time.track.logic {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
-                                    UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                 }
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 } else {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
@@ -239,17 +239,17 @@ namespace time.track.logic {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
                                 if (NoMovementInInterval) {
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
-                                    UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                 }
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
                                 if (NoMovementInInterval) {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 } else {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
@@ -260,18 +260,18 @@ namespace time.track.logic {
                             if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             } else {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
@@ -280,17 +280,17 @@ namespace time.track.logic {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
                                 } else {
-                                    UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                 }
                             } else {
                                 Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                 if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Extra Hours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Extra Hours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 } else {
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " Extra Hours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Extra Hours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                             }
                             return true;
@@ -315,43 +315,43 @@ namespace time.track.logic {
                     // the same result. The places where the previous type or lastMovementDate
                     // changes the outcome are commented.
                     if (attState == 0 /*Check-in*/ || attState == 2 /*Overtime-in*/) {
-                        // Isento: every known previous type gives 47dbbf47 at the punched time.
+                        // Isento: every known previous type gives ScheduleIN at the punched time.
                         // Only an unknown type is refused.
                         if (schedule.Isento == true) {
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            } else if (lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
                             } else {
@@ -364,60 +364,60 @@ namespace time.track.logic {
                         } else if (movementDate < schedule.StartEntryHourDate) {
                             // Before the entry window every known previous type gives extra hours
                             // in. The previous type only screens out unknown ids here.
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
@@ -426,10 +426,10 @@ namespace time.track.logic {
                                 return false;
                             }
                         } else if (schedule.StartEntryHourDate <= movementDate && movementDate <= schedule.StopEntryHourDate) {
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 // The previous in also falls inside the entry window, so this is a
                                 // second in within it. With ScheduleEntryAndExitHourFixed off it
-                                // becomes break in e1129b5a at the punched time. With it on, the
+                                // becomes break in BreakIN at the punched time. With it on, the
                                 // punch is refused, logged and not written. Example: window
                                 // 08:30–09:30, previous in at 08:45, new in at 09:10.
                                 if (schedule.StartEntryHourDate <= lastMovementDate && lastMovementDate <= schedule.StopEntryHourDate) { /* Was on interval */
@@ -437,10 +437,10 @@ namespace time.track.logic {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakIN");
 
-                                            UpdateMovement(movementDate, idEmployees, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakIN.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakIN");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", idDevice, string.Empty, "Employee -" + nameEmployee + " Break IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                         return true;
                                     } else {
@@ -449,78 +449,78 @@ namespace time.track.logic {
                                     }
                                 } else {
                                     // The previous in lies outside the entry window, so this in
-                                    // opens the day as 47dbbf47. On add it is moved to
+                                    // opens the day as ScheduleIN. On add it is moved to
                                     // EntryHourDate when ScheduleEntryAndExitHourFixed is on.
                                     if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     } else {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 } else {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 } else {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" /* break OUT*/) {
-                                // A previous break out 0570cc01 inside the entry window follows
+                            } else if (lastTurnType == MovimentTypes.BreakOUT.Identifier /* break OUT*/) {
+                                // A previous break out BreakOUT inside the entry window follows
                                 // the same rule as a previous in there. Without fixed hours the
-                                // new in is break in e1129b5a; with them it is refused.
+                                // new in is break in BreakIN; with them it is refused.
                                 if (schedule.StartEntryHourDate <= lastMovementDate && lastMovementDate <= schedule.StopEntryHourDate) { /* Was on interval */
                                     if (!_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakIN");
 
-                                            UpdateMovement(movementDate, idEmployees, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakIN.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakIN");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                         return true;
                                     } else {
@@ -531,18 +531,18 @@ namespace time.track.logic {
                                     if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     } else {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
@@ -552,93 +552,93 @@ namespace time.track.logic {
                                 return false;
                             }
                         } else if (movementDate > schedule.StopEntryHourDate && movementDate < schedule.StartExitHourDate) {
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 // A previous in or break in at or after StartEntryHourDate is
                                 // taken as belonging to this day, so the new in is break in
-                                // e1129b5a. There is no upper bound on lastMovementDate in this
-                                // test. An older previous in leads to a scheduled in 47dbbf47
+                                // BreakIN. There is no upper bound on lastMovementDate in this
+                                // test. An older previous in leads to a scheduled in ScheduleIN
                                 // instead. With ScheduleEntryAndExitHourFixed on, that new row is
                                 // then added at EntryHourDate. Example: window 08:30–09:30, in at
-                                // 08:40, in at 12:00 gives e1129b5a; an in from the day before
-                                // followed by 12:00 gives 47dbbf47.
+                                // 08:40, in at 12:00 gives BreakIN; an in from the day before
+                                // followed by 12:00 gives ScheduleIN.
                                 if (schedule.StartEntryHourDate <= lastMovementDate) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakIN");
 
-                                        UpdateMovement(movementDate, idEmployees, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakIN");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", idDevice, string.Empty, "Employee -" + nameEmployee + " Break IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 } else {
                                     if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     } else {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(schedule.EntryHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + schedule.EntryHourDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 } else {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" /* break OUT*/) {
+                            } else if (lastTurnType == MovimentTypes.BreakOUT.Identifier /* break OUT*/) {
                                 // After a break out at or after StartEntryHourDate, the in between
-                                // windows closes the break as e1129b5a. An older break out leads
+                                // windows closes the break as BreakIN. An older break out leads
                                 // to a scheduled in at the punched time, never moved.
                                 if (schedule.StartEntryHourDate <= lastMovementDate) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakIN");
-                                        UpdateMovement(movementDate, idEmployees, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakIN");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "e1129b5a-e175-4e50-8a4c-01a4f89d5a53", idDevice, string.Empty, "Employee -" + nameEmployee + " Break IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 } else {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleIN");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 }
@@ -647,7 +647,7 @@ namespace time.track.logic {
                                 return false;
                             }
                         } else if ((schedule.StartExitHourDate <= movementDate && movementDate <= schedule.StopExitHourDate)) {
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 // Both outcomes store the same extra-hours in type. The only
                                 // difference is that adding a new movement whose previous in is on
                                 // or after StartEntryHourDate also writes a log entry that the
@@ -659,17 +659,17 @@ namespace time.track.logic {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
-                                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                         }
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         } else {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                         AddLogInformation("Employee forgot clock OUT SCHEDULE EMPLOYEE-" + idEmployees);
                                     }
@@ -680,39 +680,39 @@ namespace time.track.logic {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
                                         } else {
-                                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                         }
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         } else {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (schedule.StartExitHourDate <= lastMovementDate && lastMovementDate <= schedule.StopExitHourDate) { /* Was on interval */
                                     if (!_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                             if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                                UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                                UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                             } else {
-                                                UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                                UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                             }
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                             if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                             } else {
-                                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                             }
                                         }
                                         return true;
@@ -725,38 +725,38 @@ namespace time.track.logic {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
                                         } else {
-                                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                         }
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         } else {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (schedule.StartExitHourDate <= lastMovementDate && lastMovementDate <= schedule.StopExitHourDate) { /* Was on interval */
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
-                                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                         }
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         } else {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
@@ -765,17 +765,17 @@ namespace time.track.logic {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
                                         } else {
-                                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                         }
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         } else {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
@@ -785,23 +785,23 @@ namespace time.track.logic {
                                 return false;
                             }
                         } else if (movementDate > schedule.StopExitHourDate) {
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (schedule.StartEntryHourDate <= lastMovementDate) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason); // use classic schedule type for extratrahours workd without schedule
                                         } else {
-                                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                         }
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         } else {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
@@ -810,56 +810,56 @@ namespace time.track.logic {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                         } else {
-                                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                         }
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                         if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         } else {
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours IN on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
@@ -873,62 +873,62 @@ namespace time.track.logic {
                         AddLogInformation("UNABLE TO IDENTIFY MOVIMENT TYPE (" + lastTurnType + ") line 2402 . " + idEmployees);
                         return false;
                     } else if (attState == 1 /*Check-out Normal*/ || attState == 3 /*Overtime-out*/) {
-                        // Isento: every known previous type gives 15fdeb65 at the punched time.
+                        // Isento: every known previous type gives ScheduleOUT at the punched time.
                         // The windows are not consulted, and only an unknown type is refused.
                         if (schedule.Isento == true) {
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier) {
                                 if (String.Compare(lastMovementDate.ToShortDateString(), movementDate.ToShortDateString()) == 0) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 } else {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            } else if (lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
                             } else {
@@ -937,54 +937,54 @@ namespace time.track.logic {
                             }
                         } else if (movementDate < schedule.StartEntryHourDate) {
                             // An out before the entry window that follows an in or break in closes
-                            // it as 15fdeb65. The typology flag is not read here, unlike the
+                            // it as ScheduleOUT. The typology flag is not read here, unlike the
                             // extra-hours branches.
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 // An out before the entry window that follows another out or a
                                 // break out is extra hours out, with the typology switch.
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
@@ -993,19 +993,19 @@ namespace time.track.logic {
                                 return false;
                             }
                         } else if (schedule.StartEntryHourDate <= movementDate && movementDate <= schedule.StopEntryHourDate) {
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier) {
                                 if (schedule.StartEntryHourDate <= lastMovementDate && lastMovementDate <= schedule.StopEntryHourDate) { /* Was on interval */
                                     // An out in the entry window after a scheduled in is break out
-                                    // 0570cc01, unless ScheduleEntryAndExitHourFixed is on. In
+                                    // BreakOUT, unless ScheduleEntryAndExitHourFixed is on. In
                                     // that case it is refused, logged and not written.
                                     if (!_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                            UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                         return true;
                                     } else {
@@ -1018,10 +1018,10 @@ namespace time.track.logic {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                            UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                         return true;
                                     } else {
@@ -1029,25 +1029,25 @@ namespace time.track.logic {
                                         return false;
                                     }
                                 }
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            } else if (lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (schedule.StartEntryHourDate <= lastMovementDate && lastMovementDate <= schedule.StopEntryHourDate) { /* Was on interval */
                                     if (!_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                            UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                         return true;
                                     } else {
@@ -1060,10 +1060,10 @@ namespace time.track.logic {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                            UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                         return true;
                                     } else {
@@ -1071,22 +1071,22 @@ namespace time.track.logic {
                                         return false;
                                     }
                                 }
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
@@ -1098,74 +1098,74 @@ namespace time.track.logic {
                             return false;
                         } else if (movementDate > schedule.StopEntryHourDate && movementDate < schedule.StartExitHourDate) {
                             // Between the windows, every known previous type gives break out
-                            // 0570cc01 at the punched time, whatever lastMovementDate is. Later
+                            // BreakOUT at the punched time, whatever lastMovementDate is. Later
                             // movements are not checked here, unlike the first-movement case. A
-                            // previous extra-hours in efbee471 also yields a break out, not an
+                            // previous extra-hours in WorkIN also yields a break out, not an
                             // extra-hours out.
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (schedule.StartEntryHourDate <= lastMovementDate) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                        UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 } else {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                        UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 // After a schedule out or extra-hours out, an out between the
-                                // windows is still recorded as break out 0570cc01.
+                                // windows is still recorded as break out BreakOUT.
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                    UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" /* break OUT*/) {
+                            } else if (lastTurnType == MovimentTypes.BreakOUT.Identifier /* break OUT*/) {
                                 if (schedule.StartEntryHourDate <= lastMovementDate) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                        UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 } else {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                        UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
 
-                                    UpdateMovement(movementDate, idEmployees, "0570cc01-35b1-4060-a64b-dc047fcb5276", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.BreakOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "breakOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "0570cc01-35b1-4060-a64b-dc047fcb5276", idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.BreakOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Break OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
                             } else {
@@ -1176,7 +1176,7 @@ namespace time.track.logic {
                             }
 
                         } else if ((schedule.StartExitHourDate <= movementDate && movementDate <= schedule.StopExitHourDate)) {
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (schedule.StartEntryHourDate <= lastMovementDate) {
                                     // With ScheduleEntryAndExitHourFixed on, a new scheduled out
                                     // after an in is added at schedule.ExitHourDate. This holds
@@ -1185,18 +1185,18 @@ namespace time.track.logic {
                                     if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     } else {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
@@ -1204,51 +1204,51 @@ namespace time.track.logic {
                                     if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     } else {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" /* Schedule OUT*/) {
-                                // A second out inside the exit window after 15fdeb65 is added as
-                                // another 15fdeb65 at the punched time. With
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier /* Schedule OUT*/) {
+                                // A second out inside the exit window after ScheduleOUT is added as
+                                // another ScheduleOUT at the punched time. With
                                 // ScheduleEntryAndExitHourFixed on it is refused and logged
                                 // instead.
                                 if (!_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 } else {
                                     AddLogInformation("Application Core (NewMoviment) - moviment ignored because parameter scheduleEntryAndExitHourFixed!!");
                                     return false;
                                 }
-                            } else if (lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
-                                // After an extra-hours out 537680e4, ScheduleEntryAndExitHourFixed
+                            } else if (lastTurnType == MovimentTypes.WorkOUT.Identifier) {
+                                // After an extra-hours out WorkOUT, ScheduleEntryAndExitHourFixed
                                 // turns an exit-window out into the scheduled out, added at
                                 // ExitHourDate.
                                 if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                     return true;
                                 } else {
@@ -1257,69 +1257,69 @@ namespace time.track.logic {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                             if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                                UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                                UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                             } else {
-                                                UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                                UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                             }
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                             if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                             } else {
-                                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                                AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                             }
                                         }
                                         return true;
                                     } else {
                                         if (update) {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                         } else {
                                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                         }
                                     }
                                     return true;
                                 }
-                            } else if (lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" /* break OUT*/) {
+                            } else if (lastTurnType == MovimentTypes.BreakOUT.Identifier /* break OUT*/) {
                                 // After a break out, an out in the exit window is the day's
-                                // scheduled out 15fdeb65. It is moved to ExitHourDate on add when
+                                // scheduled out ScheduleOUT. It is moved to ExitHourDate on add when
                                 // ScheduleEntryAndExitHourFixed is on.
                                 if (_logic.Parameters.ScheduleEntryAndExitHourFixed) {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(schedule.ExitHourDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + schedule.ExitHourDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 } else {
                                     if (update) {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
                                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " extraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
@@ -1329,55 +1329,55 @@ namespace time.track.logic {
                                 return false;
                             }
                         } else if (movementDate > schedule.StopExitHourDate) {
-                            // After an in or break in, an out past the exit window is 15fdeb65 at
+                            // After an in or break in, an out past the exit window is ScheduleOUT at
                             // the punched time. ScheduleEntryAndExitHourFixed does not move it to
                             // ExitHourDate here.
-                            if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                            if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                    UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                    AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " Schedule OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                 }
                                 return true;
-                            } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                            } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
-                            } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55" /* ExtraHours IN*/) {
+                            } else if (lastTurnType == MovimentTypes.WorkIN.Identifier /* ExtraHours IN*/) {
                                 // After an extra-hours in, an out past the exit window is extra
                                 // hours out.
                                 if (update) {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
                                     } else {
-                                        UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                                     }
                                 } else {
                                     Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
 
                                     if (_logic.Parameters.TypologyExtraHoursOnlyOnDaysWithoutSchedule) {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     } else {
-                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " ExtraHours OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                                     }
                                 }
                                 return true;
@@ -1393,7 +1393,7 @@ namespace time.track.logic {
             // Generic rules for days without schedule, vacation, holidays, and scheduled punches
             // that matched none of the window ranges. Only attState and the previous type decide
             // here. TypologyExtraHoursOnlyOnDaysWithoutSchedule and ScheduleEntryAndExitHourFixed
-            // are never read. Extra hours therefore always use efbee471 and 537680e4, and every
+            // are never read. Extra hours therefore always use WorkIN and WorkOUT, and every
             // time is stored as punched.
             if (lastMovement.Rows.Count == 0) {
                 // For a first movement in the generic block, only check-in 0 and check-out 1 are
@@ -1403,19 +1403,19 @@ namespace time.track.logic {
                 if (attState == 0) {
                     if (update) {
                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
-                        UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                     } else {
                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
-                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                     }
                     return true;
                 } else if (attState == 1) {
                     if (update) {
                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
-                        UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                        UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                     } else {
                         Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
-                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                        AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS OUT on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                     }
                     return true;
                 }
@@ -1428,66 +1428,66 @@ namespace time.track.logic {
                     lastTurnType = lastMovement.Rows[0]["movimentType"].ToString();
                 } catch (Exception) {
                 }
-                // Any known previous type makes this in extra hours in efbee471, even right after
+                // Any known previous type makes this in extra hours in WorkIN, even right after
                 // a scheduled in. A repeated in is not refused.
                 if (attState == 0 || attState == 2) {
-                    if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                    if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                         if (update) {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
-                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                         } else {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
-                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                         }
                         return true;
-                    } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55") {
+                    } else if (lastTurnType == MovimentTypes.WorkIN.Identifier) {
                         if (update) {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
-                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                         } else {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
-                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                         }
                         return true;
-                    } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                    } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                         if (update) {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
-                            UpdateMovement(movementDate, idEmployees, "efbee471-0088-4938-b963-2d3ef7b63a55", schedule, dtReason);
+                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkIN.Identifier, schedule, dtReason);
                         } else {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursIN");
-                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "efbee471-0088-4938-b963-2d3ef7b63a55", idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS IN  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                         }
                         return true;
                     }
                 } else if (attState == 1 || attState == 3) {
-                    // An out after an in or break in closes it as 15fdeb65, even on a day without
-                    // schedule. After an out or an extra-hours in, it is 537680e4.
-                    if (lastTurnType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || lastTurnType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") {
+                    // An out after an in or break in closes it as ScheduleOUT, even on a day without
+                    // schedule. After an out or an extra-hours in, it is WorkOUT.
+                    if (lastTurnType == MovimentTypes.ScheduleIN.Identifier || lastTurnType == MovimentTypes.BreakIN.Identifier) {
                         if (update) {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                            UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, dtReason);
+                            UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, dtReason);
 
                         } else {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "scheduleOUT");
-                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " SCHEDULE OUT  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                         }
                         return true;
-                    } else if (lastTurnType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || lastTurnType == "0570cc01-35b1-4060-a64b-dc047fcb5276" || lastTurnType == "537680e4-965b-4464-a75d-9571fca36bb5") {
+                    } else if (lastTurnType == MovimentTypes.ScheduleOUT.Identifier || lastTurnType == MovimentTypes.BreakOUT.Identifier || lastTurnType == MovimentTypes.WorkOUT.Identifier) {
                         if (update) {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
-                            UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                         } else {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
-                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS OUT  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS OUT  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                         }
                         return true;
-                    } else if (lastTurnType == "efbee471-0088-4938-b963-2d3ef7b63a55") {
+                    } else if (lastTurnType == MovimentTypes.WorkIN.Identifier) {
                         if (update) {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
-                            UpdateMovement(movementDate, idEmployees, "537680e4-965b-4464-a75d-9571fca36bb5", schedule, dtReason);
+                            UpdateMovement(movementDate, idEmployees, MovimentTypes.WorkOUT.Identifier, schedule, dtReason);
                         } else {
                             Shared.Log.Debug(((_logic.DbMethods.AccountID != "") ? _logic.DbMethods.AccountID + " " : "") + "extraHoursOUT");
-                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "537680e4-965b-4464-a75d-9571fca36bb5", idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS OUT  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
+                            AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.WorkOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " EXTRA HOURS OUT  on date: " + movementDate.ToString(), workCode, tnaEvent, dtReason);
                         }
                         return true;
                     }

@@ -148,7 +148,7 @@ namespace time.track.logic
                                     // On exempt schedules, only this movement type dated today
                                     // counts as IN. Anything else, including no movement, ends in
                                     // Others.
-                                    if (movimentType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce")
+                                    if (movimentType == MovimentTypes.ScheduleIN.Identifier)
                                     {
                                         if (dMov.Date == dateToday.Date)
                                         {
@@ -156,14 +156,14 @@ namespace time.track.logic
                                             changeEmployeeAux = false;
                                         }
                                     }
-                                    else if (movimentType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53")
+                                    else if (movimentType == MovimentTypes.BreakIN.Identifier)
                                     {
                                         Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID : "") + "ApplicationCore (LoadEmployeesInfoBasedOnTheLastMovs) - the employee can´t have this moviment(type " + 3 + ")...");
                                         // The worker has already been removed from 'employees', so
                                         // this continue leaves them in no list.
                                         continue;
                                     }
-                                    else if (movimentType == "0570cc01-35b1-4060-a64b-dc047fcb5276")
+                                    else if (movimentType == MovimentTypes.BreakOUT.Identifier)
                                     {
                                         Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID : "") + "ApplicationCore (LoadEmployeesInfoBasedOnTheLastMovs) - the employee can´t have this moviment(type " + 4 + ")...");
                                         continue;
@@ -236,7 +236,7 @@ namespace time.track.logic
                                             if (employeesABCENSES.Contains(worker) || employeesFAULTS.Contains(worker))
                                                 continue;
                                         }
-                                        else if (movimentType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || movimentType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53") // se estiver a trabalhar
+                                        else if (movimentType == MovimentTypes.ScheduleIN.Identifier || movimentType == MovimentTypes.BreakIN.Identifier) // se estiver a trabalhar
                                         {
                                             employeesIN.Add(worker);
                                             employeeInWork = true;
@@ -246,7 +246,7 @@ namespace time.track.logic
                                             if (employeesFAULTS.Contains(worker))
                                                 employeesFAULTS.Remove(worker);
                                         }
-                                        else if (movimentType == "0570cc01-35b1-4060-a64b-dc047fcb5276")
+                                        else if (movimentType == MovimentTypes.BreakOUT.Identifier)
                                         {
                                             employeesONBREAK.Add(worker);
                                             employeeInWork = true;
@@ -254,7 +254,7 @@ namespace time.track.logic
                                             if (employeesFAULTS.Contains(worker))
                                                 employeesFAULTS.Remove(worker);
                                         }
-                                        else if (movimentType == "efbee471-0088-4938-b963-2d3ef7b63a55")
+                                        else if (movimentType == MovimentTypes.WorkIN.Identifier)
                                         {
                                             employeeOutMorning = true;
                                             employeesEXTRAHOURS.Add(worker);
@@ -262,7 +262,7 @@ namespace time.track.logic
                                             if (employeesFAULTS.Contains(worker))
                                                 employeesFAULTS.Remove(worker);
                                         }
-                                        else if (movimentType == "15fdeb65-f005-4af2-bce3-b65007b2044a" || movimentType == "537680e4-965b-4464-a75d-9571fca36bb5")
+                                        else if (movimentType == MovimentTypes.ScheduleOUT.Identifier || movimentType == MovimentTypes.WorkOUT.Identifier)
                                         {
                                             employeeInExtraHours = true;
                                         }
@@ -313,17 +313,17 @@ namespace time.track.logic
                         {
                             employeesOthers.Add(worker);
                         }
-                        else if (movimentType == "47dbbf47-5a16-4c7b-85eb-f85f88e83cce" || movimentType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53")
+                        else if (movimentType == MovimentTypes.ScheduleIN.Identifier || movimentType == MovimentTypes.BreakIN.Identifier)
                         {
                             employeesIN.Add(worker);
                             if (employeesFAULTS.Contains(worker))
                                 employeesFAULTS.Remove(worker);
                         }
-                        else if (movimentType == "0570cc01-35b1-4060-a64b-dc047fcb5276")
+                        else if (movimentType == MovimentTypes.BreakOUT.Identifier)
                         {
                             employeesONBREAK.Add(worker);
                         }
-                        else if (movimentType == "efbee471-0088-4938-b963-2d3ef7b63a55")
+                        else if (movimentType == MovimentTypes.WorkIN.Identifier)
                         {
                             employeesEXTRAHOURS.Add(worker);
                             if (employeesFAULTS.Contains(worker))

@@ -300,7 +300,7 @@ namespace time.track.logic
             if (!noAbsence)
             {
                 currentAbsence = GetCurrentAbsence(absencesList, movDate);
-                if (currentAbsence != null && currentAbsence.IdReason == "de0032ab-357b-42e9-9188-d61592dbe2c5") // Verificar se tem uma falta para horas extras
+                if (currentAbsence != null && currentAbsence.IdReason == EAbsenceType.LateEntry) // Verificar se tem uma falta para horas extras
                     noAbsence = true;
             }
 
@@ -712,7 +712,7 @@ namespace time.track.logic
                                                 }
                                             }
 
-                                            if (i > 0 && todayMoviments.Rows[i - 1]["movimentType"].ToString() == "0570cc01-35b1-4060-a64b-dc047fcb5276") //Ultimo registo foi saida e o anterior foi entrada. calcular tempo considerando breaks
+                                            if (i > 0 && todayMoviments.Rows[i - 1]["movimentType"].ToString() == MovimentTypes.BreakOUT.Identifier) //Ultimo registo foi saida e o anterior foi entrada. calcular tempo considerando breaks
                                             {
                                                 DateTime workMovement = SharedUtils.GetDateTime(todayMoviments.Rows[i - 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
                                                 TimeSpan difEntryExit = movDate - workMovement;

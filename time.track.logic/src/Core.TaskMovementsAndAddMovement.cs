@@ -61,12 +61,12 @@ namespace time.track.logic
                 if (update)
                 {
                     Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "classified with task scheduleIN");
-                    idStoredMove = UpdateMovement(movementDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", schedule, null);
+                    idStoredMove = UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, schedule, null);
                 }
                 else
                 {
                     Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "classified with task scheduleIN");
-                    idStoredMove = AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", idDevice, string.Empty, "Employee -" + nameEmployee + " task classified: " + movementDate, workCode, tnaEvent, null);
+                    idStoredMove = AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleIN.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " task classified: " + movementDate, workCode, tnaEvent, null);
                 }
             }
             else
@@ -74,12 +74,12 @@ namespace time.track.logic
                 if (update)
                 {
                     Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "classified with task scheduleOUT");
-                    idStoredMove = UpdateMovement(movementDate, idEmployees, "15fdeb65-f005-4af2-bce3-b65007b2044a", schedule, null);
+                    idStoredMove = UpdateMovement(movementDate, idEmployees, MovimentTypes.ScheduleOUT.Identifier, schedule, null);
                 }
                 else
                 {
                     Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "classified with task scheduleOUT");
-                    idStoredMove = AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, "15fdeb65-f005-4af2-bce3-b65007b2044a", idDevice, string.Empty, "Employee -" + nameEmployee + " task classified: " + movementDate, workCode, tnaEvent, null);
+                    idStoredMove = AddMovement(movementDate, idEmployees, nameEmployee, schedule.IdSchedules, MovimentTypes.ScheduleOUT.Identifier, idDevice, string.Empty, "Employee -" + nameEmployee + " task classified: " + movementDate, workCode, tnaEvent, null);
                 }
 
             }
@@ -597,7 +597,7 @@ namespace time.track.logic
                                 {
                                     isActive = false;
                                 }
-                                else if (moveType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53" || moveType == "0570cc01-35b1-4060-a64b-dc047fcb5276")
+                                else if (moveType == MovimentTypes.BreakIN.Identifier || moveType == MovimentTypes.BreakOUT.Identifier)
                                 {
                                     bool validBreak = false;
                                     schedules.LoadScheduleBreaks(startOfDay, endOfDay, true);

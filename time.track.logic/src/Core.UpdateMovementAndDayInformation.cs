@@ -80,7 +80,7 @@ namespace time.track.logic
                     {
                         approved = false;
                     }
-                    else if (movementType == "e1129b5a-e175-4e50-8a4c-01a4f89d5a53" || movementType == "0570cc01-35b1-4060-a64b-dc047fcb5276")
+                    else if (movementType == MovimentTypes.BreakIN.Identifier || movementType == MovimentTypes.BreakOUT.Identifier)
                     {
                         bool isInBreakMov = false;
                         if (schedule.BreaksList.Count == 0)
@@ -477,7 +477,7 @@ namespace time.track.logic
                                     // that exact second.
                                     if (!_logic.Core.IsDuplicatedMoviment(assiduityMovimentDate, idEmployees))
                                     {
-                                        Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "CheckMovementsParameters result addMov: " + _logic.DbMethods.addMoviment(assiduityMovimentDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", "1b427d1e-48e0-43b4-b960-30020af78eaa", "", "4a4ba34f-3395-4544-843c-db227dd9c1fb", "Inicio de assiduidade automático", "0", latitude, longitude, true, true, false, true, 0, true, ""));
+                                        Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "CheckMovementsParameters result addMov: " + _logic.DbMethods.addMoviment(assiduityMovimentDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, "1b427d1e-48e0-43b4-b960-30020af78eaa", "", "4a4ba34f-3395-4544-843c-db227dd9c1fb", "Inicio de assiduidade automático", "0", latitude, longitude, true, true, false, true, 0, true, ""));
                                     }
                                 }
                             }
@@ -495,7 +495,7 @@ namespace time.track.logic
                                     DateTime assiduityMovimentDate = date.AddSeconds(-1);
                                     if (!_logic.Core.IsDuplicatedMoviment(assiduityMovimentDate, idEmployees))
                                     {
-                                        Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "CheckMovementsParameters result addMov: " + _logic.DbMethods.addMoviment(assiduityMovimentDate, idEmployees, "47dbbf47-5a16-4c7b-85eb-f85f88e83cce", "1b427d1e-48e0-43b4-b960-30020af78eaa", "", "4a4ba34f-3395-4544-843c-db227dd9c1fb", "Inicio de assiduidade automático", "0", latitude, longitude, true, true, false, true, 0, true, ""));
+                                        Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "CheckMovementsParameters result addMov: " + _logic.DbMethods.addMoviment(assiduityMovimentDate, idEmployees, MovimentTypes.ScheduleIN.Identifier, "1b427d1e-48e0-43b4-b960-30020af78eaa", "", "4a4ba34f-3395-4544-843c-db227dd9c1fb", "Inicio de assiduidade automático", "0", latitude, longitude, true, true, false, true, 0, true, ""));
                                     }
                                 }
                             }

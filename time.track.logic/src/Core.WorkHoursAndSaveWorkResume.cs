@@ -282,7 +282,7 @@ namespace time.track.logic
 
                         if (!IsDuplicatedMoviment(exitDateTime, idEmployee, false))
                         {
-                            _logic.DbMethods.addMoviment(exitDateTime, idEmployee, "15fdeb65-f005-4af2-bce3-b65007b2044a",
+                            _logic.DbMethods.addMoviment(exitDateTime, idEmployee, MovimentTypes.ScheduleOUT.Identifier,
                                                         "1b427d1e-48e0-43b4-b960-30020af78eaa", string.Empty, _logic.Parameters.UserAutentication.IdUser,
                                                         "Saída automática de horário", "0", "", "", true, true, false, true, 0, true, "");
 
@@ -324,7 +324,7 @@ namespace time.track.logic
                         }
                     }
 
-                    _logic.DbMethods.addMoviment(schedule.ExitHourDate, idEmployee, "15fdeb65-f005-4af2-bce3-b65007b2044a", "1b427d1e-48e0-43b4-b960-30020af78eaa", string.Empty, _logic.Parameters.UserAutentication.IdUser,
+                    _logic.DbMethods.addMoviment(schedule.ExitHourDate, idEmployee, MovimentTypes.ScheduleOUT.Identifier, "1b427d1e-48e0-43b4-b960-30020af78eaa", string.Empty, _logic.Parameters.UserAutentication.IdUser,
                         "Saída automática de horário", "0", "", "", true, true, false, true, 0, true, "");
 
                     utils.Shared.Log.Debug($"{(_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "")}ApplicationCore (automaticOutEmployee) - automatic schedule out moviment added for employee ({idEmployee})!");
