@@ -50,7 +50,7 @@ namespace time.track.logic
                         }
                         catch (Exception ex)
                         {
-                            Shared.Log.Error((object)(_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : ""), ex);
+                            Shared.Log.Error(_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "", ex);
                         }
                     }
                     startDate = startDate.AddDays(1.0);
@@ -58,7 +58,7 @@ namespace time.track.logic
             }
             catch (Exception ex)
             {
-                Shared.Log.Error((object)(_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : ""), ex);
+                Shared.Log.Error(_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "", ex);
             }
         }
 
@@ -89,7 +89,7 @@ namespace time.track.logic
             }
             catch (Exception ex)
             {
-                Shared.Log.Error((object)(_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : ""), ex);
+                Shared.Log.Error(_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "", ex);
             }
         }
         private void ProcessExistingAbsences(string idEmployees, DateTime dateEndMonth, DateTime date)
@@ -182,10 +182,10 @@ namespace time.track.logic
                 {
                     DataRow employeeRow = dtEmployee.Rows[0];
 
-                    Shared.Log.Info((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + string.Format("CALCULATE WORK HOURS - employee ({0}, {1}, {2}) on date {3}", (object)idEmployees, (object)employeeRow["number"], (object)employeeRow["name"], (object)Utils.DateTimeToStringOnlyDate(date))));
+                    Shared.Log.Info((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + string.Format("CALCULATE WORK HOURS - employee ({0}, {1}, {2}) on date {3}", idEmployees, employeeRow["number"], employeeRow["name"], Utils.DateTimeToStringOnlyDate(date)));
                     Schedules schedules = null;
                     if (employeesWorkResumeInformation != null)
-                        schedules = employeesWorkResumeInformation.ListSchedules.Where<Schedules>((Func<Schedules, bool>)(x => x.Date == date)).FirstOrDefault<Schedules>();
+                        schedules = employeesWorkResumeInformation.ListSchedules.Where(x => x.Date == date).FirstOrDefault();
                     if (schedules == null)
                         schedules = new Schedules(_logic, idEmployees, date, true, true, false, false);
                     RemoveFaultToAbsences(idEmployees, schedules.StartOfDay, schedules.EndOfDay, date, schedules.Isento, dtAllAbsences);
@@ -240,7 +240,7 @@ namespace time.track.logic
                     bool systemFaultOnDay = false;
                     if (onAbsences)
                     {
-                        Shared.Log.Debug((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " is on absences on date:" + Utils.DateTimeToString(date)));
+                        Shared.Log.Debug((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " is on absences on date:" + Utils.DateTimeToString(date));
                         foreach (DataRow absenceRow in drAbsences)
                         {
                             breaksList.Rows.Add(Convert.ToDateTime(absenceRow["startDate"]), Convert.ToDateTime(absenceRow["endDate"]));
@@ -261,17 +261,17 @@ namespace time.track.logic
                             expectedWorkHours = TimeSpan.Zero;
                     }
                     else
-                        Shared.Log.Debug((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " isnt on absences on date:" + Utils.DateTimeToString(date)));
+                        Shared.Log.Debug((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " isnt on absences on date:" + Utils.DateTimeToString(date));
                     DataRow[] drVacations = dtAllVacations.Select("idEmployees = '" + idEmployees + "' AND startDate >= '" +
                         SharedUtils.DateTimeToString(date,"yyyy-MM-dd HH:mm:ss") + "' AND startDate <= '" + SharedUtils.DateTimeToString(SharedUtils.GetEndDay(date.Date),"yyyy-MM-dd HH:mm:ss") + "'");
                     onVacations = drVacations.Length != 0;
                     if (onVacations)
                     {
-                        Shared.Log.Debug((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " is on vacations on date:" + Utils.DateTimeToString(date)));
+                        Shared.Log.Debug((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " is on vacations on date:" + Utils.DateTimeToString(date));
                         this.DiscountVacationsDayIfWork(idEmployees, ref onVacations, hasMovements, date, drVacations);
                     }
                     else
-                        Shared.Log.Debug((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " isnt on vacations on date:" + Utils.DateTimeToString(date)));
+                        Shared.Log.Debug((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " isnt on vacations on date:" + Utils.DateTimeToString(date));
                     if (!onVacations && (!isHoliday || isHoliday && this._logic.Parameters.HolidayAsNormalDayIfEmployeeHasSchedule &&
                         schedules.EmployeeHasSchedule))
                     {
@@ -279,7 +279,7 @@ namespace time.track.logic
                         {
                             ProccessTimeAndMovsFromBreaks(idEmployees,schedules,ref movements,ref workHours,ref breaksList);
                             int count = movements != null ? movements.Select("ignoreToBreakTime = 'False'").Length : 0;
-                            Shared.Log.Debug((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " success selecting schedule details from scheduleID:" + schedules.IdSchedules));
+                            Shared.Log.Debug((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " success selecting schedule details from scheduleID:" + schedules.IdSchedules);
                             if (hasMovements)
                             {
                                 totalWorkHours = effectiveWorkHours = this.CalculateWorkHours(movements, schedules, drive);
@@ -324,24 +324,24 @@ namespace time.track.logic
                                 totalWorkHours = effectiveWorkHours;
                                 if (schedules.TsExpectedWorkHours == TimeSpan.Zero)
                                 {
-                                    Shared.Log.Debug((object) ((_logic.DbMethods.UseCloud
+                                    Shared.Log.Debug((_logic.DbMethods.UseCloud
                                         ? _logic.DbMethods.AccountID + " "
                                         : "") + "CALCULATE WORK HOURS - employee:" + idEmployees +
                                                                 " doesnt have min work hours from schedule(" +
                                                                 schedules.IdSchedules + ") on date:" +
-                                                                Utils.DateTimeToString(date) + "!"));
+                                                                Utils.DateTimeToString(date) + "!");
                                     notes += " || doesnt have min work hours";
                                     idStatus = "01f7bd9e-0211-4f53-bfb3-66cd91691d40";
                                 }
                                 else
                                 {
-                                    Shared.Log.Debug((object) ((_logic.DbMethods.UseCloud
+                                    Shared.Log.Debug((_logic.DbMethods.UseCloud
                                         ? _logic.DbMethods.AccountID + " "
                                         : "") + "CALCULATE WORK HOURS - employee:" + idEmployees +
                                                                 " have min work hours (" +
                                                                 schedules.TsExpectedWorkHours + ") from schedule(" +
                                                                 schedules.IdSchedules + ") on date:" +
-                                                                Utils.DateTimeToString(date) + "!"));
+                                                                Utils.DateTimeToString(date) + "!");
                                     idStatus = "01f7bd9e-0211-4f53-bfb3-66cd91691d40";
                                     if (effectiveWorkHours < expectedWorkHours)
                                     {
@@ -403,7 +403,7 @@ namespace time.track.logic
                                 extraHoursManual, extraHoursManualValue, isHoliday, isHalfDay, schedules, workHours, breaksList,
                                 employeeParameters,drAbsences,drMove,systemFaultOnDay);
                         }
-                        Shared.Log.Info((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - Employee dont have any schedule selected"));
+                        Shared.Log.Info((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - Employee dont have any schedule selected");
                         if (hasMovements)
                         {
                             totalWorkHours = tsOvertime = this.CalculateWorkHours(movements, schedules,drive);
@@ -504,11 +504,11 @@ namespace time.track.logic
                         extraHoursManualValue, isHoliday, isHalfDay, schedules, workHours, breaksList, employeeParameters,
                         drAbsences,drMove,systemFaultOnDay);
                 }
-                Shared.Log.Error((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - Employee:" + idEmployees + " not found!"));
+                Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - Employee:" + idEmployees + " not found!");
             }
             catch (Exception ex)
             {
-                Shared.Log.Error((object)((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Error getting resumeWorkHours from employee with ID: " + idEmployees + "  message error: " + ex.Message), ex);
+                Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Error getting resumeWorkHours from employee with ID: " + idEmployees + "  message error: " + ex.Message, ex);
             }
             return false;
         }
