@@ -257,8 +257,7 @@ namespace time.track.logic
                             arraypoints[polygon.coordinates.IndexOf(coordinate)] = new PointF((float)latitude2, (float)longitude2);
                         }
 
-                        bool bRes = Utils.IsCurrentLocationInPolygon(arraypoints, new PointF((float)latitude1, (float)longitude1));
-                        if (bRes)
+                        if (Utils.IsCurrentLocationInPolygon(arraypoints, new PointF((float)latitude1, (float)longitude1)))
                         {
                             idZones = polygon.idZones;
 

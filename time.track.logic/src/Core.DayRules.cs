@@ -435,14 +435,11 @@ namespace time.track.logic
                 {
                     maxExtraHoursMinutesWeek = _logic.Parameters.MaxExtraHoursWeek * 60;
 
-                    DateTime date1 = date.Date;
-                    DateTime dsFirstWeek = date1.AddDays(-(int)date.DayOfWeek);
-                    date1 = dsFirstWeek.AddDays(7);
-                    DateTime dsEndWeek = date1.AddSeconds(-1);
+                    DateTime dsFirstWeek = date.Date.AddDays(-(int)date.DayOfWeek);
+                    DateTime dsEndWeek = dsFirstWeek.AddDays(7).AddSeconds(-1);
                     if (dsEndWeek > date)
                     {
-                        date1 = date.Date;
-                        dsEndWeek = date1.AddSeconds(-1);
+                        dsEndWeek = date.Date.AddSeconds(-1);
                     }
 
                     DataTable dtWorkingResume = _logic.DbMethods.GetWorkResume(dsFirstWeek, dsEndWeek, idEmployees);
@@ -468,12 +465,10 @@ namespace time.track.logic
                 maxExtraHoursMinutesMonth = _logic.Parameters.MaxExtraHoursMonth * 60;
 
                 DateTime dsFirstMonth = new DateTime(date.Year, date.Month, 1, 0, 0, 0);
-                DateTime date1 = dsFirstMonth.AddMonths(1);
-                DateTime dsEndMonth = date1.AddSeconds(-1);
+                DateTime dsEndMonth = dsFirstMonth.AddMonths(1).AddSeconds(-1);
                 if (dsEndMonth > date)
                 {
-                    date1 = date.Date;
-                    dsEndMonth = date1.AddSeconds(-1);
+                    dsEndMonth = date.Date.AddSeconds(-1);
                 }
 
                 DataTable dtWorkingResume = _logic.DbMethods.GetWorkResume(dsFirstMonth, dsEndMonth, idEmployees);
@@ -497,12 +492,10 @@ namespace time.track.logic
                 maxExtraHoursMinutesYear = _logic.Parameters.MaxExtraHoursYear * 60;
 
                 DateTime dsFirstYear = new DateTime(date.Year, 1, 1, 0, 0, 0);
-                DateTime date1 = dsFirstYear.AddYears(1);
-                DateTime dsEndYear = date1.AddSeconds(-1);
+                DateTime dsEndYear = dsFirstYear.AddYears(1).AddSeconds(-1);
                 if (dsEndYear > date)
                 {
-                    date1 = date.Date;
-                    dsEndYear = date1.AddSeconds(-1);
+                    dsEndYear = date.Date.AddSeconds(-1);
                 }
 
                 DataTable dtWorkingResume = _logic.DbMethods.GetWorkResume(dsFirstYear, dsEndYear, idEmployees);

@@ -366,8 +366,7 @@ namespace time.track.logic {
                                         }
                                         if (dtAbsences != null && dtAbsences.Rows.Count > 0) {
                                             foreach (DataRow dataRow in dtAbsences.Rows) {
-                                                DataRow[] foundRows;
-                                                foundRows = dt.Select($"idReasons = '{dataRow["idReason"]}'");
+                                                DataRow[] foundRows = dt.Select($"idReasons = '{dataRow["idReason"]}'");
                                                 if (foundRows != null && foundRows.Length > 0) {
                                                     valueToUpdate += Convert.ToInt32(foundRows[0]["numberMinutes"]);
                                                     break;

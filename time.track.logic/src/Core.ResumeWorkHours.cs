@@ -232,8 +232,7 @@ namespace time.track.logic
                         SharedUtils.DateTimeToString(schedules.StartOfDay,"yyyy-MM-dd HH:mm:ss") + "' AND startDate <= '" + SharedUtils.DateTimeToString(schedules.EndOfDay,"yyyy-MM-dd HH:mm:ss") + "' AND endDate >= '" +
                         SharedUtils.DateTimeToString(schedules.StartOfDay,"yyyy-MM-dd HH:mm:ss") + "' AND endDate <= '" + SharedUtils.DateTimeToString(schedules.EndOfDay,"yyyy-MM-dd HH:mm:ss") + "'");
                     onAbsences = drAbsences.Length != 0;
-                    TimeSpan workHours;
-                    workHours = new TimeSpan();
+                    TimeSpan workHours = new TimeSpan();
                     DataTable breaksList = new DataTable();
                     breaksList.Columns.Add("start", typeof(DateTime));
                     breaksList.Columns.Add("stop", typeof(DateTime));
@@ -347,8 +346,7 @@ namespace time.track.logic
                                     {
                                         TimeSpan absencesTime = this.GetAbsencesTotalTimeForDay(drAbsences, date,
                                             out tsToRemove, out tsTimeToRemove);
-                                        TimeSpan expectedWithRemoved = expectedWorkHours;
-                                        expectedWithRemoved = expectedWithRemoved.Add(tsToRemove);
+                                        TimeSpan expectedWithRemoved = expectedWorkHours.Add(tsToRemove);
                                         if (absencesTime > expectedWithRemoved)
                                             absencesTime = expectedWithRemoved;
                                         if (effectiveWorkHours.Add(absencesTime) >= expectedWithRemoved)
@@ -369,8 +367,7 @@ namespace time.track.logic
                                     {
                                         TimeSpan absencesTime = this.GetAbsencesTotalTimeForDay(drAbsences, date,
                                             out tsToRemove, out tsTimeToRemove);
-                                        TimeSpan expectedWithRemoved = expectedWorkHours;
-                                        expectedWithRemoved = expectedWithRemoved.Add(tsToRemove);
+                                        TimeSpan expectedWithRemoved = expectedWorkHours.Add(tsToRemove);
                                         if (absencesTime.TotalMinutes > 0.0 && effectiveWorkHours.Add(absencesTime) >= expectedWithRemoved)
                                         {
                                             tsOvertime = effectiveWorkHours.Add(absencesTime).Subtract(expectedWithRemoved);

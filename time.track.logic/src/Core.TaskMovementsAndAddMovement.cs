@@ -470,7 +470,7 @@ namespace time.track.logic
                                                 foreach (DataRow drMovAccess in dtMovBefore.Rows)
                                                 {
 
-                                                    int myRes = _logic.DbMethods.updateMovimentInsertType(drMovAccess["idMoviments"].ToString(), 0, false, true, "36fed3ea-aede-4fa4-b826-b2e647d372b4");
+                                                    _logic.DbMethods.updateMovimentInsertType(drMovAccess["idMoviments"].ToString(), 0, false, true, "36fed3ea-aede-4fa4-b826-b2e647d372b4");
                                                 }
                                             }
                                             else

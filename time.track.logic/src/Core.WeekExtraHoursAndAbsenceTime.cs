@@ -401,8 +401,7 @@ namespace time.track.logic
                         // more than its set duration.
                         if (absenceStartAux <= currentBreak.EntryHour && absenceEndAux >= currentBreak.ExitHour)
                         {
-                            DateTime auxtime2 = currentBreak.ExitHour;
-                            TimeSpan durationBreak = auxtime2.Subtract(currentBreak.EntryHour);
+                            TimeSpan durationBreak = currentBreak.ExitHour.Subtract(currentBreak.EntryHour);
                             if (durationBreak > currentBreak.TsDuration)        //Mudou o intervalo na empresa
                                 durationBreak = currentBreak.TsDuration;
                             totalDurationBreaksOnAbsence = totalDurationBreaksOnAbsence.Add(durationBreak);
@@ -412,8 +411,7 @@ namespace time.track.logic
                         //Falta depois da entrada e esta dentro do break
                         if (currentBreak.EntryHour < absenceStartAux && currentBreak.ExitHour > absenceStartAux)
                         {
-                            DateTime auxtime2 = currentBreak.ExitHour;
-                            var timeBreak = auxtime2.Subtract(absenceStartAux);
+                            var timeBreak = currentBreak.ExitHour.Subtract(absenceStartAux);
                             totalDurationBreaksOnAbsence = totalDurationBreaksOnAbsence.Add(timeBreak);
                             continue;
                         }

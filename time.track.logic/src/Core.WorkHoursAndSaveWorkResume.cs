@@ -713,9 +713,7 @@ namespace time.track.logic
                 dateTimePause4Break, weekConsolidatedDateTime, dateTimeAux1, dateTimeAux2, schedule, date,
                 idEmployees);
 
-            var r = CalculateCompensatoryBreak(employeeParameters, schedule, compesatoryBreakMinutes, dateTimePause2Work, discountFromCompensatoryBreakTime);
-            var compensatoryBreak = r.Item1;
-            var debitCompensatoryBreak = r.Item2;
+            var (compensatoryBreak, debitCompensatoryBreak) = CalculateCompensatoryBreak(employeeParameters, schedule, compesatoryBreakMinutes, dateTimePause2Work, discountFromCompensatoryBreakTime);
 
             var mealCounted = CalculateMeal(tsFullEffectiveWorkHours, tsExpectedWorkHours, schedule);
 

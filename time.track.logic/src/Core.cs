@@ -618,8 +618,7 @@ namespace time.track.logic
                     {
                         foreach (DataRow dr in row3)
                         {
-                            bool isSame = row1[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")].ToString() == "00000000-0000-0000-0000-000000000000";
-                            if (isSame)
+                            if (row1[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")].ToString() == "00000000-0000-0000-0000-000000000000")
                             {
                                 row1[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")] = Guid.Parse(dr["idSchedules"].ToString());
                             }
