@@ -79,13 +79,13 @@ namespace time.track.logic
                 int difference = workHours - expectedHours;
                 if (difference >= 0)
                     return;
-                TimeSpan timeSpan = TimeSpan.FromMinutes(difference * -1);
-                if (timeSpan.Days >= 1)
+                TimeSpan missingTime = TimeSpan.FromMinutes(difference * -1);
+                if (missingTime.Days >= 1)
                     return;
                 string msg;
                 _logic.DbMethods.addEmployeeAbsences(idEmployees, dateEndMonth.AddMinutes(difference), dateEndMonth, 1,
                     "64696ecc-4ffd-4e76-b646-67b947444cbd", string.Empty, _logic.Parameters.AutomaticApproveSystemFaults,
-                    timeSpan.Hours, timeSpan.Minutes, string.Empty, out msg, _logic.Parameters.AutomaticApproveSystemFaults);
+                    missingTime.Hours, missingTime.Minutes, string.Empty, out msg, _logic.Parameters.AutomaticApproveSystemFaults);
             }
             catch (Exception ex)
             {
@@ -207,7 +207,7 @@ namespace time.track.logic
                     TimeSpan absencesTotalTime = new TimeSpan(0L);
                     bool removeLunchHour = SharedUtils.GetBool(employeeRow["removeLunchHour"], true);
                     bool removeLunchHourWithoutMoviments = SharedUtils.GetBool(employeeRow["removeLunchHourWithoutMoviments"], true);
-                    TimeSpan tsTimeToRemove = new TimeSpan(0L);
+                    TimeSpan tsDiscountFromCompensatoryBreak = new TimeSpan(0L);
                     bool hasMovements = false;
                     DataRow[] drMove = dtAllMovements.Select("idEmployee = '" + idEmployees + "' AND date >= '" + SharedUtils.DateTimeToString(schedules.StartOfDay,"yyyy-MM-dd HH:mm:ss") + "' AND date <= '" + SharedUtils.DateTimeToString(schedules.EndOfDay,"yyyy-MM-dd HH:mm:ss") + "' ");
                     if (recalcMovements && drMove.Length != 0)
@@ -232,17 +232,17 @@ namespace time.track.logic
                         SharedUtils.DateTimeToString(schedules.StartOfDay,"yyyy-MM-dd HH:mm:ss") + "' AND startDate <= '" + SharedUtils.DateTimeToString(schedules.EndOfDay,"yyyy-MM-dd HH:mm:ss") + "' AND endDate >= '" +
                         SharedUtils.DateTimeToString(schedules.StartOfDay,"yyyy-MM-dd HH:mm:ss") + "' AND endDate <= '" + SharedUtils.DateTimeToString(schedules.EndOfDay,"yyyy-MM-dd HH:mm:ss") + "'");
                     onAbsences = drAbsences.Length != 0;
-                    TimeSpan workHours = new TimeSpan();
-                    DataTable breaksList = new DataTable();
-                    breaksList.Columns.Add("start", typeof(DateTime));
-                    breaksList.Columns.Add("stop", typeof(DateTime));
+                    TimeSpan tsTotalAbsences = new TimeSpan();
+                    DataTable dtAbsencesAdded = new DataTable();
+                    dtAbsencesAdded.Columns.Add("start", typeof(DateTime));
+                    dtAbsencesAdded.Columns.Add("stop", typeof(DateTime));
                     bool systemFaultOnDay = false;
                     if (onAbsences)
                     {
                         Shared.Log.Debug((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " is on absences on date:" + Utils.DateTimeToString(date));
                         foreach (DataRow absenceRow in drAbsences)
                         {
-                            breaksList.Rows.Add(Convert.ToDateTime(absenceRow["startDate"]), Convert.ToDateTime(absenceRow["endDate"]));
+                            dtAbsencesAdded.Rows.Add(Convert.ToDateTime(absenceRow["startDate"]), Convert.ToDateTime(absenceRow["endDate"]));
                             string idReason = absenceRow["idReason"].ToString();
                             int hours = Convert.ToInt32(absenceRow["hours"]);
                             int minutes = Convert.ToInt32(absenceRow["minutes"]);
@@ -276,7 +276,7 @@ namespace time.track.logic
                     {
                         if (schedules.EmployeeHasSchedule)
                         {
-                            ProccessTimeAndMovsFromBreaks(idEmployees,schedules,ref movements,ref workHours,ref breaksList);
+                            ProccessTimeAndMovsFromBreaks(idEmployees,schedules,ref movements,ref tsTotalAbsences,ref dtAbsencesAdded);
                             int count = movements != null ? movements.Select("ignoreToBreakTime = 'False'").Length : 0;
                             Shared.Log.Debug((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - employee:" + idEmployees + " success selecting schedule details from scheduleID:" + schedules.IdSchedules);
                             if (hasMovements)
@@ -345,7 +345,7 @@ namespace time.track.logic
                                     if (effectiveWorkHours < expectedWorkHours)
                                     {
                                         TimeSpan absencesTime = this.GetAbsencesTotalTimeForDay(drAbsences, date,
-                                            out tsToRemove, out tsTimeToRemove);
+                                            out tsToRemove, out tsDiscountFromCompensatoryBreak);
                                         TimeSpan expectedWithRemoved = expectedWorkHours.Add(tsToRemove);
                                         if (absencesTime > expectedWithRemoved)
                                             absencesTime = expectedWithRemoved;
@@ -366,7 +366,7 @@ namespace time.track.logic
                                     else if (effectiveWorkHours > expectedWorkHours)
                                     {
                                         TimeSpan absencesTime = this.GetAbsencesTotalTimeForDay(drAbsences, date,
-                                            out tsToRemove, out tsTimeToRemove);
+                                            out tsToRemove, out tsDiscountFromCompensatoryBreak);
                                         TimeSpan expectedWithRemoved = expectedWorkHours.Add(tsToRemove);
                                         if (absencesTime.TotalMinutes > 0.0 && effectiveWorkHours.Add(absencesTime) >= expectedWithRemoved)
                                         {
@@ -396,8 +396,8 @@ namespace time.track.logic
                                 fault = true;
                             return this.SaveWorkResume(idWorkResume, workResumeRows, idEmployees, date, onAbsences, onVacations, expectedWorkHours, effectiveWorkHours,
                                 expectedBreakTimeFromSchedule, breakHours, tsOvertime, notes, idStatus, isLate, fault,
-                                late, hasExceptions, movements, isExceptionDay, totalWorkHours, dtEmployee, tsTimeToRemove,
-                                extraHoursManual, extraHoursManualValue, isHoliday, isHalfDay, schedules, workHours, breaksList,
+                                late, hasExceptions, movements, isExceptionDay, totalWorkHours, dtEmployee, tsDiscountFromCompensatoryBreak,
+                                extraHoursManual, extraHoursManualValue, isHoliday, isHalfDay, schedules, tsTotalAbsences, dtAbsencesAdded,
                                 employeeParameters,drAbsences,drMove,systemFaultOnDay);
                         }
                         Shared.Log.Info((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - Employee dont have any schedule selected");
@@ -418,14 +418,14 @@ namespace time.track.logic
                             }
                             return this.SaveWorkResume(idWorkResume, workResumeRows, idEmployees, date, onAbsences, onVacations, expectedWorkHours, effectiveWorkHours,
                                 expectedBreakTimeFromSchedule, breakHours, tsOvertime, notes, idStatus, isLate, false, late,
-                                hasExceptions, movements, false, totalWorkHours, dtEmployee, tsTimeToRemove,
-                                extraHoursManual, extraHoursManualValue, isHoliday, isHalfDay, schedules, workHours, breaksList,
+                                hasExceptions, movements, false, totalWorkHours, dtEmployee, tsDiscountFromCompensatoryBreak,
+                                extraHoursManual, extraHoursManualValue, isHoliday, isHalfDay, schedules, tsTotalAbsences, dtAbsencesAdded,
                                 employeeParameters,drAbsences,drMove,systemFaultOnDay);
                         }
                         return this.SaveWorkResume(idWorkResume, workResumeRows, idEmployees, date, onAbsences, onVacations, expectedWorkHours, effectiveWorkHours,
                             expectedBreakTimeFromSchedule, breakHours, tsOvertime, notes, idStatus, isLate, fault, late,
-                            hasExceptions, movements, false, totalWorkHours, dtEmployee, tsTimeToRemove,
-                            extraHoursManual, extraHoursManualValue, isHoliday, isHalfDay, schedules, workHours, breaksList,
+                            hasExceptions, movements, false, totalWorkHours, dtEmployee, tsDiscountFromCompensatoryBreak,
+                            extraHoursManual, extraHoursManualValue, isHoliday, isHalfDay, schedules, tsTotalAbsences, dtAbsencesAdded,
                             employeeParameters,drAbsences, drMove,systemFaultOnDay);
                     }
                     bool partialVacation = false;
@@ -492,13 +492,13 @@ namespace time.track.logic
                         notes += "|| employee work and is on vacations or in absences";
                         return this.SaveWorkResume(idWorkResume, workResumeRows, idEmployees, date, onAbsences, onVacations, expectedWorkHours, effectiveWorkHours,
                             expectedBreakTimeFromSchedule, breakHours, tsOvertime, notes, idStatus, isLate, false, late, hasExceptions,
-                            movements, false, totalWorkHours, dtEmployee, tsTimeToRemove, extraHoursManual, extraHoursManualValue,
-                            isHoliday, isHalfDay, schedules, workHours, breaksList, employeeParameters,drAbsences,drMove,systemFaultOnDay);
+                            movements, false, totalWorkHours, dtEmployee, tsDiscountFromCompensatoryBreak, extraHoursManual, extraHoursManualValue,
+                            isHoliday, isHalfDay, schedules, tsTotalAbsences, dtAbsencesAdded, employeeParameters,drAbsences,drMove,systemFaultOnDay);
                     }
                     return this.SaveWorkResume(idWorkResume, workResumeRows, idEmployees, date, onAbsences, onVacations, expectedWorkHours, effectiveWorkHours,
                         expectedBreakTimeFromSchedule, breakHours, tsOvertime, notes, idStatus, isLate, fault, late,
-                        hasExceptions, movements, false, totalWorkHours, dtEmployee, tsTimeToRemove, extraHoursManual,
-                        extraHoursManualValue, isHoliday, isHalfDay, schedules, workHours, breaksList, employeeParameters,
+                        hasExceptions, movements, false, totalWorkHours, dtEmployee, tsDiscountFromCompensatoryBreak, extraHoursManual,
+                        extraHoursManualValue, isHoliday, isHalfDay, schedules, tsTotalAbsences, dtAbsencesAdded, employeeParameters,
                         drAbsences,drMove,systemFaultOnDay);
                 }
                 Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "CALCULATE WORK HOURS - Employee:" + idEmployees + " not found!");

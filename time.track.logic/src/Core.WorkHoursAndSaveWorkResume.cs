@@ -95,14 +95,14 @@ namespace time.track.logic
 
                     if (SharedUtils.IsExitMovement(firstMoviment, false) && SharedUtils.IsEntryMovement(secondMoviment, false))
                     {
-                        var datetime1 = SharedUtils.GetDateTime(moviments.Rows[i]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
-                        var datetime2 = SharedUtils.GetDateTime(moviments.Rows[i + 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
+                        var exitDate = SharedUtils.GetDateTime(moviments.Rows[i]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
+                        var entryDate = SharedUtils.GetDateTime(moviments.Rows[i + 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
 
-                        Breaks scheduleBreak = GetCorrectBreak(schedule, datetime1);
+                        Breaks scheduleBreak = GetCorrectBreak(schedule, exitDate);
 
                         if (scheduleBreak != null)
                         {
-                            var breakTime = datetime2 - datetime1;
+                            var breakTime = entryDate - exitDate;
                             if (breakTime > scheduleBreak.TsDuration)
                             {
                                 var effectiveBreakTime = breakTime - scheduleBreak.TsDuration;
@@ -689,7 +689,7 @@ namespace time.track.logic
             var haveNightWork = HandleNightWork(date, employeeParameters, schedule, idEmployees, extraHoursIsCredit, extraHoursCredDeb, todayMoviments, tsFullEffectiveWorkHours, isHoliday);
 
 
-            (List<DateTime> dtList, DateTime dtAux) = GetListMovements(todayMoviments);
+            (List<DateTime> dtList, DateTime lastMove) = GetListMovements(todayMoviments);
             DateTime dateTimeMov1 = dtList[0];
             DateTime dateTimeMov2 = dtList[1];
             DateTime dateTimeMov3 = dtList[2];
@@ -701,19 +701,19 @@ namespace time.track.logic
             DateTime dateTimeMov9 = dtList[8];
             DateTime dateTimeMov10 = dtList[9];
 
-        (var dateTimePause1Break, var dateTimePause1Work, var dateTimePause2Break, var dateTimePause2Work, 
-        var dateTimePause3Break, var dateTimePause3Work, var dateTimePause4Break, (var weekConsolidatedDateTime,
-        var dateTimeAux1, var dateTimeAux2, var dateTimeAux3, var dateTimeAux4)) = 
-            CalculateDateTimes(tsFullEffectiveWorkHours, tsExpectedWorkHours, isHoliday, schedule, date, employeeParameters, dtAux);
+        (var extraDiurnal, var hourPackageMinimumDay, var hourPackageMaximumDay, var extraNight, 
+        var hourPackageCountNightWork, var hourPackageNotCountNightWork, var weeklyComplementaryBreakUntil8h, (var weeklyComplementaryBreakAfter8h,
+        var holidayUntil8h, var holidayAfter8h, var requiredBreakUntil8h, var requiredBreakAfter8h)) = 
+            CalculateDateTimes(tsFullEffectiveWorkHours, tsExpectedWorkHours, isHoliday, schedule, date, employeeParameters, lastMove);
 
 
             #region "Tempo compensatório para cálculos de descanso semanal"
 
-            var compesatoryBreakMinutes = CalculateCompensatoryBreakMinutes(dateTimePause1Break, dateTimePause2Work,
-                dateTimePause4Break, weekConsolidatedDateTime, dateTimeAux1, dateTimeAux2, schedule, date,
+            var compesatoryBreakMinutes = CalculateCompensatoryBreakMinutes(extraDiurnal, extraNight,
+                weeklyComplementaryBreakUntil8h, weeklyComplementaryBreakAfter8h, holidayUntil8h, holidayAfter8h, schedule, date,
                 idEmployees);
 
-            var (compensatoryBreak, debitCompensatoryBreak) = CalculateCompensatoryBreak(employeeParameters, schedule, compesatoryBreakMinutes, dateTimePause2Work, discountFromCompensatoryBreakTime);
+            var (compensatoryBreakSeconds, compensatoryBreakDate) = CalculateCompensatoryBreak(employeeParameters, schedule, compesatoryBreakMinutes, extraNight, discountFromCompensatoryBreakTime);
 
             var mealCounted = CalculateMeal(tsFullEffectiveWorkHours, tsExpectedWorkHours, schedule);
 
@@ -758,7 +758,7 @@ namespace time.track.logic
 
             #region Verifica os estados de aprovação do dia
 
-            (bool isAbsencesApproved, bool isScheduleApproved, bool isMovementsApproved, bool isAllDayApproved) = GetApprovalStatus(idEmployees, schedule.StartOfDay, schedule.EndOfDay, date);
+            (bool hasMovementsToApprove, bool hasAbsencesToApprove, bool hasVacationsToApprove, bool hasHoursPackageToApprove) = GetApprovalStatus(idEmployees, schedule.StartOfDay, schedule.EndOfDay, date);
 
             #endregion
 
@@ -772,14 +772,14 @@ namespace time.track.logic
 
 
             #region Determinar a cor a ser exibida
-            (string backgroundColor, string foregroundColor) = DetermineColors(
+            (string textColor, string backColor) = DetermineColors(
                 dtAbsencessTemp,
                 onVacancies,
                 existExceptions,
-                isAbsencesApproved,
-                isScheduleApproved,
-                isMovementsApproved,
-                isAllDayApproved,
+                hasMovementsToApprove,
+                hasAbsencesToApprove,
+                hasVacationsToApprove,
+                hasHoursPackageToApprove,
                 isHoliday,
                 date,
                 todayMoviments,
@@ -816,10 +816,10 @@ namespace time.track.logic
                         SharedUtils.GetMinimunDate().Add(tsFullEffectiveWorkHours),
                         SharedUtils.GetMinimunDate(),
                         dateTimeMov1, dateTimeMov2, dateTimeMov3, dateTimeMov4, dateTimeMov5, dateTimeMov6, dateTimeMov7, dateTimeMov8, dateTimeMov9, dateTimeMov10,
-                        dateTimePause1Break, dateTimePause1Work, dateTimePause2Break, dateTimePause2Work, dateTimePause3Break, dateTimePause3Work, dateTimePause4Break, weekConsolidatedDateTime,
-                        dateTimeAux1, dateTimeAux2, debitCompensatoryBreak, dateTimeAux3, dateTimeAux4, mealCounted, compensatoryBreak, employeeParameters.PackageHourDay, existExceptions, resumeExtraHours, backgroundColor, foregroundColor, resumeAbsencesInfo,
+                        extraDiurnal, hourPackageMinimumDay, hourPackageMaximumDay, extraNight, hourPackageCountNightWork, hourPackageNotCountNightWork, weeklyComplementaryBreakUntil8h, weeklyComplementaryBreakAfter8h,
+                        holidayUntil8h, holidayAfter8h, compensatoryBreakDate, requiredBreakUntil8h, requiredBreakAfter8h, mealCounted, compensatoryBreakSeconds, employeeParameters.PackageHourDay, existExceptions, resumeExtraHours, textColor, backColor, resumeAbsencesInfo,
                         resumeAbsencesTypeInfo, resumeAbsencesDiscountInfo, resumeAbsencesDiscountTypeInfo, schedule.StartOfDay, schedule.EndOfDay, haveNightWork, extraHoursManual, extraHoursManualValue,
-                        isAbsencesApproved, isScheduleApproved, isMovementsApproved, isAllDayApproved, isHoliday);
+                        hasMovementsToApprove, hasAbsencesToApprove, hasVacationsToApprove, hasHoursPackageToApprove, isHoliday);
                     
                     if (idWorkResume != "-1") hasRecordSaved = 0;
                 }
@@ -841,11 +841,11 @@ namespace time.track.logic
                         SharedUtils.GetMinimunDate().Add(tsExpectedBreakHours), SharedUtils.GetMinimunDate().Add(tsBreakHours),
                         0, 0, removeBreakHour, SharedUtils.GetMinimunDate().Add(tsFullEffectiveWorkHours), SharedUtils.GetMinimunDate(),
                         dateTimeMov1, dateTimeMov2, dateTimeMov3, dateTimeMov4, dateTimeMov5, dateTimeMov6, dateTimeMov7, dateTimeMov8, dateTimeMov9, dateTimeMov10,
-                        dateTimePause1Break, dateTimePause1Work, dateTimePause2Break, dateTimePause2Work, dateTimePause3Break, dateTimePause3Work, dateTimePause4Break, weekConsolidatedDateTime,
-                        dateTimeAux1, dateTimeAux2, debitCompensatoryBreak, dateTimeAux3, dateTimeAux4, mealCounted, compensatoryBreak, 
-                        employeeParameters.PackageHourDay, existExceptions, resumeExtraHours, backgroundColor, foregroundColor, resumeAbsencesInfo,
+                        extraDiurnal, hourPackageMinimumDay, hourPackageMaximumDay, extraNight, hourPackageCountNightWork, hourPackageNotCountNightWork, weeklyComplementaryBreakUntil8h, weeklyComplementaryBreakAfter8h,
+                        holidayUntil8h, holidayAfter8h, compensatoryBreakDate, requiredBreakUntil8h, requiredBreakAfter8h, mealCounted, compensatoryBreakSeconds, 
+                        employeeParameters.PackageHourDay, existExceptions, resumeExtraHours, textColor, backColor, resumeAbsencesInfo,
                         resumeAbsencesTypeInfo, resumeAbsencesDiscountInfo, resumeAbsencesDiscountTypeInfo, schedule.StartOfDay, schedule.EndOfDay,
-                        haveNightWork, extraHoursManual, extraHoursManualValue, isAbsencesApproved, isScheduleApproved, isMovementsApproved, isAllDayApproved, isHoliday);
+                        haveNightWork, extraHoursManual, extraHoursManualValue, hasMovementsToApprove, hasAbsencesToApprove, hasVacationsToApprove, hasHoursPackageToApprove, isHoliday);
                 }
                 else
                     hasRecordSaved = _logic.DbMethods.delWorkResume(idWorkResume);
@@ -857,7 +857,7 @@ namespace time.track.logic
             // Saves the worktime extra details if it is configurated to show in work resume and if the work resume is save/change/create too
             SaveWorkResumeExtraHoursDetails(saveRecord, idWorkResume, tsExtraHours, drWorkResumes, schedule, isHoliday, todayMoviments, removeBreakHour);
 
-            ResumePackageHours(idEmployees, date, dtEmployee, schedule, isHoliday, idWorkResume, SharedUtils.GetMinimunDate().Add(tsExtraHours), dateTimePause2Work, SharedUtils.GetMinimunDate().Add(tsExpectedWorkHours), SharedUtils.GetMinimunDate().Add(tsFullEffectiveWorkHours), employeeParameters);
+            ResumePackageHours(idEmployees, date, dtEmployee, schedule, isHoliday, idWorkResume, SharedUtils.GetMinimunDate().Add(tsExtraHours), extraNight, SharedUtils.GetMinimunDate().Add(tsExpectedWorkHours), SharedUtils.GetMinimunDate().Add(tsFullEffectiveWorkHours), employeeParameters);
             
             if (hasRecordSaved == 0) return true;
 

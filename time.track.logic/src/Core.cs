@@ -111,7 +111,7 @@ namespace time.track.logic
             }
 
             TimeSpan totalWeek = schedule.MinWeekWorkHours - new DateTime(2001, 1, 1);
-            TimeSpan totalMonth = schedule.ToleranceWeekIsento.TimeOfDay;
+            TimeSpan totalTolerance = schedule.ToleranceWeekIsento.TimeOfDay;
 
             double hoursForOneDay = totalWeek.TotalHours / 5;
             if (startDate.Month != date.Month)
@@ -189,17 +189,17 @@ namespace time.track.logic
             }
 
             int balance = (int)(totalWorkWeek - totalWeek.TotalMinutes);
-            if (balance > 0 && totalMonth.TotalMinutes > 0)
+            if (balance > 0 && totalTolerance.TotalMinutes > 0)
             {
-                balance = (int)(balance - totalMonth.TotalMinutes);
+                balance = (int)(balance - totalTolerance.TotalMinutes);
                 if (balance < 0)
                 {
                     balance = 0;
                 }
             }
 
-            DataTable dt1 = _logic.DbMethods.GetHoursPackageResumeDay(idEmployee, endDate);
-            if (dt1 == null || dt1.Rows.Count == 0)
+            DataTable dtHoursPackageResumeEnd = _logic.DbMethods.GetHoursPackageResumeDay(idEmployee, endDate);
+            if (dtHoursPackageResumeEnd == null || dtHoursPackageResumeEnd.Rows.Count == 0)
             {
                 if (balance != 0)
                 {
@@ -208,7 +208,7 @@ namespace time.track.logic
             }
             else
             {
-                _logic.DbMethods.UpdateHoursPackageResume(dt1.Rows[0]["idHoursPackageResume"].ToString(), balance);
+                _logic.DbMethods.UpdateHoursPackageResume(dtHoursPackageResumeEnd.Rows[0]["idHoursPackageResume"].ToString(), balance);
             }
 
             updateHoursPackageTable(idEmployee, date, employeeParameters, dtEmployee);
@@ -331,23 +331,23 @@ namespace time.track.logic
                 employeeParameters.GetEmployeeParameters(dtEmployee, idEmployee, false, true);
             }
 
-            int totalMovements = 0;
+            int previousMonthBalance = 0;
             if (dtBalance != null && dtBalance.Rows.Count != 0)
             {
-                totalMovements = Convert.ToInt32(dtBalance.Rows[0]["balance"]);
+                previousMonthBalance = Convert.ToInt32(dtBalance.Rows[0]["balance"]);
                 if (employeeParameters.HourPackageMaxQuarterPass > 0)
                 {
                     if (date.Month == 1 || date.Month == 5 || date.Month == 9)
                     {
-                        if (totalMovements > employeeParameters.HourPackageMaxQuarterPass && employeeParameters.HourPackageMaxQuarterPass > 0)
+                        if (previousMonthBalance > employeeParameters.HourPackageMaxQuarterPass && employeeParameters.HourPackageMaxQuarterPass > 0)
                         {
-                            totalMovements = employeeParameters.HourPackageMaxQuarterPass;
+                            previousMonthBalance = employeeParameters.HourPackageMaxQuarterPass;
                         }
                     }
                 }
-                if (totalMovements > employeeParameters.HourPackageMaxMonthPass && employeeParameters.HourPackageMaxMonthPass > 0)
+                if (previousMonthBalance > employeeParameters.HourPackageMaxMonthPass && employeeParameters.HourPackageMaxMonthPass > 0)
                 {
-                    totalMovements = employeeParameters.HourPackageMaxMonthPass;
+                    previousMonthBalance = employeeParameters.HourPackageMaxMonthPass;
                 }
             }
 
@@ -375,7 +375,7 @@ namespace time.track.logic
                 }
             }
 
-            totalHours += totalMovements;
+            totalHours += previousMonthBalance;
             if (totalHours > employeeParameters.HourPackageMaxMonthMinutes && employeeParameters.HourPackageMaxMonthMinutes > 0)
             {
                 totalHours = employeeParameters.HourPackageMaxMonthMinutes;
@@ -414,37 +414,37 @@ namespace time.track.logic
             int totalHourPackage = 0;
             try
             {
-                DataTable dt1 = _logic.DbMethods.GetAllHoursPackageFiltrerByIdEmployeeAndDate(idEmployee, DateTime.Now.Month, DateTime.Now.Year);
-                if (dt1 == null || dt1.Rows.Count == 0)
+                DataTable dtHoursPackage = _logic.DbMethods.GetAllHoursPackageFiltrerByIdEmployeeAndDate(idEmployee, DateTime.Now.Month, DateTime.Now.Year);
+                if (dtHoursPackage == null || dtHoursPackage.Rows.Count == 0)
                 {
-                    DataTable dt2 = _logic.DbMethods.GetAllHoursPackageFiltrerByIdEmployeeAndBeforeDate(idEmployee, DateTime.Now);
-                    int totalMovements = 0;
+                    DataTable dtBalance = _logic.DbMethods.GetAllHoursPackageFiltrerByIdEmployeeAndBeforeDate(idEmployee, DateTime.Now);
+                    int previousMonthBalance = 0;
 
-                    if (dt2 != null && dt2.Rows.Count != 0)
+                    if (dtBalance != null && dtBalance.Rows.Count != 0)
                     {
-                        totalMovements = Convert.ToInt32(dt2.Rows[0]["balance"]);
+                        previousMonthBalance = Convert.ToInt32(dtBalance.Rows[0]["balance"]);
                         if (hourPackageMaxQuarterPass > 0)
                         {
                             if (DateTime.Now.Month == 1 || DateTime.Now.Month == 5 || DateTime.Now.Month == 9)
                             {
-                                if (totalMovements > hourPackageMaxQuarterPass && hourPackageMaxQuarterPass > 0)
+                                if (previousMonthBalance > hourPackageMaxQuarterPass && hourPackageMaxQuarterPass > 0)
                                 {
-                                    totalMovements = hourPackageMaxQuarterPass;
+                                    previousMonthBalance = hourPackageMaxQuarterPass;
                                 }
                             }
                         }
-                        if (totalMovements > hourPackageMaxMonthPass && hourPackageMaxMonthPass > 0)
+                        if (previousMonthBalance > hourPackageMaxMonthPass && hourPackageMaxMonthPass > 0)
                         {
-                            totalMovements = hourPackageMaxMonthPass;
+                            previousMonthBalance = hourPackageMaxMonthPass;
                         }
                     }
 
-                    DataTable dt3 = _logic.DbMethods.GetTotalHoursPackageFromMonthOfEmployee(idEmployee, DateTime.Now.Month, DateTime.Now.Year, -1);
-                    if (dt3 != null && dt3.Rows.Count > 0)
+                    DataTable dtHoursPackageResume = _logic.DbMethods.GetTotalHoursPackageFromMonthOfEmployee(idEmployee, DateTime.Now.Month, DateTime.Now.Year, -1);
+                    if (dtHoursPackageResume != null && dtHoursPackageResume.Rows.Count > 0)
                     {
                         try
                         {
-                            totalHourPackage = Convert.ToInt32(dt3.Rows[0][0]);
+                            totalHourPackage = Convert.ToInt32(dtHoursPackageResume.Rows[0][0]);
 
                         }
                         catch
@@ -453,7 +453,7 @@ namespace time.track.logic
                         }
                     }
 
-                    totalHourPackage += totalMovements;
+                    totalHourPackage += previousMonthBalance;
 
                     if (totalHourPackage > hourPackageMaxMonthMinutes && hourPackageMaxMonthMinutes > 0)
                     {
@@ -470,7 +470,7 @@ namespace time.track.logic
                 }
                 else
                 {
-                    totalHourPackage = Convert.ToInt32(dt1.Rows[0]["balance"]);
+                    totalHourPackage = Convert.ToInt32(dtHoursPackage.Rows[0]["balance"]);
                 }
             }
             catch (Exception ex)
@@ -598,29 +598,29 @@ namespace time.track.logic
                 _logic.Parameters.AllAuxTab.Breaks = _logic.DbMethods.getAllSchedulesBreaks();
                 foreach (string employee in employees)
                 {
-                    DataRow[] row1 = dtEmployees != null ? dtEmployees.Select("idEmployees = '" + employee + "'") : null;
-                    DataRow[] row2 = dtFlexSchedule != null ? dtFlexSchedule.Select("idEmployee = '" + employee + "'") : null;
-                    DataRow[] row3 = dtServiceScale != null ? dtServiceScale.Select("idEmployees = '" + employee + "'") : null;
-                    if (row1 == null || row1.Length == 0)
+                    DataRow[] drsEmployeeSchedules = dtEmployees != null ? dtEmployees.Select("idEmployees = '" + employee + "'") : null;
+                    DataRow[] drsScheduleChanges = dtFlexSchedule != null ? dtFlexSchedule.Select("idEmployee = '" + employee + "'") : null;
+                    DataRow[] drsServiceScale = dtServiceScale != null ? dtServiceScale.Select("idEmployees = '" + employee + "'") : null;
+                    if (drsEmployeeSchedules == null || drsEmployeeSchedules.Length == 0)
                     {
                         continue;
                     }
 
-                    if (row1 != null && row2 != null && row2.Length > 0)
+                    if (drsEmployeeSchedules != null && drsScheduleChanges != null && drsScheduleChanges.Length > 0)
                     {
-                        foreach (DataRow dr in row2)
+                        foreach (DataRow dr in drsScheduleChanges)
                         {
-                            row1[0][$"{dr["year"]}-{dr["month"]:D2}-{dr["day"]:D2}"] = Guid.Parse(dr["idScheduleAfter"].ToString());
+                            drsEmployeeSchedules[0][$"{dr["year"]}-{dr["month"]:D2}-{dr["day"]:D2}"] = Guid.Parse(dr["idScheduleAfter"].ToString());
                         }
                     }
 
-                    if (row1 != null && row3 != null && row1.Length > 0 && row3.Length > 0)
+                    if (drsEmployeeSchedules != null && drsServiceScale != null && drsEmployeeSchedules.Length > 0 && drsServiceScale.Length > 0)
                     {
-                        foreach (DataRow dr in row3)
+                        foreach (DataRow dr in drsServiceScale)
                         {
-                            if (row1[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")].ToString() == "00000000-0000-0000-0000-000000000000")
+                            if (drsEmployeeSchedules[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")].ToString() == "00000000-0000-0000-0000-000000000000")
                             {
-                                row1[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")] = Guid.Parse(dr["idSchedules"].ToString());
+                                drsEmployeeSchedules[0][Convert.ToDateTime(dr["date"]).ToString("yyyy-MM-dd")] = Guid.Parse(dr["idSchedules"].ToString());
                             }
                         }
                     }
@@ -628,13 +628,13 @@ namespace time.track.logic
                     List<Schedules> listSchedule = new List<Schedules>();
 
                     // Get schedule of first search(a day before the start date, to get the original schedule)
-                    Schedules schedules = new Schedules(_logic, employee, row1[0][$"{searchStartDate:yyyy-MM-dd}"].ToString(), searchStartDate, null, dtFlexSchedule.Select($"idEmployee = '{employee}' AND day = '{searchStartDate.Day}' AND month = '{searchStartDate.Month}' AND year = '{searchStartDate.Year}'").Length > 0);
+                    Schedules scheduleDayBefore = new Schedules(_logic, employee, drsEmployeeSchedules[0][$"{searchStartDate:yyyy-MM-dd}"].ToString(), searchStartDate, null, dtFlexSchedule.Select($"idEmployee = '{employee}' AND day = '{searchStartDate.Day}' AND month = '{searchStartDate.Month}' AND year = '{searchStartDate.Year}'").Length > 0);
 
                     for (DateTime day = startDate; day <= endDate; day = day.AddDays(1))
                     {
-                        Schedules schedules2 = new Schedules(_logic, employee, row1[0][$"{day:yyyy-MM-dd}"].ToString(), day, schedules, dtFlexSchedule.Select($"idEmployee = '{employee}' AND day = '{day.Day}' AND month = '{day.Month}' AND year = '{day.Year}'").Length > 0);
-                        listSchedule.Add(schedules2);
-                        schedules = schedules2;
+                        Schedules daySchedule = new Schedules(_logic, employee, drsEmployeeSchedules[0][$"{day:yyyy-MM-dd}"].ToString(), day, scheduleDayBefore, dtFlexSchedule.Select($"idEmployee = '{employee}' AND day = '{day.Day}' AND month = '{day.Month}' AND year = '{day.Year}'").Length > 0);
+                        listSchedule.Add(daySchedule);
+                        scheduleDayBefore = daySchedule;
                     }
 
                     EmployeesWorkResumeInformation employeesWork = list
