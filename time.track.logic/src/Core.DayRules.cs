@@ -97,8 +97,8 @@ namespace time.track.logic
 
         private void ProcessFixedScheduleWithoutMovements(DateTime date, DateTime startFixedDate, DateTime stopFixedDate, string idEmployees, Schedules schedule, ref DataTable dtAbsencessAdded, ref TimeSpan tsTotalAbsences)
         {
-            TimeSpan tsAbsNewStart = CheckIfCanAddAbsence(idEmployees, startFixedDate, stopFixedDate, "64696ecc-4ffd-4e76-b646-67b947444cbc", false, false, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
-            if (tsAbsNewStart.TotalMinutes == 0)
+            TimeSpan tsAbsenceTime = CheckIfCanAddAbsence(idEmployees, startFixedDate, stopFixedDate, "64696ecc-4ffd-4e76-b646-67b947444cbc", false, false, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);
+            if (tsAbsenceTime.TotalMinutes == 0)
             {
                 DateTime dateCheckStart = startFixedDate;
                 foreach (DataRow dr in dtAbsencessAdded.Rows)
@@ -162,10 +162,10 @@ namespace time.track.logic
                             {
                                 for (int i = 1; i < todayMoviments.Rows.Count - 1; i++)
                                 {
-                                    string mouvType1 = todayMoviments.Rows[i]["movimentType"].ToString();
-                                    string mouvType2 = todayMoviments.Rows[i + 1]["movimentType"].ToString();
+                                    string mouvType = todayMoviments.Rows[i]["movimentType"].ToString();
+                                    string nextMouvType = todayMoviments.Rows[i + 1]["movimentType"].ToString();
 
-                                    if (SharedUtils.IsExitMovement(mouvType1) && SharedUtils.IsEntryMovement(mouvType2))
+                                    if (SharedUtils.IsExitMovement(mouvType) && SharedUtils.IsEntryMovement(nextMouvType))
                                     {
                                         DateTime dtBreakExit = SharedUtils.GetDateTime(todayMoviments.Rows[i]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
                                         DateTime dtBreakEntry = SharedUtils.GetDateTime(todayMoviments.Rows[i + 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);

@@ -30,7 +30,7 @@ namespace time.track.logic
                     {
                         if (todayMoviments != null)
                         {
-                            var EXIT = todayMoviments.Rows[todayMoviments.Rows.Count - 1]["date"].GetDateTime(_logic.Parameters.IgnoreSecondsOfMovements);
+                            var lastMovementDate = todayMoviments.Rows[todayMoviments.Rows.Count - 1]["date"].GetDateTime(_logic.Parameters.IgnoreSecondsOfMovements);
 
                             for (int i = 0; i < todayMoviments.Rows.Count; i++)
                             {
@@ -68,13 +68,13 @@ namespace time.track.logic
                                             }
                                             else
                                             {
-                                                DateTime finalMinutes = dtm.AddMinutes(totalMinuteExtraHours);
+                                                DateTime extraEnd = dtm.AddMinutes(totalMinuteExtraHours);
                                                 DateTime extraTime = new DateTime(2000, 1, 1).AddMinutes(totalMinuteExtraHours);
-                                                var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(dtm), Utils.DateTimeToString(finalMinutes)));
+                                                var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(dtm), Utils.DateTimeToString(extraEnd)));
 
                                                 if (dr.Length == 0)
                                                 {
-                                                    _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, finalMinutes, extraTime, aproved);
+                                                    _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, extraEnd, extraTime, aproved);
                                                 }
                                                 else
                                                 {
@@ -92,12 +92,12 @@ namespace time.track.logic
 
                                             if (totalMinuteExtraHours >= finalMinuteExtraHours)
                                             {
-                                                DateTime finalMinute2 = new DateTime(2000, 1, 1).AddMinutes(finalMinuteExtraHours);
+                                                DateTime extraTime = new DateTime(2000, 1, 1).AddMinutes(finalMinuteExtraHours);
                                                 var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(dtm), Utils.DateTimeToString(nextDate)));
 
                                                 if (dr.Length == 0)
                                                 {
-                                                    _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, nextDate, finalMinute2, aproved);
+                                                    _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, nextDate, extraTime, aproved);
                                                 }
                                                 else
                                                 {
@@ -108,13 +108,13 @@ namespace time.track.logic
                                             }
                                             else
                                             {
-                                                DateTime finalMinutes = dtm.AddMinutes(totalMinuteExtraHours);
+                                                DateTime extraEnd = dtm.AddMinutes(totalMinuteExtraHours);
                                                 DateTime extraTime = new DateTime(2000, 1, 1).AddMinutes(totalMinuteExtraHours);
-                                                var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(dtm), Utils.DateTimeToString(finalMinutes)));
+                                                var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(dtm), Utils.DateTimeToString(extraEnd)));
 
                                                 if (dr.Length == 0)
                                                 {
-                                                    _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, finalMinutes, extraTime, aproved);
+                                                    _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, extraEnd, extraTime, aproved);
                                                 }
                                                 else
                                                 {
@@ -373,13 +373,13 @@ namespace time.track.logic
 
                             if (totalMinuteExtraHours > 0)
                             {
-                                DateTime correctExit = EXIT.AddMinutes(-totalMinuteExtraHours);
+                                DateTime correctExit = lastMovementDate.AddMinutes(-totalMinuteExtraHours);
                                 DateTime extraTime = new DateTime(2000, 1, 1).AddMinutes(totalMinuteExtraHours);
-                                var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(correctExit), Utils.DateTimeToString(EXIT)));
+                                var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(correctExit), Utils.DateTimeToString(lastMovementDate)));
 
                                 if (dr.Length == 0)
                                 {
-                                    _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, correctExit, EXIT, extraTime, aproved);
+                                    _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, correctExit, lastMovementDate, extraTime, aproved);
                                 }
                                 else
                                 {
@@ -417,12 +417,12 @@ namespace time.track.logic
 
                                         if (totalMinuteExtraHours >= finalMinutes)
                                         {
-                                            DateTime finalMinutes2 = new DateTime(2000, 1, 1).AddMinutes(finalMinutes);
+                                            DateTime extraTime = new DateTime(2000, 1, 1).AddMinutes(finalMinutes);
                                             var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(dtm), Utils.DateTimeToString(nextDate)));
 
                                             if (dr.Length == 0)
                                             {
-                                                _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, nextDate, finalMinutes2, aproved);
+                                                _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, nextDate, extraTime, aproved);
                                             }
                                             else
                                             {
@@ -433,13 +433,13 @@ namespace time.track.logic
                                         }
                                         else
                                         {
-                                            DateTime finalMinutes2 = dtm.AddMinutes(totalMinuteExtraHours);
+                                            DateTime extraEnd = dtm.AddMinutes(totalMinuteExtraHours);
                                             DateTime extraTime = new DateTime(2000, 1, 1).AddMinutes(totalMinuteExtraHours);
-                                            var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(dtm), Utils.DateTimeToString(finalMinutes2)));
+                                            var dr = dtExtraHoursDetails.Select(string.Format("extraStart = '{0}' AND extraEnd = '{1}' ", Utils.DateTimeToString(dtm), Utils.DateTimeToString(extraEnd)));
 
                                             if (dr.Length == 0)
                                             {
-                                                _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, finalMinutes2, extraTime, aproved);
+                                                _logic.DbMethods.AddWorkResumeExtraHours(idWorkResume, dtm, extraEnd, extraTime, aproved);
                                             }
                                             else
                                             {
@@ -629,7 +629,7 @@ namespace time.track.logic
             if (bBreak != null)
             {
                 AdjustForFixedSchedule(schedule, date, ref dateMoviment, true);
-                bool lately = false;
+                bool lateAdded = false;
 
                 if (dateMoviment > bBreak.StopEntryHour)
                 {
@@ -639,15 +639,15 @@ namespace time.track.logic
                     {
                         late = true;
                         lateTime = lateTime.Add(calcLate);
-                        lately = true;
+                        lateAdded = true;
                     }
                 }
 
-                if (!lately && todayMoviments.Rows.IndexOf(row) > 0 && todayMoviments.Rows[todayMoviments.Rows.IndexOf(row) - 1]["movimentType"].ToString() == MovimentTypes.BreakOUT.Identifier)
+                if (!lateAdded && todayMoviments.Rows.IndexOf(row) > 0 && todayMoviments.Rows[todayMoviments.Rows.IndexOf(row) - 1]["movimentType"].ToString() == MovimentTypes.BreakOUT.Identifier)
                 {
-                    DateTime Date = todayMoviments.Rows[todayMoviments.Rows.IndexOf(row) - 1]["date"].GetDateTime(_logic.Parameters.IgnoreSecondsOfMovements);
+                    DateTime breakOutDate = todayMoviments.Rows[todayMoviments.Rows.IndexOf(row) - 1]["date"].GetDateTime(_logic.Parameters.IgnoreSecondsOfMovements);
 
-                    TimeSpan dur = dateMoviment - Date;
+                    TimeSpan dur = dateMoviment - breakOutDate;
                     if (dur > bBreak.TsDuration)
                     {
                         TimeSpan calcLate = CheckIfCanAddAbsence(idEmployee, dateMoviment.AddMinutes(-(dur - bBreak.TsDuration).TotalMinutes), dateMoviment, EAbsenceType.LateEntry, false, false, schedule, ref dtAbsencessAdded, ref tsTotalAbsences);

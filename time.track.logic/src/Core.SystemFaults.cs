@@ -50,7 +50,7 @@ namespace time.track.logic
                 }
 
                 TimeSpan ts = schedule.MinWeekWorkHours.TimeOfDay;
-                TimeSpan ts2 = schedule.ToleranceWeekIsento.TimeOfDay;
+                TimeSpan weekTolerance = schedule.ToleranceWeekIsento.TimeOfDay;
                 var minHoursProDay = ts.TotalHours / 5;
 
                 #region Obter ts das faltas
@@ -123,9 +123,9 @@ namespace time.track.logic
 
                 int diffMinutes = (int)(totalMins - ts.TotalMinutes);
 
-                if (ts2.TotalMinutes > 0)
+                if (weekTolerance.TotalMinutes > 0)
                 {
-                    if ((diffMinutes < 0 ? diffMinutes * -1 : diffMinutes) < ts2.TotalMinutes)
+                    if ((diffMinutes < 0 ? diffMinutes * -1 : diffMinutes) < weekTolerance.TotalMinutes)
                     {
                         diffMinutes = 0;
                     }
@@ -529,15 +529,15 @@ namespace time.track.logic
                     {
                         if (endAbsenceDate > brk.EntryHour && endAbsenceDate > brk.ExitHour)
                         {
-                            TimeSpan x = brk.ExitHour - brk.EntryHour;
-                            if (x > brk.TsDuration) x = brk.TsDuration;
-                            tsDur -= x;
+                            TimeSpan breakOverlap = brk.ExitHour - brk.EntryHour;
+                            if (breakOverlap > brk.TsDuration) breakOverlap = brk.TsDuration;
+                            tsDur -= breakOverlap;
                         }
                         else if (endAbsenceDate > brk.EntryHour && endAbsenceDate < brk.ExitHour)
                         {
-                            TimeSpan x = endAbsenceDate - brk.EntryHour;
-                            if (x > brk.TsDuration) x = brk.TsDuration;
-                            tsDur -= x;
+                            TimeSpan breakOverlap = endAbsenceDate - brk.EntryHour;
+                            if (breakOverlap > brk.TsDuration) breakOverlap = brk.TsDuration;
+                            tsDur -= breakOverlap;
                         }
                     }
                 }
@@ -618,10 +618,10 @@ namespace time.track.logic
                                 foreach (DataRow drAbsence in drAbsences)
                                 {
                                     DateTime dtStop;
-                                    DateTime date1 = Convert.ToDateTime(drAbsence["startDate"]);
-                                    if (date1 > schedule.EntryHourDate)
+                                    DateTime absenceStart = Convert.ToDateTime(drAbsence["startDate"]);
+                                    if (absenceStart > schedule.EntryHourDate)
                                     {
-                                        dtStop = date1.AddMinutes(-1);
+                                        dtStop = absenceStart.AddMinutes(-1);
 
                                         if (dtStop - schedule.EntryHourDate > tsIntervalAbsence)
                                         {
@@ -714,8 +714,8 @@ namespace time.track.logic
 
                                             if (i > 0 && todayMoviments.Rows[i - 1]["movimentType"].ToString() == MovimentTypes.BreakOUT.Identifier) //Ultimo registo foi saida e o anterior foi entrada. calcular tempo considerando breaks
                                             {
-                                                DateTime workMovement = SharedUtils.GetDateTime(todayMoviments.Rows[i - 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
-                                                TimeSpan difEntryExit = movDate - workMovement;
+                                                DateTime breakOutDate = SharedUtils.GetDateTime(todayMoviments.Rows[i - 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
+                                                TimeSpan difEntryExit = movDate - breakOutDate;
                                                 TimeSpan tsBreak = new TimeSpan(brk.Duration.Hour, brk.Duration.Minute, brk.Duration.Second); // tolerancia horario marcado no break
 
                                                 if (difEntryExit > tsBreak)
