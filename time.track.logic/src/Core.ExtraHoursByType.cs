@@ -91,7 +91,6 @@ namespace time.track.logic
             }
 
             DataTable dt;
-            bool isWorkDayBefore, isHolidayBefore;
 
             if (listExtraHoursType.ContainsKey("20bc091b-dfce-43d9-b09d-d45a989ff213") && haveSchedule && _logic.Parameters.TimeBeforeOrAfterScheduleAsDayOff && todayMoviments.Rows.Count > 0)
             {
@@ -114,7 +113,7 @@ namespace time.track.logic
                 {
                     DateTime dayBefore = date.AddDays(-1);
 
-                    if (!HasEmployeeSchedule(idEmployee, dayBefore, out dt, out isWorkDayBefore, out isHolidayBefore))
+                    if (!HasEmployeeSchedule(idEmployee, dayBefore, out dt, out _, out _))
                     {
                         for (int i = 0; i < todayMoviments.Rows.Count; i++)
                         {
@@ -152,7 +151,7 @@ namespace time.track.logic
                 {
                     DateTime dayAfter = date.AddDays(1);
 
-                    if (!HasEmployeeSchedule(idEmployee, dayAfter, out dt, out isHolidayBefore, out isWorkDayBefore))
+                    if (!HasEmployeeSchedule(idEmployee, dayAfter, out dt, out _, out _))
                     {
                         for (int i = todayMoviments.Rows.Count - 1; i >= 0; i--)
                         {
@@ -217,7 +216,7 @@ namespace time.track.logic
                 {
                     DateTime dayBefore = date.AddDays(-1);
 
-                    if (!HasEmployeeSchedule(idEmployee, dayBefore, out dt, out isWorkDayBefore, out isHolidayBefore))
+                    if (!HasEmployeeSchedule(idEmployee, dayBefore, out dt, out _, out _))
                     {
                         for (int i = 0; i < todayMoviments.Rows.Count; i++)
                         {
@@ -255,7 +254,7 @@ namespace time.track.logic
                 {
                     DateTime dayAfter = date.AddDays(1);
 
-                    if (!HasEmployeeSchedule(idEmployee, dayAfter, out dt, out isHolidayBefore, out isWorkDayBefore))
+                    if (!HasEmployeeSchedule(idEmployee, dayAfter, out dt, out _, out _))
                     {
                         for (int i = todayMoviments.Rows.Count - 1; i >= 0; i--)
                         {
@@ -1255,12 +1254,12 @@ namespace time.track.logic
                                                 }
                                                 else
                                                 {
-                                                    DateTime end = dateMoviment.AddMinutes(-totalMinutesPendint);
-                                                    if (end > startNightShift && end < endNightShift)
+                                                    DateTime start = dateMoviment.AddMinutes(-totalMinutesPendint);
+                                                    if (start > startNightShift && start < endNightShift)
                                                     {
                                                         if (dateMoviment < endNightShift)
                                                         {
-                                                            TimeSpan tsNight = dateMoviment - end;
+                                                            TimeSpan tsNight = dateMoviment - start;
                                                             double hoursNightShift = tsNight.TotalHours;
 
                                                             if (hoursNightShift > 0)
@@ -1279,7 +1278,7 @@ namespace time.track.logic
                                                         }
                                                         else
                                                         {
-                                                            TimeSpan tsNight = endNightShift - end;
+                                                            TimeSpan tsNight = endNightShift - start;
                                                             double hoursNightShift = tsNight.TotalHours;
 
                                                             if (hoursNightShift > 0)
@@ -1391,12 +1390,12 @@ namespace time.track.logic
                                                 }
                                                 else
                                                 {
-                                                    DateTime start = dateNext.AddMinutes(totalMinutesPendint);
+                                                    DateTime end = dateNext.AddMinutes(totalMinutesPendint);
                                                     if (dateNext > startNightShift && dateNext < endNightShift)
                                                     {
-                                                        if (start < endNightShift)
+                                                        if (end < endNightShift)
                                                         {
-                                                            TimeSpan tsNight = start - dateNext;
+                                                            TimeSpan tsNight = end - dateNext;
                                                             double hoursNightShift = tsNight.TotalHours;
 
                                                             if (hoursNightShift > 0)
@@ -1433,9 +1432,9 @@ namespace time.track.logic
                                                             }
                                                         }
                                                     }
-                                                    else if (start > startNightShift && start < endNightShift)
+                                                    else if (end > startNightShift && end < endNightShift)
                                                     {
-                                                        TimeSpan tsNight = start - startNightShift;
+                                                        TimeSpan tsNight = end - startNightShift;
                                                         double hoursNightShift = tsNight.TotalHours;
 
                                                         if (hoursNightShift > 0)
@@ -1508,20 +1507,20 @@ namespace time.track.logic
 
             if (totalHours > 2 && listExtraHoursType.ContainsKey("61ca2efd-80c3-4d0c-b8ad-7a56159e3e0d"))
             {
-                double hoursFriday = totalHours - 2;
-                if (hoursFriday > 0)
-                    _logic.DbMethods.AddExtraHours(date, hoursFriday.ToString(), "61ca2efd-80c3-4d0c-b8ad-7a56159e3e0d", idEmployee, listExtraHoursType["61ca2efd-80c3-4d0c-b8ad-7a56159e3e0d"], date);
+                double hoursOverTwo = totalHours - 2;
+                if (hoursOverTwo > 0)
+                    _logic.DbMethods.AddExtraHours(date, hoursOverTwo.ToString(), "61ca2efd-80c3-4d0c-b8ad-7a56159e3e0d", idEmployee, listExtraHoursType["61ca2efd-80c3-4d0c-b8ad-7a56159e3e0d"], date);
 
-                totalHours -= hoursFriday;
+                totalHours -= hoursOverTwo;
             }
 
             if (totalHours > 1 && listExtraHoursType.ContainsKey("79435897-22bf-496a-a950-08b513743935"))
             {
-                double hoursWeekend = totalHours - 1;
-                if (hoursWeekend > 0)
-                    _logic.DbMethods.AddExtraHours(date, hoursWeekend.ToString(), "79435897-22bf-496a-a950-08b513743935", idEmployee, listExtraHoursType["79435897-22bf-496a-a950-08b513743935"], date);
+                double hoursOverOne = totalHours - 1;
+                if (hoursOverOne > 0)
+                    _logic.DbMethods.AddExtraHours(date, hoursOverOne.ToString(), "79435897-22bf-496a-a950-08b513743935", idEmployee, listExtraHoursType["79435897-22bf-496a-a950-08b513743935"], date);
 
-                totalHours -= hoursWeekend;
+                totalHours -= hoursOverOne;
             }
 
             if (listExtraHoursType.ContainsKey("a0e732e9-5ee6-47bf-92a3-b7db1920acea"))

@@ -578,7 +578,7 @@ namespace time.track.logic
                     var constExitHourDate = new DateTime(verifyDate.Year, verifyDate.Month, verifyDate.Day, 0, 0, 0);
 
                     //hoje nao tem horario e para ser feria, temos que olhar para ontem ou anteontem, em alguns horarios o hourToChangeDay pode ser mais tarde que 00:00
-                    if (HasEmployeeSchedule(idEmployee, verifyDate.AddDays(-1), out var dtResultAux, out bool ignoreHoliday, out bool ignoreSchedule))
+                    if (HasEmployeeSchedule(idEmployee, verifyDate.AddDays(-1), out var dtResultAux, out _, out _))
                     {
                         var ontemHourToChangeDay = Convert.ToDateTime(dtResultAux.Rows[0]["hourToChangeDay"]);
                         var ontemStartPreviousDay = Convert.ToBoolean(dtResultAux.Rows[0]["startPreviousDay"]);
@@ -595,7 +595,7 @@ namespace time.track.logic
                             constExitHourDate = ontemHour.AddSeconds(1);
                         }
                     }
-                    else if (HasEmployeeSchedule(idEmployee, verifyDate.AddDays(-2), out var dtResultAux2, out ignoreHoliday, out ignoreSchedule))
+                    else if (HasEmployeeSchedule(idEmployee, verifyDate.AddDays(-2), out var dtResultAux2, out _, out _))
                     {
                         var ontemHourToChangeDay = Convert.ToDateTime(dtResultAux2.Rows[0]["hourToChangeDay"]);
                         var ontemStartPreviousDay = Convert.ToBoolean(dtResultAux2.Rows[0]["startPreviousDay"]);

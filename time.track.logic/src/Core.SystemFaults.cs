@@ -453,7 +453,7 @@ namespace time.track.logic
         {
             startPreviousDay = false;
 
-            if (HasEmployeeSchedule(idEmployee, date.AddDays(-1), out DataTable dt, out bool ignore, out bool ignore1))
+            if (HasEmployeeSchedule(idEmployee, date.AddDays(-1), out DataTable dt, out _, out _))
             {
                 if (dt != null && dt.Rows.Count > 0)
                 {
@@ -461,7 +461,7 @@ namespace time.track.logic
                     startPreviousDay = Convert.ToBoolean(dt.Rows[0]["startPreviousDay"]);
                 }
             }
-            else if (HasEmployeeSchedule(idEmployee, date.AddDays(1), out dt, out ignore1, out ignore))
+            else if (HasEmployeeSchedule(idEmployee, date.AddDays(1), out dt, out _, out _))
             {
                 if (dt != null && dt.Rows.Count > 0)
                 {

@@ -340,7 +340,7 @@ namespace time.track.logic
                     // The date's own schedule is tried first, then the day before, and on Sundays
                     // two days before. The first schedule found supplies the values. dtSchedule
                     // always holds the result of the lookup for the date itself.
-                    if (HasEmployeeSchedule(idEmployees, date, out dtSchedule, out bool usesBreakTime, out bool hasBreaks))
+                    if (HasEmployeeSchedule(idEmployees, date, out dtSchedule, out _, out _))
                     {
                         if (dtSchedule != null && dtSchedule.Rows.Count > 0)
                         {
@@ -362,7 +362,7 @@ namespace time.track.logic
                     }
                     else
                     {
-                        if (HasEmployeeSchedule(idEmployees, date.AddDays(-1), out DataTable yesterdaySchedule, out usesBreakTime, out hasBreaks))
+                        if (HasEmployeeSchedule(idEmployees, date.AddDays(-1), out DataTable yesterdaySchedule, out _, out _))
                         {
                             if(yesterdaySchedule != null && yesterdaySchedule.Rows.Count > 0)
                             {
@@ -388,7 +388,7 @@ namespace time.track.logic
                             // Have in mind that duplicated movs dont have 2 days contratained schedule
                             if(date.DayOfWeek == DayOfWeek.Sunday)
                             {
-                                if (HasEmployeeSchedule(idEmployees, date.AddDays(-2), out DataTable dtPrevmovs, out usesBreakTime, out hasBreaks))
+                                if (HasEmployeeSchedule(idEmployees, date.AddDays(-2), out DataTable dtPrevmovs, out _, out _))
                                 {
                                     if (dtPrevmovs != null && dtPrevmovs.Rows.Count > 0)
                                     {

@@ -45,8 +45,8 @@ namespace time.track.logic
             {
                 // The rounding step in minutes; the loop runs 60 / step times, once for each slot
                 // in the hour.
-                int matrix = Convert.ToInt32(_logic.Parameters.MinTimeForExtraHours);
-                int vezes = 60 / matrix;
+                int minutesStage = Convert.ToInt32(_logic.Parameters.MinTimeForExtraHours);
+                int vezes = 60 / minutesStage;
 
                 // Minutes strictly inside a slot are cut down to the slot's start. With a step of
                 // 15, 1:37 becomes 1:30 and 0:10 becomes 0:00. Minutes on a slot boundary stay as
@@ -55,15 +55,15 @@ namespace time.track.logic
                 {
                     if (iter == 0)
                     {
-                        if (extraHours.Minutes > 0 && extraHours.Minutes < matrix)
+                        if (extraHours.Minutes > 0 && extraHours.Minutes < minutesStage)
                             extraHours = extraHours.Subtract(TimeSpan.FromMinutes(extraHours.Minutes));
                     }
                     else
                     {
-                        if (extraHours.Minutes > matrix * iter && extraHours.Minutes < matrix * (iter + 1))
+                        if (extraHours.Minutes > minutesStage * iter && extraHours.Minutes < minutesStage * (iter + 1))
                         {
                             int minutos = extraHours.Minutes;
-                            extraHours = extraHours.Add(TimeSpan.FromMinutes(matrix * iter - minutos));
+                            extraHours = extraHours.Add(TimeSpan.FromMinutes(minutesStage * iter - minutos));
                         }
                     }
                 }
@@ -142,12 +142,12 @@ namespace time.track.logic
                             // this type and 1 flows on to the categories below.
                             if (totalPreviousValue + auxQuantidade > numberHours)
                             {
-                                double valueTwoHours = numberHours - totalPreviousValue;
-                                if (valueTwoHours > 0)
+                                double hoursUpToLimit = numberHours - totalPreviousValue;
+                                if (hoursUpToLimit > 0)
                                 {
-                                    _logic.DbMethods.AddExtraHours(date, valueTwoHours.ToString(), "20bc091b-dfce-43d9-b09d-d45a989ff211", idEmployee, dictTypesHorasExtras["20bc091b-dfce-43d9-b09d-d45a989ff211"], date);
+                                    _logic.DbMethods.AddExtraHours(date, hoursUpToLimit.ToString(), "20bc091b-dfce-43d9-b09d-d45a989ff211", idEmployee, dictTypesHorasExtras["20bc091b-dfce-43d9-b09d-d45a989ff211"], date);
                                 }
-                                auxQuantidade -= valueTwoHours;
+                                auxQuantidade -= hoursUpToLimit;
                             }
                             else
                             {
@@ -274,12 +274,12 @@ namespace time.track.logic
             }
 
             var absenceWithScheduleTime = GetAbsenceDurationWithSchedule(schedule.EntryHourDate, schedule.ExitHourDate, absenceStart, absenceStop, schedule.Isento);
-            var densityBreaksTime = GetTotalBreaksTimeOnAbsence(absenceStart, absenceStop, schedule.BreaksList, durationOfBreak);
+            var breaksTimeOnAbsence = GetTotalBreaksTimeOnAbsence(absenceStart, absenceStop, schedule.BreaksList, durationOfBreak);
 
             // Breaks are taken off only when they are shorter than the absence, so the result
             // never goes negative.
-            if (absenceWithScheduleTime > densityBreaksTime)
-                absenceWithScheduleTime = absenceWithScheduleTime.Subtract(densityBreaksTime);
+            if (absenceWithScheduleTime > breaksTimeOnAbsence)
+                absenceWithScheduleTime = absenceWithScheduleTime.Subtract(breaksTimeOnAbsence);
 
             // The cap drops seconds, and the absence never exceeds the expected hours of the day.
             var absenceTimeToReturn = new TimeSpan(hoursToCompleteDay.Hour, hoursToCompleteDay.Minute, 0);
