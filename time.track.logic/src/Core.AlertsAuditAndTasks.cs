@@ -231,9 +231,9 @@ namespace time.track.logic {
                 for (int i = 0; i < dt.Rows.Count; i++) {
                     Utilized += Convert.ToDouble(dt.Rows[i]["numberDays"]);
                 }
-                DataTable dt2 = _logic.DbMethods.GetEmployeeAbsencesDiscountVacations(idEmployee, year, -1);
-                if (dt2 != null) {
-                    foreach (DataRow dr in dt2.Rows) {
+                DataTable dtAbsences = _logic.DbMethods.GetEmployeeAbsencesDiscountVacations(idEmployee, year, -1);
+                if (dtAbsences != null) {
+                    foreach (DataRow dr in dtAbsences.Rows) {
                         TimeSpan ts = new TimeSpan(Convert.ToInt32(dr["hours"]), Convert.ToInt32(dr["minutes"]), 0);
 
                         if (ts.TotalMinutes > 300) {
@@ -244,13 +244,13 @@ namespace time.track.logic {
                     }
                 }
 
-                DataTable dt3 = _logic.DbMethods.GetEmployeeYearVacationsResume(idEmployee, year);
-                if (dt3 == null || dt3.Rows.Count == 0) {
+                DataTable dtResume = _logic.DbMethods.GetEmployeeYearVacationsResume(idEmployee, year);
+                if (dtResume == null || dtResume.Rows.Count == 0) {
                     CalcVacationsResume(idEmployee, year);
-                    dt3 = _logic.DbMethods.GetEmployeeYearVacationsResume(idEmployee, year);
+                    dtResume = _logic.DbMethods.GetEmployeeYearVacationsResume(idEmployee, year);
                 }
-                if (dt3 != null && dt3.Rows.Count > 0) {
-                    _logic.DbMethods.UpdateVacationsResume(dt3.Rows[0]["idVacationsResume"].ToString(), idEmployee, year, Convert.ToDouble(dt3.Rows[0]["total"]), Utilized, Convert.ToDouble(dt3.Rows[0]["older"]), dt3.Rows[0]["code"].ToString(), notes == "-1" ? dt3.Rows[0]["notes"].ToString() : notes);
+                if (dtResume != null && dtResume.Rows.Count > 0) {
+                    _logic.DbMethods.UpdateVacationsResume(dtResume.Rows[0]["idVacationsResume"].ToString(), idEmployee, year, Convert.ToDouble(dtResume.Rows[0]["total"]), Utilized, Convert.ToDouble(dtResume.Rows[0]["older"]), dtResume.Rows[0]["code"].ToString(), notes == "-1" ? dtResume.Rows[0]["notes"].ToString() : notes);
                 }
             } catch (Exception ex) {
                 time.track.utils.Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Error refresh vacations resume" + ex.Message, ex);

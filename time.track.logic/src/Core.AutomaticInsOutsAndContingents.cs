@@ -72,8 +72,7 @@ namespace time.track.logic
                         {
                             // a verificação não é a desta tarefa mas temos que ter isso em consideração, não se justifica que feriados ou ausencias esteja com marcações automáticas
                             bool isHoliday = VerifyHolidays(processarDia, idEmployee);
-                            int machine_id;
-                            bool isOnVacation = IsEmployeeOnVacations(idEmployee, processarDia, out machine_id);
+                            bool isOnVacation = IsEmployeeOnVacations(idEmployee, processarDia, out _);
 
                             // Holidays and vacation days get no automatic movements, but they
                             // still count as processed for lastRun.
@@ -444,17 +443,17 @@ namespace time.track.logic
                     {
                         // obter o colaborador
                         DataTable dtemployee = _logic.DbMethods.getEmployee(idEmployee, false);
-                        DateTime auxInterbamentRealDate = Convert.ToDateTime(Data.CryptorEngine.Decrypt(dtemployee.Rows[0]["publicFunctionJoinDate"].ToString()));
+                        DateTime seniorityStartDate = Convert.ToDateTime(Data.CryptorEngine.Decrypt(dtemployee.Rows[0]["publicFunctionJoinDate"].ToString()));
                         DateTime joinDate = Convert.ToDateTime(Data.CryptorEngine.Decrypt(dtemployee.Rows[0]["joinDate"].ToString()));
                         // A public function join date before 1940 is treated as not set, and the
                         // regular join date is used instead. Both dates are stored encrypted.
-                        if (auxInterbamentRealDate.Year < 1940)
+                        if (seniorityStartDate.Year < 1940)
                         {
-                            auxInterbamentRealDate = joinDate;
+                            seniorityStartDate = joinDate;
                         }
 
                         // Seniority is measured up to today, not up to the year being calculated.
-                        int years = Utils.CalculateYearsToDate(auxInterbamentRealDate, DateTime.Now);
+                        int years = Utils.CalculateYearsToDate(seniorityStartDate, DateTime.Now);
 
                         // ir percorrendo os anos para ver se a quantidade de dias para descontar já ultrapassou os dias de vantagem
                         for (int i = 0; i < vacationsConfiguration.Rows.Count; i++)
@@ -818,20 +817,20 @@ namespace time.track.logic
                                 string zone = employee.Rows[0]["humanResourcesArea"].ToString();
                                 if (!string.IsNullOrEmpty(zone))
                                 {
-                                    DateTime now = dateCalc.Date;
+                                    DateTime dateCalcDay = dateCalc.Date;
                                     // Looks back 90 days from dateCalc, but never to before the
                                     // contingent's start date.
-                                    DateTime currentDay = now.AddDays(-90);
-                                    if (currentDay < contingentStartDate)
-                                        currentDay = contingentStartDate;
+                                    DateTime windowStart = dateCalcDay.AddDays(-90);
+                                    if (windowStart < contingentStartDate)
+                                        windowStart = contingentStartDate;
 
                                     // This skips to the next contingent row when any value row
                                     // already starts inside the lookback window, so a type 6 grant
                                     // is given at most once per window.
-                                    if (dtContingentValues.Select(string.Format("startDate >= '{0}' AND startDate <= '{1}'", currentDay, dateCalc)).Length != 0)
+                                    if (dtContingentValues.Select(string.Format("startDate >= '{0}' AND startDate <= '{1}'", windowStart, dateCalc)).Length != 0)
                                         continue;
 
-                                    DataTable dtLocation = _logic.DbMethods.GetDeviceMovementsLocation(idEmployee, currentDay, dateCalc.Date.AddDays(1).AddSeconds(-1));
+                                    DataTable dtLocation = _logic.DbMethods.GetDeviceMovementsLocation(idEmployee, windowStart, dateCalc.Date.AddDays(1).AddSeconds(-1));
 
                                     // A grant is given only when all of these hold: location
                                     // movements exist in the window, none of them is at the
@@ -839,7 +838,7 @@ namespace time.track.logic
                                     // dated before the day after the window start. Single quotes
                                     // are doubled so the zone name fits inside the DataTable
                                     // filter string.
-                                    if (dtLocation != null && dtLocation.Rows.Count > 0 && dtLocation.Select("location = '" + zone.Replace("'", "''") + "'").Length == 0 && Convert.ToDateTime(dtLocation.Rows[0]["date"]) < currentDay.AddDays(1))
+                                    if (dtLocation != null && dtLocation.Rows.Count > 0 && dtLocation.Select("location = '" + zone.Replace("'", "''") + "'").Length == 0 && Convert.ToDateTime(dtLocation.Rows[0]["date"]) < windowStart.AddDays(1))
                                     {
                                         value = fixedValue;
                                         if (createValue)
@@ -934,7 +933,7 @@ namespace time.track.logic
                                     double usedhours = 0;
 
                                     DateTime auxStartDate = startDate;
-                                    TimeSpan weekTime = new TimeSpan(7, 0, 0);
+                                    TimeSpan sevenHours = new TimeSpan(7, 0, 0);
                                     while (auxStartDate <= endDate)
                                     {
                                         Schedules schedule = new Schedules(_logic, idEmployee, auxStartDate, true,
@@ -961,7 +960,7 @@ namespace time.track.logic
                                             }
                                             else
                                             {
-                                                scheduleAbsence = weekTime;
+                                                scheduleAbsence = sevenHours;
                                             }
 
                                             // caso a ausência tenha mais de 1 dia de tempo
@@ -1028,10 +1027,10 @@ namespace time.track.logic
                             {
                                 double contingentHours = 0;
 
-                                bool isDaysOrHours = false;
+                                bool isDays = false;
                                 if (drEmployeeContigentValue["daysOrHours"].ToString() == "1")
                                 {
-                                    isDaysOrHours = true;
+                                    isDays = true;
                                 }
 
                                 // obter as ausencias num determinado periodo de tempo
@@ -1042,7 +1041,7 @@ namespace time.track.logic
                                 {
                                     foreach (DataRow drAbsences in dtAbsences.Rows)
                                     {
-                                        if (isDaysOrHours)
+                                        if (isDays)
                                         {
                                             // Days-type contingents count one per absence row,
                                             // however long the absence is.

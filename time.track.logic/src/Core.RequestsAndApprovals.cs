@@ -426,14 +426,14 @@ namespace time.track.logic
                                     levelOfApproval = Convert.ToInt32(dtApprovals.Rows[0]["levelOfApproval"]);
                                 }
 
-                                DataTable nivelMax = _logic.DbMethods.GetEmployeeSuperior(idEmployeeForWichIsRequest);
+                                DataTable dtSuperiors = _logic.DbMethods.GetEmployeeSuperior(idEmployeeForWichIsRequest);
 
                                 // Only when approving does the approver's own superior level raise
                                 // levelOfApproval. Only the first matching row counts, and someone
                                 // not in the list adds nothing.
                                 if (isToApprove)
                                 {
-                                    foreach (DataRow r in nivelMax.Rows)
+                                    foreach (DataRow r in dtSuperiors.Rows)
                                     {
                                         if (r["idEmployeesSuperior"].ToString() == idEmployeeMakesRequest && levelOfApproval < Convert.ToInt32(r["level"]))
                                         {
@@ -448,7 +448,7 @@ namespace time.track.logic
                                 // toLevel is reached. Example: superiors at levels 1, 2 and 3,
                                 // toLevel 2, and an approver at level 2 gives approved. With no
                                 // superiors the request is approved at once.
-                                if ((nivelMax.Rows.Count > 0 && levelOfApproval < Convert.ToInt32(nivelMax.Rows[nivelMax.Rows.Count - 1]["level"])) && (toLevel <= -1 || levelOfApproval < toLevel))//Se não tiver chegado ao nivel máximo
+                                if ((dtSuperiors.Rows.Count > 0 && levelOfApproval < Convert.ToInt32(dtSuperiors.Rows[dtSuperiors.Rows.Count - 1]["level"])) && (toLevel <= -1 || levelOfApproval < toLevel))//Se não tiver chegado ao nivel máximo
                                 {
                                     //Aguardar que o nivel máximo aprove
                                     approved = false;
@@ -597,14 +597,14 @@ namespace time.track.logic
         /// <summary>
         /// When the flag is true, count mode also qualifies; tracking requests use this.
         /// </summary>
-        private bool IsApprovalByLevelsRequired(string type, bool numberOfApprovals)
+        private bool IsApprovalByLevelsRequired(string type, bool byNumberOfApprovals)
         {
             return (_logic.Parameters.ApprovalByLevels && (
                 type == "vacations" && _logic.Parameters.ApprovalByLevelsVacations
                 || type == "absences" && _logic.Parameters.ApprovalByLevelsAbsences
                 || type == "moviments" && _logic.Parameters.ApprovalByLevelsMoviments
                 || type == "extraHours" && _logic.Parameters.ApprovalByLevelsExtraHours))
-                || (numberOfApprovals && _logic.Parameters.RequiredNumberOfApprovals);
+                || (byNumberOfApprovals && _logic.Parameters.RequiredNumberOfApprovals);
         }
 
         /// <summary>
