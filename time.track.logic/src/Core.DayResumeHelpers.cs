@@ -36,11 +36,11 @@ namespace time.track.logic
                                     {
                                         if (b + 1 < dtMoviments.Rows.Count)
                                         {
-                                            DateTime dtDate2 = SharedUtils.GetDateTime(dtMoviments.Rows[b + 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
+                                            DateTime dtNextDate = SharedUtils.GetDateTime(dtMoviments.Rows[b + 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
                                             //Confirm next exit is equal or different to busy hours.
-                                            var tsInterval = dtDate2 - dtDate;
+                                            var tsInterval = dtNextDate - dtDate;
 
-                                            if (tsInterval > breaks.TsDuration.Add(breaks.TsDuration) && a + 1 < schedule.BreaksList.Count && dtDate2 > schedule.BreaksList[a + 1].StartEntryHour)
+                                            if (tsInterval > breaks.TsDuration.Add(breaks.TsDuration) && a + 1 < schedule.BreaksList.Count && dtNextDate > schedule.BreaksList[a + 1].StartEntryHour)
                                                 continue;
 
 
@@ -55,16 +55,16 @@ namespace time.track.logic
                                                 {
                                                     //Add Missing Time
                                                     var tsMissingTime = tsInterval - breaks.TsDuration;
-                                                    CheckIfCanAddAbsence(idEmployees, dtDate2.Add(-tsMissingTime), dtDate2, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
+                                                    CheckIfCanAddAbsence(idEmployees, dtNextDate.Add(-tsMissingTime), dtNextDate, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
                                                 }
                                             }
                                             //Normal Breaks
                                             else
                                             {
                                                 //Add absence after Stop Exit Hour
-                                                if (dtDate2 > breaks.StopExitHour)
+                                                if (dtNextDate > breaks.StopExitHour)
                                                 {
-                                                    CheckIfCanAddAbsence(idEmployees, breaks.ExitHour, dtDate2, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
+                                                    CheckIfCanAddAbsence(idEmployees, breaks.ExitHour, dtNextDate, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
                                                 }
                                             }
                                         }
@@ -77,23 +77,23 @@ namespace time.track.logic
                                     {
                                         if (b + 1 < dtMoviments.Rows.Count - 1)
                                         {
-                                            DateTime dtDate2 = SharedUtils.GetDateTime(dtMoviments.Rows[b + 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
+                                            DateTime dtNextDate = SharedUtils.GetDateTime(dtMoviments.Rows[b + 1]["date"], _logic.Parameters.IgnoreSecondsOfMovements);
                                             bool isDayEntry = SharedUtils.IsEntryMovement(dtMoviments.Rows[b + 1]["movimentType"].ToString(), false);
                                             if (isDayEntry)
                                             {
-                                                if (dtDate2 >= breaks.StartEntryHour && dtDate2 <= breaks.StopExitHour)
+                                                if (dtNextDate >= breaks.StartEntryHour && dtNextDate <= breaks.StopExitHour)
                                                 {
                                                     //Custom Breaks
                                                     if (breaks.TsInterval > breaks.TsDuration)
                                                     {
                                                         //Add break just between both movements
-                                                        var tsInterval = dtDate2 - dtDate;
+                                                        var tsInterval = dtNextDate - dtDate;
 
                                                         if (tsInterval > breaks.TsDuration)
                                                         {
                                                             //Add Missing Time
                                                             var tsMissingTime = tsInterval - breaks.TsDuration;
-                                                            CheckIfCanAddAbsence(idEmployees, dtDate2.Add(-tsMissingTime), dtDate2, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
+                                                            CheckIfCanAddAbsence(idEmployees, dtNextDate.Add(-tsMissingTime), dtNextDate, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
                                                         }
                                                     }
                                                     //Normal Breaks
@@ -112,26 +112,26 @@ namespace time.track.logic
                                                     dtMoviments.Rows[b + 1]["ignoreMove"] = true;
                                                     break;
                                                 }
-                                                else if (dtDate < breaks.StartEntryHour && dtDate2 > breaks.StopExitHour)
+                                                else if (dtDate < breaks.StartEntryHour && dtNextDate > breaks.StopExitHour)
                                                 {
                                                     //Custom Breaks
                                                     if (breaks.TsInterval > breaks.TsDuration)
                                                     {
                                                         //Add break just between both movements
-                                                        var tsInterval = dtDate2 - dtDate;
+                                                        var tsInterval = dtNextDate - dtDate;
 
                                                         if (tsInterval > breaks.TsDuration)
                                                         {
                                                             //Add Missing Time
                                                             var tsMissingTime = tsInterval - breaks.TsDuration;
-                                                            CheckIfCanAddAbsence(idEmployees, dtDate2.Add(-tsMissingTime), dtDate2, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
+                                                            CheckIfCanAddAbsence(idEmployees, dtNextDate.Add(-tsMissingTime), dtNextDate, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
                                                         }
                                                     }
                                                     //Normal Breaks
                                                     else
                                                     {
                                                         CheckIfCanAddAbsence(idEmployees, dtDate, breaks.EntryHour, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
-                                                        CheckIfCanAddAbsence(idEmployees, breaks.ExitHour, dtDate2, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
+                                                        CheckIfCanAddAbsence(idEmployees, breaks.ExitHour, dtNextDate, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref dtAbsencessAdded, ref tsTotalAbsences, null);
                                                     }
 
                                                     dtMoviments.Rows[b]["ignoreToBreakTime"] = true;
@@ -250,9 +250,9 @@ namespace time.track.logic
                         arraypoints.Initialize();
                         foreach (Coordinates coordinate in polygon.coordinates)
                         {
-                            var firstCoordinate = coordinate.coordinates.Split(',');
-                            var latitude2 = Convert.ToDouble(firstCoordinate[0].Trim().Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                            var longitude2 = Convert.ToDouble(firstCoordinate[1].Trim().Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                            var coordinateParts = coordinate.coordinates.Split(',');
+                            var latitude2 = Convert.ToDouble(coordinateParts[0].Trim().Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                            var longitude2 = Convert.ToDouble(coordinateParts[1].Trim().Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
                             arraypoints[polygon.coordinates.IndexOf(coordinate)] = new PointF((float)latitude2, (float)longitude2);
                         }
@@ -360,13 +360,13 @@ namespace time.track.logic
 
             if (_logic.Parameters.CompensatoryBreakCalculatedThroughRestHoursBetweenShifts && schedule.EmployeeHasSchedule)
             {
-                var schedule2 = new Schedules(_logic, idEmployees, date.AddDays(1), true, false, true, false);
-                if (schedule2.EmployeeHasSchedule)
+                var nextDaySchedule = new Schedules(_logic, idEmployees, date.AddDays(1), true, false, true, false);
+                if (nextDaySchedule.EmployeeHasSchedule)
                 {
                     var start = schedule.ExitHourDate.AddHours(11);
-                    if (start > schedule2.EntryHourDate)
+                    if (start > nextDaySchedule.EntryHourDate)
                     {
-                        compensatoryBreakMinutes = (start - schedule2.EntryHourDate).TotalMinutes;
+                        compensatoryBreakMinutes = (start - nextDaySchedule.EntryHourDate).TotalMinutes;
                     }
                 }
             }
@@ -482,7 +482,7 @@ namespace time.track.logic
         public (List<DateTime>, DateTime) GetListMovements(DataTable todayMoviments)
         {
             List<DateTime> allTimes = new List<DateTime>();
-            DateTime moveE9 = SharedUtils.GetMinimunDate();
+            DateTime lastMovementDate = SharedUtils.GetMinimunDate();
 
             if (todayMoviments != null)
             {
@@ -491,7 +491,7 @@ namespace time.track.logic
                 {
                     DateTime dt = Convert.ToDateTime(dr["date"]);
                     allTimes.Add(dt);
-                    moveE9 = dt;
+                    lastMovementDate = dt;
                 }
             }
 
@@ -499,7 +499,7 @@ namespace time.track.logic
             while (allTimes.Count < 10)
                 allTimes.Add(SharedUtils.GetMinimunDate());
 
-            return (allTimes, moveE9);
+            return (allTimes, lastMovementDate);
         }
 
         public (bool, bool, bool, bool) GetApprovalStatus(string idEmployees, DateTime startOfDay, DateTime endOfDay, DateTime date)

@@ -348,7 +348,7 @@ namespace time.track.logic
                                         if (CheckReasonsContingent(idEmployee, "", dtReason.Rows[0]["idReasons"].ToString(), startSched, date, false, true, false) == "")
                                         { // se não cria um pedido automático
                                             ProcessAbsencesToDB(idEmployee, startSched, date, dtReason.Rows[0]["idReasons"].ToString(),
-                                            "", true, true, "-1", false, "", true, true, out string idStoredMove, "", "");
+                                            "", true, true, "-1", false, "", true, true, out _, "", "");
                                         }
                                     }
                                 }
@@ -373,7 +373,7 @@ namespace time.track.logic
                                         if (CheckReasonsContingent(idEmployee, "", dtReason.Rows[0]["idReasons"].ToString(), date, endSched, false, true, false) == "")
                                         { // se não cria um pedido automático
                                             ProcessAbsencesToDB(idEmployee, date, endSched, dtReason.Rows[0]["idReasons"].ToString(),
-                                            "", true, true, "-1", false, "", true, true, out string idStoredMove, "", "");
+                                            "", true, true, "-1", false, "", true, true, out _, "", "");
                                         }
                                     }
                                 }
@@ -382,8 +382,8 @@ namespace time.track.logic
 
                     }
 
-                    bool _readAccess = true,
-                        _registTime = true,
+                    bool isTimeMoviment = true,
+                        isAccessMoviment = true,
                         _timeWithAccess = false,
                         isAccess = true, isTime = true;
 
@@ -408,38 +408,38 @@ namespace time.track.logic
                     {
                         if (tnaEvent < 0) //apenas tempo e acesso
                         {
-                            _readAccess = true;
-                            _registTime = true;
+                            isTimeMoviment = true;
+                            isAccessMoviment = true;
                         }
                         else if ((tnaEvent == 0 || tnaEvent == 1) || (isTime && !isAccess)) //apenas tempo
                         {
-                            _readAccess = true;
-                            _registTime = false;
+                            isTimeMoviment = true;
+                            isAccessMoviment = false;
                         }
                         else
                         {
-                            _readAccess = false;
-                            _registTime = true;
+                            isTimeMoviment = false;
+                            isAccessMoviment = true;
                         }
                     }
                     else
                     {
-                        _readAccess = isTime;
-                        _registTime = isAccess;
+                        isTimeMoviment = isTime;
+                        isAccessMoviment = isAccess;
                         try
                         {
-                            if (_readAccess && _registTime)
+                            if (isTimeMoviment && isAccessMoviment)
                             {
                                 if (_logic.Parameters.AccessTimeMovimentWithWorkCode)
                                 {
                                     if (workCode != "0" && workCode != "1" && workCode != "" && workCode != "-1")
                                     {
-                                        _readAccess = false;
+                                        isTimeMoviment = false;
                                         moveType = "36fed3ea-aede-4fa4-b826-b2e647d372b4";
                                     }
                                     else
                                     {
-                                        _readAccess = true;
+                                        isTimeMoviment = true;
                                     }
                                 }
                                 else
@@ -447,7 +447,7 @@ namespace time.track.logic
                                     if (!_timeWithAccess)
                                     {
                                         Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "moviment classified with time and access");
-                                        _readAccess = false;
+                                        isTimeMoviment = false;
                                         DateTime auxStartOfDay = new DateTime(date.Year, date.Month, date.Day, 00, 00, 00);
                                         DateTime auxEndOfDay;
                                         if (idSchedule != "0c4ee874-5dfc-4f9d-8b8f-be71e65fb8af" && idSchedule != "-1")
@@ -476,7 +476,7 @@ namespace time.track.logic
                                             else
                                             {
                                                 Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "Employee does not have moviments in the selected time, moviment will be time moviment");
-                                                _readAccess = true;
+                                                isTimeMoviment = true;
                                             }
                                         }
                                         else
@@ -498,7 +498,7 @@ namespace time.track.logic
                                                 if (date < dateFirstMoviment)
                                                 {
                                                     Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "Moviment before first moviment, this will be time moviment");
-                                                    _readAccess = true;
+                                                    isTimeMoviment = true;
                                                     timeMov = 1;
                                                     //verificar se primeiro movimento é o unico movimento do dia, se for o caso retirar a marcacao primeiro movimento so tempo//type = 1
                                                     if (dtMovBefore.Rows[0]["insertType"].ToString() == "1" && dateFirstMoviment != dateLastMoviment)
@@ -510,7 +510,7 @@ namespace time.track.logic
                                                 else if (date > dateLastMoviment)
                                                 {
                                                     Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "Moviment after last moviment, this will be time moviment");
-                                                    _readAccess = true;
+                                                    isTimeMoviment = true;
                                                     timeMov = 1;
                                                     //tirar o movimento que está com a tipo time de forma a nao acumular
                                                     if (dtMovBefore.Rows[dtMovBefore.Rows.Count - 1]["insertType"].ToString() == "1" && dateFirstMoviment != dateLastMoviment)
@@ -523,7 +523,7 @@ namespace time.track.logic
                                             else
                                             {
                                                 Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "Does not exist moviments, this will be time moviment");
-                                                _readAccess = true;
+                                                isTimeMoviment = true;
                                                 timeMov = 1;
                                             }
                                         }
@@ -632,8 +632,8 @@ namespace time.track.logic
                        "", //CCJust
                        "", //LeaveJust
                        isActive, // isActive
-                       _readAccess, // readAccess
-                       _registTime, // registaTime
+                       isTimeMoviment, // isTimeMoviment
+                       isAccessMoviment, // isAccessMoviment
                        true, // manuallyClassified
                        timeMov, // time
                        false, // isIgnored

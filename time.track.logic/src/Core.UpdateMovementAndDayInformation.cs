@@ -57,10 +57,10 @@ namespace time.track.logic
                 // false.
                 if(differentParameters)
                 {
-                    var dtEmployees = _logic.DbMethods.GetEmployeesParameters(idEmployees);
-                    if (dtEmployees != null)
+                    var dtEmpParams = _logic.DbMethods.GetEmployeesParameters(idEmployees);
+                    if (dtEmpParams != null)
                     {
-                        DataRow r = dtEmployees.AsEnumerable().FirstOrDefault(dr => dr.Field<string>("name") == "requiredApprovalMovementsOutsideSchedule");
+                        DataRow r = dtEmpParams.AsEnumerable().FirstOrDefault(dr => dr.Field<string>("name") == "requiredApprovalMovementsOutsideSchedule");
                         if (r != null)
                         {
                             requiredApproveWhenMovOutSchedule = GetBool(r["value"], false);
@@ -144,7 +144,7 @@ namespace time.track.logic
                             // without reporting it.
                             if(msg == "")
                             {
-                                ProcessAbsencesToDB(idEmployees, schedule.EntryHourDate, movementDate, dtReason.Rows[0]["idReasons"].ToString(), "", true, true, "-1", false, "", true, true, out string workCodeID);
+                                ProcessAbsencesToDB(idEmployees, schedule.EntryHourDate, movementDate, dtReason.Rows[0]["idReasons"].ToString(), "", true, true, "-1", false, "", true, true, out _);
                             }
                             
                         }
@@ -165,7 +165,7 @@ namespace time.track.logic
                             string msg = CheckReasonsContingent(idEmployees, "", dtReason.Rows[0]["idReasons"].ToString(), movementDate, schedule.ExitHourDate, false, true, false);
                             if (msg == "")
                             {
-                                ProcessAbsencesToDB(idEmployees, movementDate, schedule.ExitHourDate, dtReason.Rows[0]["idReasons"].ToString(), "", true, true, "-1", false, "", true, true, out string workCodeID);
+                                ProcessAbsencesToDB(idEmployees, movementDate, schedule.ExitHourDate, dtReason.Rows[0]["idReasons"].ToString(), "", true, true, "-1", false, "", true, true, out _);
                             }
                         }
                     }
@@ -204,7 +204,7 @@ namespace time.track.logic
                         if(dtLastMoviments != null && dtLastMoviments.Rows.Count > 0)
                         {
                             // Check if employee movs are manualyClassified... if true, replace manualyClassified with false
-                            bool isManual = false;
+                            bool foundUnclassifiedMov = false;
                             Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "Employee has moviments in period of time access. Update moviments to access only");
                             // Only the first movement in the window that is not manually
                             // classified is converted. This exit is converted only when such a
@@ -214,12 +214,12 @@ namespace time.track.logic
                                 if(!Convert.ToBoolean(dr["manualyClassified"]))
                                 {
                                     Log.Debug((_logic.DbMethods.AccountID != "" ? _logic.DbMethods.AccountID + " " : "") + "Movs are not manualyClassified");
-                                    isManual = true;
+                                    foundUnclassifiedMov = true;
                                     _logic.DbMethods.updateMovimentInsertType(dr["idMoviments"].ToString(), 0, false, true, "36fed3ea-aede-4fa4-b826-b2e647d372b4");
                                     break;
                                 }
                             }
-                            if(isManual == true)
+                            if(foundUnclassifiedMov == true)
                             {
                                 _logic.DbMethods.updateMovimentInsertType(idMoviments, 0, false, true, "36fed3ea-aede-4fa4-b826-b2e647d372b4");
                             }
@@ -388,19 +388,19 @@ namespace time.track.logic
                             // Have in mind that duplicated movs dont have 2 days contratained schedule
                             if(date.DayOfWeek == DayOfWeek.Sunday)
                             {
-                                if (HasEmployeeSchedule(idEmployees, date.AddDays(-2), out DataTable dtPrevmovs, out _, out _))
+                                if (HasEmployeeSchedule(idEmployees, date.AddDays(-2), out DataTable twoDaysBeforeSchedule, out _, out _))
                                 {
-                                    if (dtPrevmovs != null && dtPrevmovs.Rows.Count > 0)
+                                    if (twoDaysBeforeSchedule != null && twoDaysBeforeSchedule.Rows.Count > 0)
                                     {
                                         try
                                         {
-                                            hourToChangeDaySchedule = Convert.ToDateTime(dtPrevmovs.Rows[0]["hourToChangeDay"]);
+                                            hourToChangeDaySchedule = Convert.ToDateTime(twoDaysBeforeSchedule.Rows[0]["hourToChangeDay"]);
                                         }
                                         catch { }
 
                                         try
                                         {
-                                            startPreviousDay = Convert.ToBoolean(dtPrevmovs.Rows[0]["startPreviousDay"]);
+                                            startPreviousDay = Convert.ToBoolean(twoDaysBeforeSchedule.Rows[0]["startPreviousDay"]);
                                         }
                                         catch (Exception e)
                                         {
@@ -584,13 +584,13 @@ namespace time.track.logic
                 DataTable dt = _logic.DbMethods.GetEmployeesOnVacationsFromDate(date, _logic.Parameters.UserAutentication.IdUser);
                 if (dt != null)
                 {
-                    var arrayList = new ArrayList();
+                    var arrayListVacations = new ArrayList();
                     for (var i = 0; i < dt.Rows.Count; i++)
                     {
                         // The first column of each row is what gets listed.
-                        arrayList.Add(dt.Rows[i][0].ToString());
+                        arrayListVacations.Add(dt.Rows[i][0].ToString());
                     }
-                    dayInformation.EmployeesOnVacations = arrayList;
+                    dayInformation.EmployeesOnVacations = arrayListVacations;
                 }
 
                 //get employees with absences from date
@@ -733,8 +733,7 @@ namespace time.track.logic
                                         // previous day, so 00:30 minus 01:00 gives 23:30 the day
                                         // before.
                                         DateTime entryHrC = new DateTime(res.Date.Year, res.Date.Month, res.Date.Day, entryHour.Hour, entryHour.Minute, entryHour.Second);
-                                        var operation = new CoreOperations(entryHrC, 0, idCoreSchedulesCount) { Alarm = true };
-                                        operations.Add(operation);
+                                        operations.Add(new CoreOperations(entryHrC, 0, idCoreSchedulesCount) { Alarm = true });
 
                                         //get start entry Hour
                                         DateTime startEntryHour = Convert.ToDateTime(dt.Rows[0]["startEntryHour"]);
@@ -742,8 +741,7 @@ namespace time.track.logic
                                         startEntryHourC = startEntryHourC.AddHours(-startEntryHour.Hour);
                                         startEntryHourC = startEntryHourC.AddMinutes(-startEntryHour.Minute);
                                         startEntryHourC = startEntryHourC.AddSeconds(-startEntryHour.Second);
-                                        var operation1 = new CoreOperations(startEntryHourC, 3, idCoreSchedulesCount);
-                                        operations.Add(operation1);
+                                        operations.Add(new CoreOperations(startEntryHourC, 3, idCoreSchedulesCount));
 
                                         //get stop entry hour
                                         DateTime stopEntryHour = Convert.ToDateTime(dt.Rows[0]["stopEntryHour"]);
@@ -753,14 +751,12 @@ namespace time.track.logic
                                         stopEntryHourC = stopEntryHourC.AddSeconds(stopEntryHour.Second);
                                         // Of all the operations, only this one carries the
                                         // employee list.
-                                        var operation2 = new CoreOperations(stopEntryHourC, 1, idCoreSchedulesCount) { Employees = allEmployeesProfile };
-                                        operations.Add(operation2);
+                                        operations.Add(new CoreOperations(stopEntryHourC, 1, idCoreSchedulesCount) { Employees = allEmployeesProfile });
 
                                         //get exit Hour
                                         DateTime exitHour = Convert.ToDateTime(dt.Rows[0]["exitHour"]);
                                         DateTime exitHourC = new DateTime(res.Date.Year, res.Date.Month, res.Date.Day, exitHour.Hour, exitHour.Minute, exitHour.Second);
-                                        var operation3 = new CoreOperations(exitHourC, 0, idCoreSchedulesCount) { Alarm = true };
-                                        operations.Add(operation3);
+                                        operations.Add(new CoreOperations(exitHourC, 0, idCoreSchedulesCount) { Alarm = true });
 
                                         //get start exit Hour
                                         DateTime startExitHour = Convert.ToDateTime(dt.Rows[0]["startExitHour"]);
@@ -768,8 +764,7 @@ namespace time.track.logic
                                         startExitHourC = startExitHourC.AddHours(-startExitHour.Hour);
                                         startExitHourC = startExitHourC.AddMinutes(-startExitHour.Minute);
                                         startExitHourC = startExitHourC.AddSeconds(-startExitHour.Second);
-                                        var operation4 = new CoreOperations(startExitHourC, 0, idCoreSchedulesCount);
-                                        operations.Add(operation4);
+                                        operations.Add(new CoreOperations(startExitHourC, 0, idCoreSchedulesCount));
 
                                         //get end exit Hour
                                         DateTime stopExitHour = Convert.ToDateTime(dt.Rows[0]["stopExitHour"]);
@@ -777,8 +772,7 @@ namespace time.track.logic
                                         stopExitHourC = stopExitHourC.AddHours(stopExitHour.Hour);
                                         stopExitHourC = stopExitHourC.AddMinutes(stopExitHour.Minute);
                                         stopExitHourC = stopExitHourC.AddSeconds(stopExitHour.Second);
-                                        var operation5 = new CoreOperations(stopExitHourC, 2, idCoreSchedulesCount);
-                                        operations.Add(operation5);
+                                        operations.Add(new CoreOperations(stopExitHourC, 2, idCoreSchedulesCount));
 
                                     }
                                     cs.Operations = operations;
@@ -838,8 +832,7 @@ namespace time.track.logic
                                     //get entry hour
                                     DateTime entryHour = Convert.ToDateTime(dt.Rows[0]["entryHour"]);
                                     DateTime entryHrC = new DateTime(res.Date.Year, res.Date.Month, res.Date.Day, entryHour.Hour, entryHour.Minute, entryHour.Second);
-                                    var operation = new CoreOperations(entryHrC, 0, idCoreSchedulesCount) { Alarm = true };
-                                    operations.Add(operation);
+                                    operations.Add(new CoreOperations(entryHrC, 0, idCoreSchedulesCount) { Alarm = true });
 
                                     //get start entry Hour
                                     DateTime startEntryHour = Convert.ToDateTime(dt.Rows[0]["startEntryHour"]);
@@ -847,8 +840,7 @@ namespace time.track.logic
                                     startEntryHourC = startEntryHourC.AddHours(-startEntryHour.Hour);
                                     startEntryHourC = startEntryHourC.AddMinutes(-startEntryHour.Minute);
                                     startEntryHourC = startEntryHourC.AddSeconds(-startEntryHour.Second);
-                                    var operation1 = new CoreOperations(startEntryHourC, 3, idCoreSchedulesCount);
-                                    operations.Add(operation1);
+                                    operations.Add(new CoreOperations(startEntryHourC, 3, idCoreSchedulesCount));
 
                                     //get stop entry hour
                                     DateTime stopEntryHour = Convert.ToDateTime(dt.Rows[0]["stopEntryHour"]);
@@ -856,14 +848,12 @@ namespace time.track.logic
                                     stopEntryHourC = stopEntryHourC.AddHours(stopEntryHour.Hour);
                                     stopEntryHourC = stopEntryHourC.AddMinutes(stopEntryHour.Minute);
                                     stopEntryHourC = stopEntryHourC.AddSeconds(stopEntryHour.Second);
-                                    var operation2 = new CoreOperations(stopEntryHourC, 1, idCoreSchedulesCount) { Employees = changedEmployees };
-                                    operations.Add(operation2);
+                                    operations.Add(new CoreOperations(stopEntryHourC, 1, idCoreSchedulesCount) { Employees = changedEmployees });
 
                                     //get exit Hour
                                     DateTime exitHour = Convert.ToDateTime(dt.Rows[0]["exitHour"]);
                                     DateTime exitHourC = new DateTime(res.Date.Year, res.Date.Month, res.Date.Day, exitHour.Hour, exitHour.Minute, exitHour.Second);
-                                    var operation3 = new CoreOperations(exitHourC, 0, idCoreSchedulesCount) { Alarm = true };
-                                    operations.Add(operation3);
+                                    operations.Add(new CoreOperations(exitHourC, 0, idCoreSchedulesCount) { Alarm = true });
 
                                     //get start exit Hour
                                     DateTime startExitHour = Convert.ToDateTime(dt.Rows[0]["startExitHour"]);
@@ -871,8 +861,7 @@ namespace time.track.logic
                                     startExitHourC = startExitHourC.AddHours(-startExitHour.Hour);
                                     startExitHourC = startExitHourC.AddMinutes(-startExitHour.Minute);
                                     startExitHourC = startExitHourC.AddSeconds(-startExitHour.Second);
-                                    var operation4 = new CoreOperations(startExitHourC, 0, idCoreSchedulesCount);
-                                    operations.Add(operation4);
+                                    operations.Add(new CoreOperations(startExitHourC, 0, idCoreSchedulesCount));
 
                                     //get end exit Hour
                                     DateTime stopExitHour = Convert.ToDateTime(dt.Rows[0]["stopExitHour"]);
@@ -880,8 +869,7 @@ namespace time.track.logic
                                     stopExitHourC = stopExitHourC.AddHours(stopExitHour.Hour);
                                     stopExitHourC = stopExitHourC.AddMinutes(stopExitHour.Minute);
                                     stopExitHourC = stopExitHourC.AddSeconds(stopExitHour.Second);
-                                    var operation5 = new CoreOperations(stopExitHourC, 2, idCoreSchedulesCount);
-                                    operations.Add(operation5);
+                                    operations.Add(new CoreOperations(stopExitHourC, 2, idCoreSchedulesCount));
 
                                 }
                                 cs.Operations = operations;
