@@ -219,8 +219,8 @@ namespace time.track.logic
                                     employees.Remove(worker);
                                     DataTable movimentsEmployee = _logic.DbMethods.GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(worker, hourToChangeDay, DateTime.Now, false);
                                     bool employeeInWork = false;
-                                    bool employeeInExtraHours = false;
-                                    bool employeeOutMorning = false;
+                                    bool employeeOut = false;
+                                    bool employeeOnExtraHours = false;
                                     bool changeEmployeeAux = true;
                                     if (movimentsEmployee != null && movimentsEmployee.Rows.Count != 0)
                                     {
@@ -256,7 +256,7 @@ namespace time.track.logic
                                         }
                                         else if (movimentType == MovimentTypes.WorkIN.Identifier)
                                         {
-                                            employeeOutMorning = true;
+                                            employeeOnExtraHours = true;
                                             employeesEXTRAHOURS.Add(worker);
                                             changeEmployeeAux = false;
                                             if (employeesFAULTS.Contains(worker))
@@ -264,14 +264,14 @@ namespace time.track.logic
                                         }
                                         else if (movimentType == MovimentTypes.ScheduleOUT.Identifier || movimentType == MovimentTypes.WorkOUT.Identifier)
                                         {
-                                            employeeInExtraHours = true;
+                                            employeeOut = true;
                                         }
                                     }
                                     // Once the entry window has closed, a worker who is working
                                     // now but has no movement between the day change and the
-                                    // window close is LATE. A worker who is not working and has no
-                                    // movement of the two extra-hours types or the morning-out
-                                    // type is LATEOUT.
+                                    // window close is LATE. A worker who is not working, and whose
+                                    // last movement is neither an extra-hours in nor an out, is
+                                    // LATEOUT.
                                     if (dateStopEntryHour < dateToday)
                                     {
                                         if (employeeInWork)
@@ -283,7 +283,7 @@ namespace time.track.logic
                                                 changeEmployeeAux = false;
                                             }
                                         }
-                                        else if (employeeOutMorning == false && employeeInExtraHours == false)
+                                        else if (employeeOnExtraHours == false && employeeOut == false)
                                         {
                                             employeesLATEOUT.Add(worker);
                                             changeEmployeeAux = false;
@@ -430,11 +430,11 @@ namespace time.track.logic
                 {
                     // Only the first schedule row is used.
                     idSchedule = schedules.Rows[0]["idSchedules"].ToString();
-                    DateTime eh = Convert.ToDateTime(schedules.Rows[0]["entryHour"]);
-                    DateTime exh = Convert.ToDateTime(schedules.Rows[0]["exitHour"]);
+                    DateTime entryHour = Convert.ToDateTime(schedules.Rows[0]["entryHour"]);
+                    DateTime exitHour = Convert.ToDateTime(schedules.Rows[0]["exitHour"]);
                     // This returns CalculateScheduleWorkDuration's result unchanged, so callers
                     // can get TimeSpan.MinValue as well as zero.
-                    return CalculateScheduleWorkDuration(exh, eh, idSchedule);
+                    return CalculateScheduleWorkDuration(exitHour, entryHour, idSchedule);
                 }
                 else
                     return new TimeSpan(0, 0, 0);
@@ -458,8 +458,8 @@ namespace time.track.logic
         {
             // MinValue is returned as-is when the breaks query yields null.
             TimeSpan duration = TimeSpan.MinValue;
-            DateTime eh = new DateTime(1, 1, 1, exitHour.Hour, exitHour.Minute, 0);
-            DateTime enh = new DateTime(1, 1, 1, entryHour.Hour, entryHour.Minute, 0);
+            DateTime exitTime = new DateTime(1, 1, 1, exitHour.Hour, exitHour.Minute, 0);
+            DateTime entryTime = new DateTime(1, 1, 1, entryHour.Hour, entryHour.Minute, 0);
 
             DataTable breaks = _logic.DbMethods.getSchedulesBreaks(idSchedule);
             if (breaks != null)
@@ -469,14 +469,14 @@ namespace time.track.logic
                     // Both times sit on 0001-01-01 without seconds, so only the time of day
                     // counts. Entry 09:00, exit 18:00 and breaks of 01:00 and 00:15 give 07:45. An
                     // exit earlier than the entry is on the next day (a night shift).
-                    duration = (eh < enh ? eh.AddDays(1) : eh) - enh;
+                    duration = (exitTime < entryTime ? exitTime.AddDays(1) : exitTime) - entryTime;
                     for (int j = 0; j < breaks.Rows.Count; j++)
                     {
                         // [CLOUD VERSION] If overlaps with next day the duration exceeds a day (DateTime conversion overlaps)
-                        TimeSpan startBreak = TimeSpan.Parse(Convert.ToDateTime(breaks.Rows[j]["duration"]).ToString("HH:mm"));
+                        TimeSpan breakDuration = TimeSpan.Parse(Convert.ToDateTime(breaks.Rows[j]["duration"]).ToString("HH:mm"));
                         // Break durations are read as a time of day cut to HH:mm, so seconds are
                         // dropped.
-                        duration -= startBreak;
+                        duration -= breakDuration;
                     }
                     return duration;
                 }
@@ -521,7 +521,7 @@ namespace time.track.logic
                 this._logic.Core.EmployeesABCENSES = new ArrayList();
                 this._logic.Core.EmployeesOthers = new ArrayList();
 
-                ArrayList schedulesAux = new ArrayList();
+                ArrayList endedSchedulesCoreId = new ArrayList();
                 ArrayList notStartedSchedulesCoreId = new ArrayList();
                 DaysInformation newDay = _logic.Core.LoadDayInformation(_logic.Core.DateToday);
                 AddNewOperations(newDay);
@@ -536,7 +536,7 @@ namespace time.track.logic
                     {
                         if (operation.OperationType == 2)
                         {
-                            schedulesAux.Add(operation.IdCoreSchedule);
+                            endedSchedulesCoreId.Add(operation.IdCoreSchedule);
                         }
                         Operations.Remove(Operations[0]);
                         // Stops before reading index 0 of an emptied list.
@@ -577,7 +577,7 @@ namespace time.track.logic
                         if (schedule.Date.Date > _logic.Core.DateToday.Date)
                             notStartedSchedulesCoreId.Add(schedule.Id);
                     }
-                    foreach (int coreId in schedulesAux)
+                    foreach (int coreId in endedSchedulesCoreId)
                     {
                         if (schedule.Id == coreId)
                         {

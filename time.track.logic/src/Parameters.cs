@@ -59,12 +59,12 @@ namespace time.track.logic
 
         }
 
-        public bool ConvertStringToBoolean(string dataRow)
+        public bool ConvertStringToBoolean(string value)
         {
             try
             {
                 // para comparar parametros da base de dados, que podem estar em diferentes formatos
-                switch (dataRow.ToString().ToLower())
+                switch (value.ToString().ToLower())
                 {
                     case "0":
                         return false;
@@ -75,14 +75,14 @@ namespace time.track.logic
                     case "true":
                         return true;
                     default:
-                        Shared.Log.Warn((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID : "") + " Unable to recognize bool value : " + dataRow.ToString().ToLower() + " ! assume true value!!");
+                        Shared.Log.Warn((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID : "") + " Unable to recognize bool value : " + value.ToString().ToLower() + " ! assume true value!!");
                         return false;
                 }
 
             }
             catch (Exception e)
             {
-                Shared.Log.Warn((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID : "") + " Error on recognize bool value : " + dataRow + " ! assume true value!!", e);
+                Shared.Log.Warn((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID : "") + " Error on recognize bool value : " + value + " ! assume true value!!", e);
                 return false;
             }
 

@@ -175,13 +175,13 @@ namespace time.track.logic
                 return;
             }
 
-            if (HasEmployeeSchedule(idEmployee, date, out var dtScheduleAux0, out var changedSchedule,
+            if (HasEmployeeSchedule(idEmployee, date, out var dtSchedule, out var changedSchedule,
                 out var schoolSchedule))
             {
                 ChangedSchedule = changedSchedule;
                 SchoolSchedule = schoolSchedule;
                 EmployeeHasSchedule = true;
-                BindClassVariables(dtScheduleAux0.Rows[0]);
+                BindClassVariables(dtSchedule.Rows[0]);
             }
 
             if (loadDetails)
@@ -231,13 +231,13 @@ namespace time.track.logic
 
         private bool CheckAndInitializeSchedule(DateTime day, DateTime movementDate, ref DateTime startOfDay, ref DateTime endOfDay)
         {
-            var profileFound = HasEmployeeSchedule(IdEmployees, day, out var dtScheduleAux1,
+            var profileFound = HasEmployeeSchedule(IdEmployees, day, out var dtSchedule,
                 out var changedSchedule, out var schoolSchedule);
 
             if (profileFound)
             {
-                startOfDay = Convert.ToDateTime(dtScheduleAux1.Rows[0]["startOfDay"]);
-                endOfDay = Convert.ToDateTime(dtScheduleAux1.Rows[0]["endOfDay"]);
+                startOfDay = Convert.ToDateTime(dtSchedule.Rows[0]["startOfDay"]);
+                endOfDay = Convert.ToDateTime(dtSchedule.Rows[0]["endOfDay"]);
 
                 if (movementDate >= startOfDay && movementDate <= endOfDay)
                 {
@@ -245,7 +245,7 @@ namespace time.track.logic
                     ChangedSchedule = changedSchedule;
                     SchoolSchedule = schoolSchedule;
                     EmployeeHasSchedule = true;
-                    BindClassVariables(dtScheduleAux1.Rows[0]);
+                    BindClassVariables(dtSchedule.Rows[0]);
                     BindDate(true, true, null);
                     return true;
                 }
