@@ -3,7 +3,7 @@ using System.Data;
 
 namespace Data
 {
-    // Absences and vacations through the queries kept in Employees.4.cs.
+    // Absences and vacations through the queries kept in Employees.Queries.cs.
     public partial class Employees
     {
         public int delEmployeeAbsences(string idEmployee, string idAbsences)
