@@ -16,15 +16,15 @@ namespace Data
 
         public System.Data.DataTable getTrackingRequestsCompleteByDepartmentsAndDate(string queryDepartments, DateTime startDate, DateTime endDate, bool searchByOccurenceDate)
         {
-            string typeOfRequest = "tr.dateRequest";
-            string vacationAndRequestMapDateTimeColumn = "tr.dateRequest";
-            string absencesAndMovementsMapDateTimeColumn = "tr.dateRequest";
+            string dateAbsence = "tr.dateRequest";
+            string dateVacation = "tr.dateRequest";
+            string dateMoviment = "tr.dateRequest";
 
             if(searchByOccurenceDate)
             {
-                typeOfRequest = "a.startDate";
-                vacationAndRequestMapDateTimeColumn = "v.startDate";
-                absencesAndMovementsMapDateTimeColumn = "m.date";
+                dateAbsence = "a.startDate";
+                dateVacation = "v.startDate";
+                dateMoviment = "m.date";
             }
 
             string query = @"SET DATEFORMAT ymd 
@@ -197,9 +197,9 @@ namespace Data
             query = string.Format(query, queryDepartments, 
                 SharedUtils.DateTimeToString(startDate, "yyyy-MM-dd HH:mm:ss"), 
                 SharedUtils.DateTimeToString(endDate, "yyyy-MM-dd HH:mm:ss"),
-                typeOfRequest,
-                vacationAndRequestMapDateTimeColumn,
-                absencesAndMovementsMapDateTimeColumn);
+                dateAbsence,
+                dateVacation,
+                dateMoviment);
 
             System.Data.DataSet ds = GetFromDB(query);
             if (ds != null)
@@ -336,7 +336,7 @@ namespace Data
             return null;
         }
 
-        public System.Data.DataTable GetAllEmployeeWithoutSuperior(string query)
+        public System.Data.DataTable GetAllEmployeeWithoutSuperior(string listIdEmployees)
         {
             string sql = string.Format("SELECT e1.number, e1.name, d.name as department, '' as numberSup, '' as nameSup, 0 as level, '' as typeOfLevel\r\n\r\n" +
                 "                                        FROM Employees e1, Department d\r\n\r\n" +
@@ -346,7 +346,7 @@ namespace Data
                 "                                        AND e1.enable = 'True' "+
                                                       "AND (e1.typeOfApproval = 0 OR e1.typeOfApproval = 3 OR e1.typeOfApproval = 4)\r\n"+
                 "                                        AND e1.idEmployees in ({0})\r\n\r\n" +
-                "                                        ORDER BY e1.number ", query);
+                "                                        ORDER BY e1.number ", listIdEmployees);
 
             DataSet ds = GetFromDB(sql);
 

@@ -15,14 +15,14 @@ namespace Data
                                                                       DateTime endDate,
                                                                       Boolean searchByOccurenceDate)
         {
-            string dateVacation = "tr.dateRequest";
             string dateAbsence = "tr.dateRequest";
+            string dateVacation = "tr.dateRequest";
             string dateMoviment = "tr.dateRequest";
 
             if (searchByOccurenceDate)
             {
-                dateVacation = "a.startDate";
-                dateAbsence = "v.startDate";
+                dateAbsence = "a.startDate";
+                dateVacation = "v.startDate";
                 dateMoviment = "m.date";
             }
 
@@ -194,7 +194,7 @@ namespace Data
                         ";
             select = String.Format(select, queryEmployees,
                                            SharedUtils.DateTimeToString(startDate, "yyyy-MM-dd HH:mm:ss"),
-                                           SharedUtils.DateTimeToString(endDate, "yyyy-MM-dd HH:mm:ss"), dateVacation, dateAbsence, dateMoviment);
+                                           SharedUtils.DateTimeToString(endDate, "yyyy-MM-dd HH:mm:ss"), dateAbsence, dateVacation, dateMoviment);
 
             DataSet dsRet = GetFromDB(select);
             if (dsRet != null)
