@@ -48,8 +48,6 @@ CREATE TABLE HoursPackageRealTime (idHoursPackageRealTime nvarchar(50) NOT NULL 
 CREATE TABLE HoursPackageRealTimeResume (idHoursPackageRealTimeResume nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50), idType nvarchar(50),
     minutes int, date datetime, createdAt datetime, updatedAt datetime, deletedAt datetime);
 
--- (end of: Employees, departments, hours bank)
-
 
 -- ==================== Schedules and work resume ====================
 
@@ -118,8 +116,6 @@ CREATE TABLE SchoolSchedulesScales (idSchoolSchedulesScales nvarchar(50) NOT NUL
 
 CREATE TABLE EmployeesSchoolSchedulesScales (idEmployeesSchoolSchedulesScales nvarchar(50) NOT NULL PRIMARY KEY, idEmployees nvarchar(50),
     idSchoolSchedulesScales nvarchar(50), startDate datetime, endDate datetime, deletedAt datetime);
-
--- (end of: Schedules and work resume)
 
 
 -- ==================== Movements, devices, constructions, zones, tasks, statistics ====================
@@ -208,8 +204,6 @@ CREATE TABLE [Statistics] (idStatistics nvarchar(50) NOT NULL PRIMARY KEY, date 
     employeesLateOut nvarchar(4000), employeesOnBreak nvarchar(4000), employeesFaults nvarchar(4000), employeesVacancies nvarchar(4000),
     employeesAbsences nvarchar(4000), employeesExtraHours nvarchar(4000), connectedDevices nvarchar(4000), employeesOthers nvarchar(4000));
 
--- (end of: Movements, devices, constructions, zones, tasks, statistics)
-
 
 -- ==================== Absences, vacations, reasons, contingents, approvals, tracking, alerts, mailbox, audit ====================
 
@@ -278,8 +272,6 @@ CREATE TABLE MailBox (idMailBox nvarchar(50) NOT NULL PRIMARY KEY, idEmployees n
 CREATE TABLE SystemAudit (idSystemAudit nvarchar(50) NOT NULL PRIMARY KEY, idUser nvarchar(50), idSystemAuditType nvarchar(50), date datetime,
     descriptionPT nvarchar(1000), descriptionEN nvarchar(1000), descriptionFR nvarchar(1000), descriptionES nvarchar(1000), app nvarchar(100));
 
--- (end of: Absences, vacations, reasons, contingents, approvals, tracking, alerts, mailbox, audit)
-
 
 -- ==================== Settings ====================
 
@@ -289,8 +281,6 @@ CREATE TABLE Holidays (idHolidays nvarchar(50) NOT NULL PRIMARY KEY, name nvarch
     holidayCity nvarchar(50), deletedAt datetime);
 
 CREATE TABLE SystemAuditType (idSystemAuditType nvarchar(50) NOT NULL PRIMARY KEY, name nvarchar(200), resources nvarchar(200));
-
--- (end of: Settings)
 
 
 -- ==================== Rows the code names by fixed id ====================
@@ -333,5 +323,3 @@ INSERT INTO TypeExtraHours (idTypeExtraHours, factor, numberHours) VALUES
     ('20bc091b-dfce-43d9-b09d-d45a989ff214', 1, NULL), -- work on a holiday
     ('20bc091b-dfce-43d9-b09d-d45a989ff215', 1, NULL), -- work on a sunday
     ('20bc091b-dfce-43d9-b09d-d45a989ff216', 1, NULL); -- work on a saturday
-
--- (end of: Rows the code names by fixed id)
